@@ -1,0 +1,58 @@
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using Pelrolia.Field.Core.Apis.Divisions.ViewModels;
+using System.Collections.ObjectModel;
+using Pelrolia.Field.Core.Divisions.SetDivisions;
+using MediatR;
+
+namespace Pelrolia.Field.Common.Division;
+
+public partial class DivisionFilterViewModel : ObservableObject
+{
+    private readonly IMediator _mediator;
+    List<DivisionView> Divisions { get; set; }
+
+    
+    public DivisionFilterViewModel(IMediator mediator, List<DivisionView> divisions)
+    {
+        _mediator = mediator;
+        Divisions = divisions;
+
+        var items = Divisions.Select(x => new DivisionViewModel(x)).ToList();
+        Items = new ObservableCollection<DivisionViewModel>(items);
+    }
+
+    [ObservableProperty]
+    ObservableCollection<DivisionViewModel> items;
+
+    [ObservableProperty]
+    string searchTerm;
+
+    [RelayCommand]
+    public async Task UpdatePermissions()
+    {
+        // Only divisions currently in Items are sent, so ones hidden by an active search are left
+        // out.
+        var ids = Items.Where(x => x.IsSelected).Select(x => x.Id).ToList();
+        await _mediator.Send(new Command(ids));
+    }
+
+    [RelayCommand]
+    public async Task Search(string? searchTerm = null)
+    {
+        // A null or empty term restores the full list.
+        if (string.IsNullOrEmpty(searchTerm))
+        {
+            // Each call builds new view models from Divisions, so IsSelected goes back to the
+            // DivisionView value.
+            var items = Divisions.Select(x => new DivisionViewModel(x)).ToList();
+            Items = new ObservableCollection<DivisionViewModel>(items);
+        }
+        else
+        {
+            // Lowering both sides makes the match case-insensitive, so "fin" matches "Finance".
+            var divisions = Divisions.Where(x => x.Name.ToLower().Contains(searchTerm.ToLower())).ToList();
+            Items = new ObservableCollection<DivisionViewModel>(divisions.Select(x => new DivisionViewModel(x)).ToList());
+        }
+    }
+}

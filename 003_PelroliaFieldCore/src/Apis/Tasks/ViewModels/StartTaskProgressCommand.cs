@@ -1,0 +1,11 @@
+using System;
+
+namespace Pelrolia.Field.Core.Apis.Tasks.ViewModels;
+
+/// <summary>
+/// Carries only the task Id.
+/// </summary>
+public class StartTaskProgressCommand
+{
+    public Guid Id { get; set; }
+}

@@ -1,0 +1,68 @@
+using Akavache;
+using MediatR;
+using Pelrolia.Field.Core.Locations.Views;
+using System.Reactive.Linq;
+
+namespace Pelrolia.Field.Core.Locations;
+
+public static class UpdateLocationCache
+{
+    public class Request : IRequest
+    {
+        public LocationMapItem Location { get; set; }
+
+        public Request(LocationMapItem location)
+        {
+            Location = location;    
+        }
+    }
+
+    public class Handler : IRequestHandler<Request>
+    {
+        private readonly IMediator _mediator;
+
+        public Handler(IMediator mediator)
+        {
+            _mediator = mediator;
+        }
+        
+        public async Task Handle(Request request, CancellationToken cancellationToken)
+        {
+            // Get existing cached locations
+            var cache = await BlobCache.LocalMachine.GetOrCreateObject("user-locations",
+                () => new List<LocationMapItem>(), DateTimeOffset.Now.AddHours(24));
+            
+            var location = cache.FirstOrDefault(x => x.Id == request.Location.Id);
+
+            var inventory = await _mediator.Send(new Inventory.GetInventoryItems.Request(), cancellationToken);
+
+            var tasks = await _mediator.Send(new Tasks.FieldTasks.GetTasks.Request(), cancellationToken);
+            
+            // The marker is built from the cached copy, not the incoming one; when the site is not
+            // cached, location is null here.
+            request.Location.Marker = LocationHelpers.BuildMarker(location);
+            request.Location.InventoryCount = inventory.Count(v => v.LocationId == request.Location.Id);
+            // Task location ids are strings, so the numeric id is compared through its string
+            // form.
+            request.Location.TaskCount = tasks.Count(v => v.LocationId == request.Location.Id.ToString());
+            
+            // Update the field location in the cache
+            var index = cache.IndexOf(location);
+
+            // A site not found in the cache is appended rather than replaced, so the cache only
+            // grows.
+            if (index != -1)
+            {
+                cache[index] = request.Location;
+            }
+            else
+            {
+                cache.Add(request.Location);
+            }
+
+            // This write sets no expiry, so the 24-hour expiry given when the entry is created
+            // does not carry over.
+            await BlobCache.LocalMachine.InsertObject("user-locations", cache);
+        }
+    }
+}
