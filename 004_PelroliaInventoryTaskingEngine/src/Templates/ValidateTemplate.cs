@@ -46,7 +46,7 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates
             /// Returns normally only when no rule failed; otherwise throws one ValidationException
             /// that holds every failure found.
             /// </summary>
-            public async Task<Unit> Handle(Request request, CancellationToken cancellationToken)
+            public async Task Handle(Request request, CancellationToken cancellationToken)
             {
                 var triggeredExceptions = new List<ValidationFailure>();
                 // Template-level rules run first, so their failures come before any section or
@@ -66,11 +66,7 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates
                 if(triggeredExceptions.Any())
                 {
                     throw new ValidationException("There are errors with the execution item",triggeredExceptions);
-                }
-
-
-                return Unit.Value;
-            }
+                }            }
 
             /// <summary>
             /// Validates a section and then each of its steps in collection order. Conditional

@@ -2,7 +2,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
 using Newtonsoft.Json.Linq;
-using Pelrolia.Inventory.Tasking.Engine.Templates.Actions.Geolocate;
 
 namespace Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Geolocate
 {

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
 using Pelrolia.Inventory.Tasking.Engine.Templates.Actions.Verify;
+using Pelrolia.Inventory.Tasking.Engine.Templates.Views;
 using MediatR;
 using Newtonsoft.Json.Linq;
 
@@ -34,8 +35,6 @@ namespace Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Verify
         {
             public Task<JObject> Handle(Request request, CancellationToken cancellationToken)
             {
-                // RaiseFlagWhenChanged is copied from RequireDateWhenChanged, not from a flag of
-                // its own.
                 var verification = new VerifyActionExecution
                 {
                     AnchorId = request.Definition.AnchorId,
@@ -45,14 +44,14 @@ namespace Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Verify
                     Choices = request.Definition.Choices,
                     AllowNotApplicable = request.Definition.AllowNotApplicable,
                     AllowUnknown = request.Definition.AllowUnknown,
-                    RaiseFlagWhenChanged = request.Definition.RequireDateWhenChanged,
+                    RaiseFlagWhenChanged = request.Definition.RaiseFlagWhenChanged,
                     RequireDateWhenChanged = request.Definition.RequireDateWhenChanged
                 };
 
                 //  Is this linked to an anchor?
-                if (request.Definition.AnchorId.HasValue && request.Target.Type == TargetTypeEnum.Place)
+                if (request.Definition.AnchorId.HasValue && request.Target.Type == TaskTargetEnum.Inventory)
                 {
-                    //  Take the current value from the place
+                    //  Take the current value from the inventory item
                     var anchor = request.Target.Anchors.FirstOrDefault(x => x.AnchorId == request.Definition.AnchorId);
 
                     //  Load initial value

@@ -39,11 +39,10 @@ namespace Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Verify
                     .WithMessage(
                         $"Section {section.Name}, Step {step.Order} (Verify) - Adhoc definition needs a name");
 
-                // This condition only applies when DataType is null, and NotEmpty also rejects
-                // null. Any Verify item with no data type therefore fails this rule.
+                // Only adhoc items, with no AnchorId, must carry their own data type.
                 RuleFor(x => x.DataType)
                     .NotEmpty()
-                    .When(x => !x.DataType.HasValue)
+                    .When(x => !x.AnchorId.HasValue)
                     .WithMessage(
                         $"Section {section.Name}, Step {step.Order} (Verify) - Adhoc definition needs a data type");
 
