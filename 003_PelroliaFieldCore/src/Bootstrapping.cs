@@ -57,6 +57,8 @@ public static class Bootstrapping
         // Any stored environment value other than "prod" selects the development identity host; a
         // missing preference counts as prod.
         var prefix = Microsoft.Maui.Storage.Preferences.Get("Environment", "prod") == "prod" ? "https://id.example" : "https://id.dev.example";
+        // A set "IdentityUrl" preference points sign-in at another host, such as a local stand-in.
+        prefix = Microsoft.Maui.Storage.Preferences.Get("IdentityUrl", prefix);
 
         authenticationSettings.AuthorizeEndpoint = new Uri(prefix + "/connect/authorize");
         authenticationSettings.TokenEndpoint = new Uri(prefix + "/connect/token");
@@ -80,6 +82,8 @@ public static class Bootstrapping
         var prefix = Microsoft.Maui.Storage.Preferences.Get("Environment", "prod") == "prod" ?
             "https://gateways.technician.example" :
             "https://gateways.technician.dev.example";
+        // A set "GatewayUrl" preference points the gateways at another host.
+        prefix = Microsoft.Maui.Storage.Preferences.Get("GatewayUrl", prefix);
 
         apiDirectory.ProfileApiUrl = new Uri(prefix + "/profile");
         apiDirectory.InventoryApiUrl = new Uri(prefix + "/technician/inventory");

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 namespace Pelrolia.Field.Core.Behaviors;
 
 public class ResilientBehavior<TRequest, TResponse> 
-    : IPipelineBehavior<TRequest, TResponse> where TRequest : IResilientAction, IRequest<TResponse>
+    : IPipelineBehavior<TRequest, TResponse> where TRequest : IResilientAction
 {
     private readonly ILogger<ResilientBehavior<TRequest, TResponse>> _logger;
     private readonly IConnectivityService _connectivityService;

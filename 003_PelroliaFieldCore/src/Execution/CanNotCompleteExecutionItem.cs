@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Pelrolia.Field.Core.Apis.Execution.Views;
 using Pelrolia.Field.Core.Apis.Tasks.ViewModels;
 using Pelrolia.Field.Core.Connectivity;
-using Pelrolia.Field.Core.Core.Synchronization;
 using Pelrolia.Field.Core.Tasks.FieldTasks;
 using Pelrolia.Field.Core.Tasks.Views;
 using Microsoft.Extensions.Logging;

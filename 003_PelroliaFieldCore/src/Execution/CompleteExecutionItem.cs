@@ -77,8 +77,8 @@ public static class CompleteExecutionItem
 
                     await cache.Invalidate($"Last_Task");
 
-                    // Offline, no route point is added and no content is uploaded, yet the cached
-                    // item is still removed below.
+                    // Offline, no route point is added and no content is uploaded, and the cached
+                    // item stays for the next sync to send.
                     if (_connectivityService.IsConnected())
                     {
                         _logger.LogInformation($"Execution Action | Completing Execution Item (Status = 3) | Execution Item {dirtyItem.Id} - {dirtyItem.TaskTarget.Identifier}");
@@ -112,13 +112,13 @@ public static class CompleteExecutionItem
                         dirtyItem.IsUploadComplete = true;
 
                         await _mediator.Send(new UpsertExecutionItem.Command(dirtyItem), cancellationToken);
+
+                        _logger.LogInformation("Cache Action | REMOVING ITEM | Execution Item " + JsonConvert.SerializeObject(dirtyItem));
+
+                        // Runs only once the item was sent; any exception above skips this, so
+                        // the cached item survives a failed completion.
+                        await cache.InvalidateObject<TaskExecutionDirtyItem>(cacheKey);
                     }
-
-                    _logger.LogInformation("Cache Action | REMOVING ITEM | Execution Item " + JsonConvert.SerializeObject(dirtyItem));
-
-                    // Runs whether or not uploads took place; any exception above skips this, so
-                    // the cached item survives a failed completion.
-                    await cache.InvalidateObject<TaskExecutionDirtyItem>(cacheKey);
 
                     _logger.LogInformation($"Execution Action | Completed Execution Item (Status = 3) | Execution Item {dirtyItem.Id} - {dirtyItem.TaskTarget.Identifier}");
                 }

@@ -6,7 +6,7 @@ using Connectivity;
 using MediatR;
 using Apis.Execution;
 using Apis.Services;
-using Inventory.Tasking.Engine.Execution.Views;
+using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
 using Microsoft.Extensions.Logging;
 using System.Reactive.Linq;
 

@@ -4,7 +4,6 @@ using MediatR;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Security.Cryptography;
-using static Pelrolia.Field.Core.Execution.UpdateExecutionItemCache;
 
 namespace Pelrolia.Field.Core.Execution;
 

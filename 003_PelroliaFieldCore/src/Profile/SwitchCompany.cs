@@ -42,7 +42,7 @@ public static class SwitchCompany
             
             var session = await _session.Get(cancellationToken);
             var profileApi = _apiFactory.Create<IProfileApi>(_apiDirectory.ProfileApiUrl, session.AccessToken, Priority.UserInitiated);
-            await profileApi.SwitchCompanies(command.CompanyId);
+            await profileApi.SwitchCompanies(command.CompanyId, string.Empty);
         }
     }
 }

@@ -4,9 +4,7 @@ using Pelrolia.Field.Core.Apis.Tasks.ViewModels;
 using Pelrolia.Field.Core.Connectivity;
 using Pelrolia.Field.Core.Execution;
 using Pelrolia.Field.Core.Logs;
-using Pelrolia.Field.Core.Tasks.FieldTasks.AddTaskRoute;
-using Pelrolia.Field.Core.Tasks.FieldTasks.ClearTaskRoutes;
-using Pelrolia.Field.Core.Tasks.FieldTasks.SetTaskPosition;
+using Pelrolia.Field.Core.Tasks.FieldTasks;
 using MediatR;
 using Microsoft.Extensions.Logging;
 
@@ -119,7 +117,7 @@ public static class SyncData
 
                 // Each cached command is replayed as a new SetTaskPosition command rather than
                 // sent as it is.
-                var positions = await cache.GetAllObjects<SetTaskPositionCommand>();
+                var positions = await cache.GetOrCreateObject("offline-task-position", () => new List<SetTaskPositionCommand>());
 
                 order = 1;
                 foreach (var position in positions)
@@ -153,7 +151,7 @@ public static class SyncData
 
                 // Route clears run before route additions, so a clear sent now leaves the routes
                 // added afterwards in place.
-                var clearingRoutes = await cache.GetAllObjects<ClearRouteCommand>();
+                var clearingRoutes = await cache.GetOrCreateObject("offline-clearing-routes", () => new List<ClearRouteCommand>());
 
                 order = 1;
                 foreach (var route in clearingRoutes)
@@ -182,7 +180,7 @@ public static class SyncData
 
                 // Each stored route point is replayed with its original timestamp, not the time of
                 // this sync.
-                var routes = await cache.GetAllObjects<AddRouteCommand>();
+                var routes = await cache.GetOrCreateObject("offline-task-routes", () => new List<AddRouteCommand>());
 
                 order = 1;
                 foreach (var route in routes)

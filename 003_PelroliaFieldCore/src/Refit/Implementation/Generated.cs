@@ -25,7 +25,7 @@ namespace Refit.Implementation
     [global::Pelrolia.Field.CoreRefitInternalGenerated.Preserve]
     [System.Reflection.Obfuscation(Exclude=true)]
     [EditorBrowsableAttribute(EditorBrowsableState.Never)]
-    internal static class Generated
+    internal static class GeneratedPelrolia_Field_Core
     {
         /// <summary>
         /// This empty initializer runs once when the module loads. Its DynamicDependency attribute
@@ -33,7 +33,7 @@ namespace Refit.Implementation
         /// available when they are reached only through reflection.
         /// </summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
-        [System.Diagnostics.CodeAnalysis.DynamicDependency(System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.All, typeof(Generated))]
+        [System.Diagnostics.CodeAnalysis.DynamicDependency(System.Diagnostics.CodeAnalysis.DynamicallyAccessedMemberTypes.All, typeof(GeneratedPelrolia_Field_Core))]
         public static void Initialize()
         {
         }

@@ -122,7 +122,7 @@ public static class InitializeExecutionItem
             foreach (var anchorItem in executionItem.Anchors)
             {
                 var anchor = anchors.FirstOrDefault(x => x.Id == anchorItem.Id);
-                anchorItem.AnchorType = anchor?.AnchorType!.Value;
+                anchorItem.AnchorType = anchor.AnchorType;
                 anchorItem.Choices = anchor.Choices.Select(x => x.Name).ToList();
                 anchorItem.Name = anchor.DisplayName;
                 anchorItem.Parent = anchor.Parent;

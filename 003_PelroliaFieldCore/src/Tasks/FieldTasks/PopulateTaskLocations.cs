@@ -1,8 +1,5 @@
 using Akavache;
 using Pelrolia.Field.Core.Apis.Tasks.ViewModels;
-using Pelrolia.Field.Core.Incidents;
-using Pelrolia.Field.Core.Locations.GetLocations;
-using Pelrolia.Field.Core.Tasks.GetTasks;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
 using MediatR;
 using System;

@@ -36,7 +36,7 @@ public static class BuildExecutionTask
 
             // CompanyId is taken from the profile, so the record belongs to the signed-in
             // technician's company.
-            var executionItem = await _mediator.Send(new Inventory.Tasking.Engine.Execution.GenerateExecutionItem.Request
+            var executionItem = await _mediator.Send(new Pelrolia.Inventory.Tasking.Engine.Execution.GenerateExecutionItem.Request
             {
                 Id         = command.Id,
                 CompanyId  = profile.CompanyId,

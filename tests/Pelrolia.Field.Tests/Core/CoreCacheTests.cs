@@ -1,0 +1,65 @@
+using System.Reactive.Linq;
+using Akavache;
+using Pelrolia.Field.Core.Apis.Anchors;
+using Pelrolia.Field.Core.Apis.Execution.Views;
+using Pelrolia.Field.Core.Apis.Services;
+using Pelrolia.Field.Core.Authentication;
+using Pelrolia.Field.Core.Cache;
+using Pelrolia.Field.Core.Profile;
+using Pelrolia.Field.Device;
+using Pelrolia.Field.Tests.Support;
+using Xunit;
+
+namespace Pelrolia.Field.Tests.Core;
+
+[Collection(PhoneCollection.Name)]
+public class CoreCacheTests
+{
+    [Fact]
+    public async Task MobileApiFactory_builds_a_Refit_client_that_calls_the_server()
+    {
+        await using var app = await CoreApp.StartAsync();
+        Assert.True(await app.Mediator.Send(new StartSession.Command()));
+        var session = await app.Get<ICurrentSession>().Get(CancellationToken.None);
+
+        var anchors = await app.Get<IMobileApiFactory>()
+            .Create<IAnchorApi>(app.Get<IApiDirectory>().AnchorApiUrl, session.AccessToken).Get();
+
+        Assert.Contains(anchors, a => a.DisplayName == "Model" && a.Choices.Count > 0);
+    }
+
+    [Fact]
+    public async Task MobileCacheBehavior_answers_from_the_cache_while_offline()
+    {
+        await using var app = await CoreApp.StartAsync();
+        await app.Mediator.Send(new StartSession.Command());
+        var online = await app.Mediator.Send(new GetProfile.Request());
+
+        await PhoneDevice.TakeNetworkAway();
+        var offline = await app.Mediator.Send(new GetProfile.Request { Reset = true });
+
+        Assert.Equal(online.UserName, offline.UserName);
+        Assert.NotSame(online, offline);
+        // Nothing cached and no network: no answer rather than an error.
+        Assert.Null(await app.Mediator.Send(new GetCompanies.Request()));
+    }
+
+    [Fact]
+    public async Task RestoreCache_brings_back_what_BackupCache_wrote()
+    {
+        await using var app = await CoreApp.StartAsync();
+        Assert.False(await app.Mediator.Send(new RestoreCache.Request()));
+        await app.Mediator.Send(new StartSession.Command());
+        var profile = await app.Mediator.Send(new GetProfile.Request());
+        var unsent = new TaskExecutionDirtyItem { Id = Guid.NewGuid(), ReadyToCommit = true };
+        await BlobCache.LocalMachine.InsertObject($"Task_Execution_{unsent.Id}", unsent);
+
+        await app.Mediator.Send(new BackupCache.Request());
+        await BlobCache.LocalMachine.InvalidateAll();
+        Assert.True(await app.Mediator.Send(new RestoreCache.Request()));
+
+        Assert.Equal(unsent.Id, (await BlobCache.LocalMachine.GetAllObjects<TaskExecutionDirtyItem>()).Single().Id);
+        await PhoneDevice.TakeNetworkAway();
+        Assert.Equal(profile.UserName, (await app.Mediator.Send(new GetProfile.Request())).UserName);
+    }
+}
