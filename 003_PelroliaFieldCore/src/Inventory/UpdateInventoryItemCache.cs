@@ -1,6 +1,6 @@
 using Akavache;
 using Pelrolia.Field.Core.Apis.Inventory.Views;
-using Pelrolia.Field.Core.Locations.Map;
+using Pelrolia.Field.Core.Inventory.Map;
 using MediatR;
 using System.Reactive.Linq;
 
@@ -55,7 +55,7 @@ public static class UpdateInventoryItemCache
                 await sink.InsertObject(GetInventoryItems.CacheKey, items, DateTimeOffset.Now.AddHours(24));
 
                 // refresh mapped suggestions cache items even if just an update
-                await _mediator.Send(new BuildSuggestedLocationItems.Request(), cancellationToken);
+                await _mediator.Send(new BuildSuggestedInventoryItems.Request(), cancellationToken);
             }
         }
     }

@@ -38,9 +38,7 @@ public static class UpdateLocationCache
 
             var tasks = await _mediator.Send(new Tasks.FieldTasks.GetTasks.Request(), cancellationToken);
             
-            // The marker is built from the cached copy, not the incoming one; when the site is not
-            // cached, location is null here.
-            request.Location.Marker = LocationHelpers.BuildMarker(location);
+            request.Location.Marker = LocationHelpers.BuildMarker(request.Location);
             request.Location.InventoryCount = inventory.Count(v => v.LocationId == request.Location.Id);
             // Task location ids are strings, so the numeric id is compared through its string
             // form.

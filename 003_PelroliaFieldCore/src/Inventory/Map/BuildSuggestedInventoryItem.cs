@@ -20,7 +20,7 @@ public static class BuildSuggestedInventoryItem
             Name = inventoryItem.Identifier == null ? "" : inventoryItem.Identifier,
             Distance = Microsoft.Maui.Devices.Sensors.Location.CalculateDistance(latitude, longitude, inventoryItem.Latitude, inventoryItem.Longitude, DistanceUnits.Kilometers),
             DisplayDistance = $"{Math.Round(Microsoft.Maui.Devices.Sensors.Location.CalculateDistance(latitude, longitude, inventoryItem.Latitude, inventoryItem.Longitude, DistanceUnits.Kilometers))} KM",
-            ItemType = ItemTypeEnum.Task,
+            ItemType = ItemTypeEnum.InventoryItem,
             Item = inventoryItem
         };
 
