@@ -1,10 +1,8 @@
 using CommunityToolkit.Maui;
 using Pelrolia.Field.Common.Confirmation;
 using Pelrolia.Field.Common.Controls.Drawer;
-using Pelrolia.Field.Common.Controls.Pager;
 using Pelrolia.Field.Common.QrCode;
 using Pelrolia.Field.Common.Tasks;
-using Pelrolia.Field.Core.QrCode;
 using Pelrolia.Inventory.Tasking.Engine;
 using Microsoft.Extensions.DependencyInjection;
 using System.Reflection;

@@ -8,5 +8,9 @@ public enum ConfirmationTypeEnum
     Success,
     Warning,
     Danger,
-    Info
+    Info,
+    Start = Info,
+    Stop = Warning,
+    Add = Success,
+    DeleteData = Danger
 }

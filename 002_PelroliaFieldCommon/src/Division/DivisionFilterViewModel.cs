@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Pelrolia.Field.Core.Apis.Divisions.ViewModels;
 using System.Collections.ObjectModel;
-using Pelrolia.Field.Core.Divisions.SetDivisions;
+using Pelrolia.Field.Core.Divisions;
 using MediatR;
 
 namespace Pelrolia.Field.Common.Division;
@@ -34,7 +34,7 @@ public partial class DivisionFilterViewModel : ObservableObject
         // Only divisions currently in Items are sent, so ones hidden by an active search are left
         // out.
         var ids = Items.Where(x => x.IsSelected).Select(x => x.Id).ToList();
-        await _mediator.Send(new Command(ids));
+        await _mediator.Send(new SetDivisions.Command(ids));
     }
 
     [RelayCommand]

@@ -9,5 +9,7 @@ namespace Pelrolia.Field.Common.Messaging;
 public enum ContextType
 {
     Task,
-    Main
+    Main,
+    Map = Main,
+    TasksContext = Main
 }

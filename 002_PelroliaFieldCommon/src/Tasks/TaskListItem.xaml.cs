@@ -1,5 +1,3 @@
-using Pelrolia.Field.Common.Converters;
-using Pelrolia.Inventory.Tasking.Engine.TaskList;
 using System.Collections.Concurrent;
 
 namespace Pelrolia.Field.Common.Tasks

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Pelrolia.Field.Common.Messaging;
 using Pelrolia.Field.Core.Apis.Tasks.ViewModels;
-using Pelrolia.Field.Core.Programs.Views;
 using Pelrolia.Field.Core.Tasks.Views;
 
 namespace Pelrolia.Field.Common.Tasks;

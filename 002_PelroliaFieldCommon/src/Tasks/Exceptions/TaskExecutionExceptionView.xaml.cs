@@ -1,6 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using FontAwesome;
-using Pelrolia.Field.Core.Resources.Strings;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
 using Microsoft.Maui.Controls.Xaml;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Reactive.Linq;
 using Akavache;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Maui.Core;

@@ -1,6 +1,7 @@
 using Pelrolia.Field.Common.Tasks.Actions.AssignTag;
 using Pelrolia.Field.Common.Tasks.Actions.Check;
 using Pelrolia.Field.Common.Tasks.Actions.Comment;
+using Pelrolia.Field.Common.Tasks.Actions.End;
 using Pelrolia.Field.Common.Tasks.Actions.File;
 using Pelrolia.Field.Common.Tasks.Actions.Geolocate;
 using Pelrolia.Field.Common.Tasks.Actions.Inventory;
@@ -76,6 +77,7 @@ public partial class TaskExecutionStepView
                     {
                         BindingContext = viewModel.Item
                     },
+                    ActionTypeEnum.End => new EndActionView(),
                     _ => new Label { Text = "Unsupported Action Type", TextColor = Colors.Orange }
                 };
 

@@ -11,6 +11,7 @@ using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Maps;
 using Newtonsoft.Json.Linq;
+using Map = Microsoft.Maui.Controls.Maps.Map;
 
 namespace Pelrolia.Field.Common.Tasks.Static
 {

@@ -3,7 +3,7 @@ using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Pelrolia.Field.Common.QrCode;
-using Pelrolia.Field.Core.Core.CurrentLocation;
+using static Pelrolia.Field.Core.Core.CurrentLocation;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Actions.AssignTag;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
 using Pelrolia.Inventory.Tasking.Engine.Templates.Views;

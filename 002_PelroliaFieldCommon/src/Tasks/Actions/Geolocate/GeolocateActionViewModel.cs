@@ -6,7 +6,7 @@ using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Maps;
 using Newtonsoft.Json.Linq;
 using System.Collections.ObjectModel;
-using Pelrolia.Field.Core.Core.CurrentLocation;
+using static Pelrolia.Field.Core.Core.CurrentLocation;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Geolocate;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
 using Pelrolia.Inventory.Tasking.Engine.Templates.Views;
