@@ -62,6 +62,8 @@ public static class PhoneDevice
         Hook(typeof(Preferences), "SetDefault", new PhonePreferences(Path.Combine(Folder, "preferences.json")));
         Hook(typeof(SecureStorage), "SetDefault", new PhoneSecureStorage(Path.Combine(Folder, "secure-storage.json")));
         Hook(typeof(FileSystem), "SetCurrent", new PhoneFileSystem(Folder));
+        // On the phone the app's local application data is its app data folder (the log file lives there).
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", FileSystem.AppDataDirectory);
         Hook(typeof(Connectivity), "SetCurrent", _connectivity);
         Hook(typeof(Geolocation), "SetDefault", new PhoneGeolocation());
         Hook(typeof(WebAuthenticator), "SetDefault", new PhoneWebAuthenticator());

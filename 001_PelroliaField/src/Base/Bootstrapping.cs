@@ -1,5 +1,8 @@
 using CommunityToolkit.Maui;
+#if ANDROID
 using Pelrolia.Field.App.Handlers;
+using Map = Microsoft.Maui.Controls.Maps.Map;
+#endif
 using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.ViewModels;
 using Pelrolia.Field.Base.Views;
@@ -50,12 +53,14 @@ public static class Bootstrapping
 
     public static MauiAppBuilder ConfigureAndroidHandlers(this MauiAppBuilder builder)
     {
+#if ANDROID
         builder.ConfigureMauiHandlers(handlers =>
         {
             // Replaces the stock Map and SearchBar handlers on Android.
             handlers.AddHandler<Map, FieldMapHandler>();
             handlers.AddHandler<SearchBar, CustomSearchBarHandler>();
         });
+#endif
         return builder;
     }
 

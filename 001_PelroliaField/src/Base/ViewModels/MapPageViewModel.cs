@@ -100,6 +100,7 @@ public partial class MapPageViewModel : ObservableObject
                 if (viewModel == null)
                 {
                     viewModel = new();
+                    viewModel.Initialize(updatedTask);
                     Tasks.Add(viewModel);
                 }
                 else

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.Views;
-using Pelrolia.Field.Core.Cache.RestoreCache;
 using Pelrolia.Field.Core.Connectivity;
 using MediatR;
 using Microsoft.Extensions.Logging;

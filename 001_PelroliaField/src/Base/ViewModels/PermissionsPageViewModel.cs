@@ -9,12 +9,12 @@ using Pelrolia.Field.Common.Area;
 using Pelrolia.Field.Common.Division;
 using Pelrolia.Field.Core.Apis.Areas.ViewModels;
 using Pelrolia.Field.Core.Apis.Divisions.ViewModels;
-using Pelrolia.Field.Core.Areas.GetAreas;
-using Pelrolia.Field.Core.Cache.ResetCache;
+using Pelrolia.Field.Core.Areas;
+using Pelrolia.Field.Core.Cache;
 using Pelrolia.Field.Core.Connectivity;
-using Pelrolia.Field.Core.Divisions.GetDivisions;
-using Pelrolia.Field.Core.Logs.UploadLogFile;
-using Pelrolia.Field.Core.Profile.GetProfile;
+using Pelrolia.Field.Core.Divisions;
+using Pelrolia.Field.Core.Logs;
+using Pelrolia.Field.Core.Profile;
 using MediatR;
 using Microsoft.Extensions.Logging;
 

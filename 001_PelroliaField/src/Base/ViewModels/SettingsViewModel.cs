@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Reactive.Linq;
 using System.Linq;
 using Akavache;
 using CommunityToolkit.Maui.Alerts;
@@ -154,8 +155,8 @@ public partial class SettingsViewModel : ObservableObject
         // Only "prod" or "dev" is stored; the constructor treats a missing key as "prod".
         Preferences.Set("Environment", IsProduction ? "prod" : "dev");
         var authenticationSettings = _serviceProvider.GetRequiredService<IAuthenticationSettings>();
-        Bootstrapping.UpdateSettings(authenticationSettings);
-        Bootstrapping.UpdateApiDirectory(_serviceProvider.GetRequiredService<IApiDirectory>());
+        Core.Bootstrapping.UpdateSettings(authenticationSettings);
+        Core.Bootstrapping.UpdateApiDirectory(_serviceProvider.GetRequiredService<IApiDirectory>());
         // Ends the session, empties the whole local cache and vacuums it before a new session
         // starts, so no data cached for the previous environment carries over.
         await _mediator.Send(new EndSession.Command());

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Akavache;
 using CommunityToolkit.Maui.Alerts;
@@ -19,15 +20,7 @@ using Pelrolia.Field.Common.Tasks.ExecutionStep;
 using Pelrolia.Field.Core.Apis.Execution.Views;
 using Pelrolia.Field.Core.Apis.Tasks.ViewModels;
 using Pelrolia.Field.Core.Execution;
-using Pelrolia.Field.Core.Execution.CanNotCompleteExecutionItem;
-using Pelrolia.Field.Core.Execution.CompleteExecutionItem;
-using Pelrolia.Field.Core.Execution.GetExecutionItem;
-using Pelrolia.Field.Core.Execution.ReleaseExecutionItem;
-using Pelrolia.Field.Core.Execution.StartExecutionItem;
 using Pelrolia.Field.Core.Tasks.FieldTasks;
-using Pelrolia.Field.Core.Tasks.FieldTasks.GetTask;
-using Pelrolia.Field.Core.Tasks.FieldTasks.InitializeExecutionItem;
-using Pelrolia.Field.Core.Tasks.FieldTasks.UpdateTaskCache;
 using Pelrolia.Field.Core.Tasks.Views;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
 using MediatR;
@@ -36,7 +29,7 @@ using Task = System.Threading.Tasks.Task;
 
 namespace Pelrolia.Field.Base.ViewModels;
 
-public class TaskDetailsPageViewModel : ObservableObject
+public partial class TaskDetailsPageViewModel : ObservableObject
 {
     private readonly IMediator _mediator;
     private readonly ILogger<TaskExecutionStepViewModel> _logger;

@@ -4,9 +4,9 @@ namespace Pelrolia.Field.Common.Controls.PelroliaSwitch;
 
 /// <summary>
 /// A switch whose IsToggled binds two-way (as Switch's does) and which runs ToggledCommand, with the
-/// new value, each time it toggles.
+/// new value, when the user toggles it; a value that comes through a binding runs no command.
 /// </summary>
-public class PelroliaSwitch : Switch
+public class PelroliaSwitch : Switch, ISwitch
 {
     public static readonly BindableProperty ToggledCommandProperty =
         BindableProperty.Create(nameof(ToggledCommand), typeof(ICommand), typeof(PelroliaSwitch));
@@ -17,12 +17,15 @@ public class PelroliaSwitch : Switch
         set => SetValue(ToggledCommandProperty, value);
     }
 
-    public PelroliaSwitch()
+    // The platform switch reports the user's toggle through ISwitch.IsOn.
+    bool ISwitch.IsOn
     {
-        Toggled += (_, e) =>
+        get => IsToggled;
+        set
         {
-            if (ToggledCommand?.CanExecute(e.Value) == true)
-                ToggledCommand.Execute(e.Value);
-        };
+            IsToggled = value;
+            if (ToggledCommand?.CanExecute(value) == true)
+                ToggledCommand.Execute(value);
+        }
     }
 }

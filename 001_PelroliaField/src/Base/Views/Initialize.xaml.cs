@@ -1,0 +1,26 @@
+using Pelrolia.Field.Base.ViewModels;
+
+namespace Pelrolia.Field.Base.Views;
+
+public partial class Initialize
+{
+    private readonly InitializeViewModel viewModel;
+
+    public Initialize(InitializeViewModel viewModel)
+    {
+        this.viewModel = viewModel;
+
+        // Set before InitializeComponent so bindings resolve against the view model from the
+        // start.
+        this.BindingContext = this.viewModel;
+
+        InitializeComponent();
+    }
+
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+
+        await this.viewModel.InitializeAsync();
+    }
+}

@@ -1,0 +1,94 @@
+using System.Reactive.Linq;
+using Akavache;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Storage;
+using Pelrolia.Field.Base.Views;
+using Pelrolia.Field.Device;
+using Pelrolia.Field.Tests.Support;
+using Xunit;
+
+namespace Pelrolia.Field.Tests.App;
+
+[Collection(PhoneCollection.Name)]
+public class StartTests
+{
+    static Button SignIn(FieldApp app) => ((LoginPage)app.CurrentPage).FindByName<Button>("SignInButton");
+
+    [Fact]
+    public async Task The_app_starts_on_the_login_page_and_logs_its_start()
+    {
+        await using var app = await FieldApp.StartAsync();
+
+        await app.WaitForPage<LoginPage>();
+        var log = Path.Combine(FileSystem.AppDataDirectory, "spark.app.log");
+        await FieldApp.Until(() => File.Exists(log) && ReadShared(log).Contains("app is online and is connected"));
+        Assert.Contains("Starting Application", ReadShared(log));
+    }
+
+    [Fact]
+    public async Task Signing_in_with_access_opens_the_initialize_page()
+    {
+        await using var app = await FieldApp.StartAsync();
+        await app.WaitForPage<LoginPage>();
+
+        await FieldApp.Press(SignIn(app));
+
+        await app.WaitForPage<Initialize>();
+        Assert.Equal(1, app.Store.Counts.GetValueOrDefault("tokensIssued"));
+    }
+
+    [Fact]
+    public async Task Signing_in_without_the_package_opens_NoAccess()
+    {
+        await using var app = await FieldApp.StartAsync("nopackage");
+        await app.WaitForPage<LoginPage>();
+
+        await FieldApp.Press(SignIn(app));
+
+        await app.WaitForPage<NoAccess>();
+    }
+
+    [Fact]
+    public async Task Signing_in_offline_opens_Offline()
+    {
+        await using var app = await FieldApp.StartAsync();
+        await app.WaitForPage<LoginPage>();
+        await PhoneDevice.TakeNetworkAway();
+
+        await FieldApp.Press(SignIn(app));
+
+        await app.WaitForPage<Offline>();
+        Assert.Equal(0, app.Store.Counts.GetValueOrDefault("tokensIssued"));
+    }
+
+    [Fact]
+    public async Task A_stored_session_goes_past_login_and_syncs_at_launch_until_the_server_forgets_it()
+    {
+        await using var app = await FieldApp.StartAsync();
+        await app.WaitForPage<LoginPage>();
+        await FieldApp.Press(SignIn(app));
+        await app.WaitForPage<Initialize>();
+
+        await app.RestartAsync();
+        await app.WaitForPage<Initialize>();
+        await FieldApp.Until(() => Cached<DateTimeOffset>("Last_Cache") != null);
+
+        lock (app.Store.Gate) app.Store.AccessTokens.Clear();
+        await app.RestartAsync();
+        await FieldApp.Until(() => Cached<object>("current-session", BlobCache.Secure) == null);
+        await Task.Delay(500);
+        Assert.IsType<LoginPage>(app.CurrentPage);
+    }
+
+    static object Cached<T>(string key, IBlobCache cache = null)
+    {
+        try { return cache is null ? BlobCache.LocalMachine.GetObject<T>(key).Wait() : cache.GetObject<T>(key).Wait(); }
+        catch (KeyNotFoundException) { return null; }
+    }
+
+    static string ReadShared(string path)
+    {
+        using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        return new StreamReader(stream).ReadToEnd();
+    }
+}

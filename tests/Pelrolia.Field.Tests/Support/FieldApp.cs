@@ -1,0 +1,93 @@
+using System.Reflection;
+using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Hosting;
+using Pelrolia.Field.Base;
+using Pelrolia.Field.Core.Core;
+using Pelrolia.Field.Device;
+using Pelrolia.Field.Server;
+using Xunit;
+
+namespace Pelrolia.Field.Tests.Support;
+
+/// <summary>
+/// The app as the phone starts it: MauiProgram.CreateMauiApp() on the phone's main thread, its window
+/// created and started (App.OnStart), against the server stand-in.
+/// </summary>
+public sealed class FieldApp : IAsyncDisposable
+{
+    public WebApplication Server { get; private set; }
+    public MauiApp Maui { get; private set; }
+    public Window Window { get; private set; }
+    public string DeviceFolder { get; private set; }
+    public Store Store => Server.GetStore();
+
+    public static async Task<FieldApp> StartAsync(string user = "technician")
+    {
+        var server = await StubServer.StartAsync("http://127.0.0.1:0", user);
+        CoreApp.InstallDevice(server.Address());
+        var app = new FieldApp { Server = server, DeviceFolder = PhoneDevice.Folder };
+        await app.OpenAsync();
+        return app;
+    }
+
+    /// <summary>Closes the app and opens it again on the same device, as a phone's restart does.</summary>
+    public async Task RestartAsync()
+    {
+        StopListening();
+        PhoneDevice.Install(DeviceFolder);
+        await OpenAsync();
+    }
+
+    private Task OpenAsync() => PhoneDevice.MainThread.RunAsync(() =>
+    {
+        WeakReferenceMessenger.Default.Reset();
+        Maui = MauiProgram.CreateMauiApp();
+        var context = PhoneDevice.CreateMauiContext(Maui.Services);
+        Window = (Window)Maui.Services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(context));
+        PhoneDevice.GiveWindowHandler(Window, context);
+        ((IWindow)Window).Created();
+        ((IWindow)Window).Activated();
+    });
+
+    public T Get<T>() => Maui.Services.GetRequiredService<T>();
+
+    public Page CurrentPage => ((NavigationPage)Window.Page).CurrentPage;
+
+    /// <summary>Waits until the page shown is a T (navigation is posted to the main thread).</summary>
+    public async Task<T> WaitForPage<T>() where T : Page
+    {
+        for (var i = 0; i < 200 && CurrentPage is not T; i++)
+            await Task.Delay(50);
+        return Assert.IsType<T>(CurrentPage);
+    }
+
+    /// <summary>Waits until the condition holds, or fails after ten seconds.</summary>
+    public static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition());
+    }
+
+    /// <summary>Presses a button as a finger does, on the main thread.</summary>
+    public static Task Press(Button button) => PhoneDevice.MainThread.RunAsync(() => ((IButtonController)button).SendClicked());
+
+    public static Task OnMain(Action work) => PhoneDevice.MainThread.RunAsync(work);
+
+    // The location service's timer would go on polling into the next test's device.
+    private void StopListening() =>
+        (typeof(LocationService).GetField("_locationUpdateTimer", BindingFlags.NonPublic | BindingFlags.Instance)
+            ?.GetValue(Get<LocationService>()) as System.Timers.Timer)?.Dispose();
+
+    public async ValueTask DisposeAsync()
+    {
+        StopListening();
+        WeakReferenceMessenger.Default.Reset();
+        await Server.StopAsync();
+        await Server.DisposeAsync();
+    }
+}
