@@ -172,6 +172,8 @@ public class Store
     public Dictionary<string, StoredFile> Files { get; } = new();
     public List<UploadRecord> Uploads { get; } = new();
     public Dictionary<string, int> Counts { get; } = new();
+    /// <summary>Statuses the next gateway calls answer with instead of their own (see /_stub/fail-next).</summary>
+    public Queue<int> FailNext { get; } = new();
 
     /// <summary>The user the sign-in stand-in signs in (a user's Key).</summary>
     public string SignInUser { get; set; } = "technician";

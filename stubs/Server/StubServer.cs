@@ -58,6 +58,12 @@ public static class StubServer
                 ctx.Response.Headers.WWWAuthenticate = "Bearer";
                 return;
             }
+            lock (store.Gate)
+                if (store.FailNext.TryDequeue(out var status))
+                {
+                    ctx.Response.StatusCode = status;
+                    return;
+                }
             ctx.Items["user"] = user;
             await next();
         });
@@ -664,6 +670,13 @@ public static class StubServer
                 user.ResetFlag = value;
                 return Results.Ok();
             }
+        });
+
+        // Answers the next gateway call with this status instead (each call queues one failure).
+        app.MapPost("/_stub/fail-next/{status:int}", (int status) =>
+        {
+            lock (store.Gate) store.FailNext.Enqueue(status);
+            return Results.Ok();
         });
 
         // Forgets every access token issued so far: the next gateway call answers 401.

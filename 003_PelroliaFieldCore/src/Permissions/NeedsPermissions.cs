@@ -46,7 +46,7 @@ public static class NeedsPermissions
                 return false;
             }
 
-            var response = await _mediator.Send(new GetPermissions.Request(), cancellationToken);
+            var response = await _mediator.Send(new GetPermissions.Request { Reset = true }, cancellationToken);
             if (response.ResetFlagSet)
             {
                 _logger.LogWarning("Reset Flag set, must go fetch new items");

@@ -5,6 +5,7 @@ using Pelrolia.Field.Core.Connectivity;
 using Pelrolia.Field.Core.Execution;
 using Pelrolia.Field.Core.Logs;
 using Pelrolia.Field.Core.Tasks.FieldTasks;
+using Pelrolia.Field.Core.Tasks.Views;
 using MediatR;
 using Microsoft.Extensions.Logging;
 
@@ -76,7 +77,15 @@ public static class SyncData
                             $"SYNC ACTION | Syncing {order} of {startActions.Count()} Start Actions | {task.Id} - {task.TaskTarget.Identifier} - {task.TaskTemplateName}");
                         _connectivityService.UpdateSync(
                             $"Syncing {order} of {startActions.Count()} Task Actions");
+                        // The start marks the cached item StartProgress: an item completed offline
+                        // since gets its status back, so the execution stage below still sends it.
+                        var status = task.CurrentTaskStatus;
                         await _mediator.Send(new StartExecutionItem.Command(task), cancellationToken);
+                        if (status == TaskItemStatusEnum.Completed)
+                        {
+                            (task.TaskStatus, task.CurrentTaskStatus) = (status.ToString(), status);
+                            await _mediator.Send(new UpdateDirtyExecutionItemCache.Command(task), cancellationToken);
+                        }
 
                         order++;
                     }
@@ -119,6 +128,8 @@ public static class SyncData
                 // sent as it is.
                 var positions = await cache.GetOrCreateObject("offline-task-position", () => new List<SetTaskPositionCommand>());
 
+                // What is sent leaves the queue; what fails stays for the next sync.
+                var unsentPositions = positions.ToList();
                 order = 1;
                 foreach (var position in positions)
                     try
@@ -137,6 +148,7 @@ public static class SyncData
                                 Latitude = position.Latitude,
                                 Longitude = position.Longitude
                             }, cancellationToken);
+                        unsentPositions.Remove(position);
 
                         order++;
                     }
@@ -144,6 +156,7 @@ public static class SyncData
                     {
                         _logger.LogError(e, $"Cannot sync postion {position.Id}");
                     }
+                await cache.InsertObject("offline-task-position", unsentPositions);
 
                 #endregion
 
@@ -153,6 +166,8 @@ public static class SyncData
                 // added afterwards in place.
                 var clearingRoutes = await cache.GetOrCreateObject("offline-clearing-routes", () => new List<ClearRouteCommand>());
 
+                // What is sent leaves the queue; what fails stays for the next sync.
+                var unsentClearingRoutes = clearingRoutes.ToList();
                 order = 1;
                 foreach (var route in clearingRoutes)
                     try
@@ -165,6 +180,7 @@ public static class SyncData
                         await _mediator.Send(
                             new ClearTaskRoutes.Command(route.Id),
                             cancellationToken);
+                        unsentClearingRoutes.Remove(route);
 
                         order++;
                     }
@@ -172,6 +188,7 @@ public static class SyncData
                     {
                         _logger.LogError(e, $"Cannot clear route {route.Id}");
                     }
+                await cache.InsertObject("offline-clearing-routes", unsentClearingRoutes);
 
                 #endregion
                 
@@ -182,6 +199,8 @@ public static class SyncData
                 // this sync.
                 var routes = await cache.GetOrCreateObject("offline-task-routes", () => new List<AddRouteCommand>());
 
+                // What is sent leaves the queue; what fails stays for the next sync.
+                var unsentRoutes = routes.ToList();
                 order = 1;
                 foreach (var route in routes)
                     try
@@ -201,6 +220,7 @@ public static class SyncData
                                 Latitude = route.Latitude,
                                 Longitude = route.Longitude
                             }, cancellationToken);
+                        unsentRoutes.Remove(route);
 
                         order++;
                     }
@@ -208,6 +228,7 @@ public static class SyncData
                     {
                         _logger.LogError(e, $"Cannot add route {route.Id}");
                     }
+                await cache.InsertObject("offline-task-routes", unsentRoutes);
                 
                 // This check is outside any per-item try, so going offline here skips the log
                 // upload and ends up in the outer catch.

@@ -32,15 +32,16 @@ public sealed class CoreApp : IAsyncDisposable
     {
         var server = await StubServer.StartAsync("http://127.0.0.1:0", user);
         InstallDevice(server.Address());
-        var services = new ServiceCollection()
-            .AddLogging()
-            .ConfigureCoreServices()
-            .ConfigureEndpoints()
-            .AddTransient(typeof(IPipelineBehavior<,>), typeof(ResilientBehavior<,>))
-            .AddTransient(typeof(IPipelineBehavior<,>), typeof(MobileCacheBehavior<,>))
-            .BuildServiceProvider();
+        var services = AddCore(new ServiceCollection().AddLogging()).BuildServiceProvider();
         return new CoreApp { Server = server, Services = services };
     }
+
+    /// <summary>Core's services and the two pipeline behaviours, in the app's order.</summary>
+    public static IServiceCollection AddCore(IServiceCollection services) => services
+        .ConfigureCoreServices()
+        .ConfigureEndpoints()
+        .AddTransient(typeof(IPipelineBehavior<,>), typeof(ResilientBehavior<,>))
+        .AddTransient(typeof(IPipelineBehavior<,>), typeof(MobileCacheBehavior<,>));
 
     /// <summary>A new device, in a folder of its own, whose settings point the app at the server.</summary>
     public static void InstallDevice(string serverUrl)

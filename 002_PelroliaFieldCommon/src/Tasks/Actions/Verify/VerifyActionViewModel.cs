@@ -238,7 +238,7 @@ public partial class VerifyActionViewModel : ObservableObject, IExecutionAction
 
         var verifyActionExecution = item.ExecutionItem.ToObject<VerifyActionExecution>();
         DisplayName = verifyActionExecution.Name;
-        Choices = verifyActionExecution.Choices;
+        Choices = verifyActionExecution.Choices ?? Choices;
         DataType = verifyActionExecution.DataType.Value;
         AnchorId = verifyActionExecution.AnchorId;
         AllowNotApplicable = verifyActionExecution.AllowNotApplicable;
