@@ -47,7 +47,14 @@ namespace CommunityToolkit.Maui
                 if (navigation.ModalStack.LastOrDefault() == page) await navigation.PopModalAsync(false);
                 closed.TrySetResult(result);
             };
+            // On the phone the popup is drawn over the page, which neither disappears nor appears again as it
+            // does under a modal page: the page below is kept as shown while the popup is pushed and popped.
+            var below = navigation.ModalStack.LastOrDefault() ?? Application.Current!.Windows[0].Page!;
+            var shown = typeof(Page).GetField("_hasAppeared", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+            var wasShown = shown.GetValue(below);
+            shown.SetValue(below, false);
             await navigation.PushModalAsync(page, false);
+            shown.SetValue(below, wasShown);
             using (token.Register(() => page.Dispatcher.Dispatch(() => _ = popup.CloseAsync(null))))
                 return await closed.Task;
         }

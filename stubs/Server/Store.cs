@@ -172,7 +172,7 @@ public class Store
     public Dictionary<string, StoredFile> Files { get; } = new();
     public List<UploadRecord> Uploads { get; } = new();
     public Dictionary<string, int> Counts { get; } = new();
-    /// <summary>Statuses the next gateway calls answer with instead of their own (see /_stub/fail-next).</summary>
+    /// <summary>Statuses the next gateway calls answer with instead of their own (queued by tests).</summary>
     public Queue<int> FailNext { get; } = new();
 
     /// <summary>The user the sign-in stand-in signs in (a user's Key).</summary>
@@ -191,11 +191,7 @@ public class Store
     {
         if (!string.IsNullOrEmpty(path)) return File.ReadAllText(path);
         var beside = Path.Combine(Path.GetDirectoryName(typeof(Store).Assembly.Location) ?? AppContext.BaseDirectory, "seed.json");
-        if (File.Exists(beside)) return File.ReadAllText(beside);
-        using var stream = typeof(Store).Assembly.GetManifestResourceStream("seed.json")
-            ?? throw new InvalidOperationException("seed.json not found");
-        using var reader = new StreamReader(stream);
-        return reader.ReadToEnd();
+        return File.ReadAllText(beside);
     }
 
     public static Store Load(string seedJson, string signInUser)
@@ -363,22 +359,5 @@ public class Store
     public object LocationView(Location l) => new
     {
         l.Id, Name = l.Name, l.LocationType, l.SpatialData, l.Properties, Content = new List<object>(), AccessGroups = new List<string> { Group(l.AreaId) },
-    };
-
-    /// <summary>What tests read through GET /_stub/state.</summary>
-    public object StateView() => new
-    {
-        SignInUser,
-        Counts,
-        Uploads = Uploads.Select(u => new { u.Kind, u.Id, u.FileName, u.ContentType, u.Length, u.UserName }),
-        Users = Data.Users.Select(u => new { u.Key, u.UserName, u.CompanyId, u.Areas, u.Divisions, u.ResetFlag, AccessGroups = AccessGroups(u) }),
-        Tasks = Data.Tasks.Select(t => new
-        {
-            t.Id, t.ExecutionId, t.Identifier, Status = (int)t.Status, StatusName = t.Status.ToString(), t.AssignedTo, t.Reason,
-            t.IsAdhocTask, t.Latitude, t.Longitude, t.CompletedBy, t.Routes,
-            IsUploadComplete = (bool?)t.Execution["isUploadComplete"] ?? false,
-        }),
-        Inventory = Data.Inventory.Select(i => new { i.Id, i.Identifier, i.TagId, i.Anchors }),
-        Files = Files.Select(f => new { Id = f.Key, f.Value.FileName, f.Value.ContentType, Length = f.Value.Bytes.Length }),
     };
 }

@@ -41,7 +41,7 @@ public static class StubServer
         app.Use(async (ctx, next) =>
         {
             var path = ctx.Request.Path.Value ?? "";
-            if (path.StartsWith("/connect/") || path.StartsWith("/account/logout") || path.StartsWith("/_stub/"))
+            if (path.StartsWith("/connect/") || path.StartsWith("/account/logout"))
             {
                 await next();
                 return;
@@ -70,7 +70,6 @@ public static class StubServer
 
         MapSignIn(app, store);
         MapGateway(app, store);
-        MapDiagnostics(app, store);
         return app;
     }
 
@@ -640,50 +639,5 @@ public static class StubServer
             foreach (var s in section?["steps"] ?? new JArray()) Step(s);
         }
         foreach (var s in task.Execution["sections"] ?? new JArray()) Section(s);
-    }
-
-    // ---------------------------------------------------------------- diagnostics for tests
-
-    private static void MapDiagnostics(WebApplication app, Store store)
-    {
-        // Counts, uploads, tasks (status, holder, position, routes), users' assignments, tags and files.
-        app.MapGet("/_stub/state", () => { lock (store.Gate) return Json(store.StateView()); });
-
-        // Who the next sign-in signs in.
-        app.MapPost("/_stub/user/{key}", (string key) =>
-        {
-            lock (store.Gate)
-            {
-                if (store.UserByKey(key) == null) return Results.NotFound();
-                store.SignInUser = key;
-                return Results.Ok();
-            }
-        });
-
-        // Sets the reset flag GetPermissions reports for a user (as a back office would after a data change).
-        app.MapPost("/_stub/reset-flag/{key}/{value:bool}", (string key, bool value) =>
-        {
-            lock (store.Gate)
-            {
-                var user = store.UserByKey(key);
-                if (user == null) return Results.NotFound();
-                user.ResetFlag = value;
-                return Results.Ok();
-            }
-        });
-
-        // Answers the next gateway call with this status instead (each call queues one failure).
-        app.MapPost("/_stub/fail-next/{status:int}", (int status) =>
-        {
-            lock (store.Gate) store.FailNext.Enqueue(status);
-            return Results.Ok();
-        });
-
-        // Forgets every access token issued so far: the next gateway call answers 401.
-        app.MapPost("/_stub/revoke-tokens", () =>
-        {
-            lock (store.Gate) store.AccessTokens.Clear();
-            return Results.Ok();
-        });
     }
 }

@@ -106,12 +106,11 @@ namespace Pelrolia.Field.Core.Core
 
             _logger.LogDebug($"LOCATION SERVICE | LOCATION UPDATED {location.Latitude}, {location.Longitude}");
 
+            // Update all tasks with new locations, before the listeners read them
+            await UpdateTaskDistances();
+
             var eventArgs = new GeolocationLocationChangedEventArgs(location);
             LocationChanged?.Invoke(this, eventArgs);
-
-
-            // Update all tasks with new locations
-            await UpdateTaskDistances();
         }
 
         public async Task UpdateTaskDistances()

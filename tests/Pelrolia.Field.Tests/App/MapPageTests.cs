@@ -1,0 +1,247 @@
+using System.Reactive.Linq;
+using Akavache;
+using BarcodeScanning;
+using CommunityToolkit.Maui.Views;
+using MediatR;
+using Microsoft.Maui.Controls;
+using Newtonsoft.Json;
+using Pelrolia.Field.Base.Services;
+using Pelrolia.Field.Base.ViewModels;
+using Pelrolia.Field.Base.Views;
+using Pelrolia.Field.Common.Helpers.Maps;
+using Pelrolia.Field.Common.QrCode;
+using Pelrolia.Field.Core.Apis.Execution.Views;
+using Pelrolia.Field.Core.Apis.Inventory.Views;
+using Pelrolia.Field.Core.Cache;
+using Pelrolia.Field.Core.Connectivity;
+using Pelrolia.Field.Core.Core;
+using Pelrolia.Field.Core.Execution;
+using Pelrolia.Field.Core.Inventory;
+using Pelrolia.Field.Core.Tasks.FieldTasks;
+using Pelrolia.Field.Core.Tasks.Views;
+using Pelrolia.Field.Device;
+using Pelrolia.Field.Server;
+using Pelrolia.Field.Tests.Support;
+using Xunit;
+using Location = Microsoft.Maui.Devices.Sensors.Location;
+
+namespace Pelrolia.Field.Tests.App;
+
+/// <summary>The map page's jobs, as a technician does them against the server stand-in.</summary>
+[Collection(PhoneCollection.Name)]
+public class MapPageTests
+{
+    static readonly Guid Inspect = Guid.Parse("70000000-0000-0000-0000-000000000001");
+    static readonly Guid Tag = Guid.Parse("70000000-0000-0000-0000-000000000002");
+    static readonly Guid InProgress = Guid.Parse("70000000-0000-0000-0000-000000000004");
+    static readonly Guid Visit = Guid.Parse("70000000-0000-0000-0000-000000000006");
+
+    /// <summary>Signed in, the cache filled from the server, then <paramref name="before"/>, then the map opened.</summary>
+    static async Task<(FieldApp App, MapPage Page, MapPageViewModel Map)> OnTheMap(Func<FieldApp, Task> before = null)
+    {
+        var app = await FieldApp.StartAsync();
+        await app.WaitForPage<LoginPage>();
+        await FieldApp.Press(((LoginPage)app.CurrentPage).FindByName<Button>("SignInButton"));
+        await app.WaitForPage<Initialize>();
+        await app.Get<IMediator>().Send(new ResetCache.Request());
+        if (before != null) await before(app);
+        await FieldApp.OnMain(() => app.Get<NavigationService>().Navigate(PageDirectory.Map));
+        var page = await app.WaitForPage<MapPage>();
+        var map = (MapPageViewModel)page.BindingContext;
+        await FieldApp.Until(() => map.IsInitialized);
+        return (app, page, map);
+    }
+
+    /// <summary>The task completed on the device while offline: its execution item waits to be sent.</summary>
+    static async Task CompletedOffline(FieldApp app, Guid taskId)
+    {
+        var mediator = app.Get<IMediator>();
+        var connectivity = app.Get<IConnectivityService>();
+        connectivity.SetToOfflineMode();
+        var item = await mediator.Send(new GetExecutionItem.Request(taskId));
+        var dirty = JsonConvert.DeserializeObject<TaskExecutionDirtyItem>(JsonConvert.SerializeObject(item));
+        (dirty.StartDate, dirty.ReadyToCommit) = (DateTimeOffset.Now, true);
+        await BlobCache.LocalMachine.InsertObject($"Task_Execution_{dirty.Id}", dirty);
+        await mediator.Send(new CompleteExecutionItem.Command(dirty.Id));
+        connectivity.ResetOfflineMode();
+    }
+
+    /// <summary>A task's status changed on the device, as the task page records it (on the main thread).</summary>
+    static Task SetStatus(FieldApp app, Guid taskId, TaskItemStatusEnum status) => PhoneDevice.MainThread.RunAsync(async () =>
+    {
+        var mediator = app.Get<IMediator>();
+        var task = await mediator.Send(new GetTask.Request(taskId));
+        task.Status = status;
+        await mediator.Send(new UpdateTaskCache.Request(task));
+    });
+
+    static TaskItemStatus OnServer(FieldApp app, Guid id)
+    {
+        lock (app.Store.Gate) return app.Store.FindTask(id).Status;
+    }
+
+    static (double, double) Center(MapPageViewModel map) => (map.Map.VisibleRegion.Center.Latitude, map.Map.VisibleRegion.Center.Longitude);
+
+    [Fact]
+    public async Task Opening_lists_and_pins_the_tasks_nearest_first_around_the_device_with_the_totals_and_needs_sync()
+    {
+        var (app, page, map) = await OnTheMap(async app =>
+        {
+            await CompletedOffline(app, Tag);
+            await SetStatus(app, Visit, TaskItemStatusEnum.Cancelled);
+        });
+        await using var _ = app;
+
+        // The task completed here was placed where the device is.
+        Assert.Equal(["Tag NR-1002", "Inspect NR-1003", "Inspect NR-1001", "Visit Ridge Yard", "Inspect LS-2002", "Inspect LS-2001"],
+            map.Tasks.Select(t => t.Name));
+        Assert.Equal(map.Tasks.Select(t => t.TaskModel.Id).Order(), map.Map.Pins.OfType<FieldPin>().Select(p => p.FieldId).Order());
+        Assert.Same(map.Map, page.FindByName<ContentView>("MapView").Content);
+        Assert.Equal((PhoneDevice.Position.Latitude, PhoneDevice.Position.Longitude), Center(map));
+        Assert.Equal((6, 2), (map.Total, map.Completed));
+        Assert.True(map.NeedsSync);
+    }
+
+    [Fact]
+    public async Task The_end_of_the_list_loads_the_next_50_nearest_and_a_search_finds_tasks_by_title()
+    {
+        var (app, page, map) = await OnTheMap(app =>
+        {
+            lock (app.Store.Gate)
+            {
+                var model = app.Store.Data.Tasks[0];
+                for (var i = 1; i <= 55; i++)
+                    app.Store.Data.Tasks.Add(new TaskState
+                    {
+                        Id = Guid.NewGuid(), ExecutionId = Guid.NewGuid(), Identifier = $"FAR-{i}", Title = $"Far {i}", TemplateId = model.TemplateId,
+                        Template = model.Template, TargetType = model.TargetType, TargetId = model.TargetId, AreaId = model.AreaId, Status = TaskItemStatus.Outstanding,
+                        Latitude = model.Latitude + 0.05 + i * 0.001, Longitude = model.Longitude, Execution = model.Execution,
+                    });
+            }
+            return app.Get<IMediator>().Send(new GetTasks.Request { Reset = true });
+        });
+        await using var _ = app;
+        var list = page.FindByName<CollectionView>("TaskList");
+        Assert.Equal((50, 50), (map.Tasks.Count, map.Map.Pins.Count));
+
+        await FieldApp.OnMain(list.SendRemainingItemsThresholdReached);
+        await FieldApp.Until(() => map.Tasks.Count == 61);
+        Assert.Equal(61, map.Map.Pins.Count);
+        Assert.Equal(map.Tasks.OrderBy(t => t.TaskModel.Distance), map.Tasks);
+        Assert.Equal("Far 55", map.Tasks[^1].Name);
+
+        var search = page.FindByName<SearchBar>("Search");
+        await FieldApp.OnMain(() =>
+        {
+            search.Text = "nr-100";
+            search.OnSearchButtonPressed();
+        });
+        await FieldApp.Until(() => map.Tasks.Count == 3);
+        Assert.All(map.Tasks, t => Assert.Contains("NR-100", t.Name));
+    }
+
+    [Fact]
+    public async Task A_selected_task_shows_its_details_moves_the_map_and_opens_by_its_buttons_and_a_tap_on_the_map_shows_the_list()
+    {
+        var (app, page, map) = await OnTheMap();
+        await using var _ = app;
+        var list = page.FindByName<CollectionView>("TaskList");
+        var details = page.FindByName<VisualElement>("Details");
+
+        foreach (var (id, button) in new[] { (InProgress, "ActionButton"), (Inspect, "ViewButton") })
+        {
+            var task = map.Tasks.Single(t => t.TaskModel.Id == id);
+            await FieldApp.OnMain(() => list.SelectedItem = task);
+            await FieldApp.Until(() => details.IsVisible && !list.IsVisible);
+            Assert.Same(task, map.SelectedTask);
+            Assert.Equal((task.TaskModel.Latitude, task.TaskModel.Longitude), Center(map));
+
+            await FieldApp.Press(page.FindByName<Button>(button));
+            Assert.Equal(id, (await app.WaitForPage<TaskPage>()).TaskId);
+            if (id != InProgress) break;
+
+            await FieldApp.OnMain(() => app.Get<NavigationService>().Navigate(PageDirectory.Map));
+            await app.WaitForPage<MapPage>();
+            await FieldApp.OnMain(() => map.Map.SendMapClick(new Location(52.27, -113.81)));
+            await FieldApp.Until(() => list.IsVisible && !details.IsVisible);
+            Assert.Null(map.SelectedTask);
+        }
+    }
+
+    [Fact]
+    public async Task Sync_sends_the_waiting_work_showing_its_progress_and_offline_shows_the_offline_state()
+    {
+        var (app, page, map) = await OnTheMap(app => CompletedOffline(app, Tag));
+        await using var _ = app;
+        var messages = new List<string>();
+        map.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(map.SyncMessage)) lock (messages) messages.Add(map.SyncMessage);
+        };
+        var sync = page.FindByName<Button>("SyncButton");
+
+        await FieldApp.Press(sync);
+        await FieldApp.Until(() => !map.IsSyncing);
+        Assert.Equal(TaskItemStatus.Completed, OnServer(app, Tag));
+        Assert.False(map.NeedsSync);
+        lock (messages) Assert.Contains("Syncing 1 of 1 Tasks - NR-1002 - Tag Unit", messages);
+
+        await PhoneDevice.TakeNetworkAway();
+        Assert.True(map.IsOffline);
+        await FieldApp.Press(sync);
+        await FieldApp.Until(() => !map.IsSyncing);
+        Assert.True(map.IsOffline);
+    }
+
+    [Fact]
+    public async Task Scan_opens_the_QR_popup_and_a_known_tag_looks_its_inventory_item_up()
+    {
+        var (app, page, _) = await OnTheMap();
+        await using var __ = app;
+        var modals = app.Window.Page!.Navigation.ModalStack;
+        await FieldApp.Press(page.FindByName<Button>("ScanButton"));
+        await FieldApp.Until(() => modals.LastOrDefault() is PopupPage { Popup: QRCodePopup });
+        var camera = await PhoneDevice.MainThread.RunAsync(() => modals[^1].GetVisualTreeDescendants().OfType<CameraView>().Single());
+        // With the inventory off the device, the lookup has to fetch it again.
+        await BlobCache.LocalMachine.Invalidate(GetInventoryItems.CacheKey);
+
+        await FieldApp.OnMain(() => Assert.True(camera.Detect("https://tag.pelrolia.example/fa000000-0000-0000-0000-000000000001")));
+
+        await FieldApp.Until(() => modals.Count == 0);
+        await FieldApp.Until(() => BlobCache.LocalMachine.GetAllKeys().Wait().Contains(GetInventoryItems.CacheKey));
+        var inventory = await BlobCache.LocalMachine.GetObject<List<InventoryMapItem>>(GetInventoryItems.CacheKey);
+        Assert.Equal("NR-1001", inventory.Single(i => i.TagId == Guid.Parse("fa000000-0000-0000-0000-000000000001")).Identifier);
+    }
+
+    [Fact]
+    public async Task A_task_changed_elsewhere_updates_its_row_pin_and_totals_and_the_device_moving_updates_the_distances()
+    {
+        var (app, _, map) = await OnTheMap();
+        await using var __ = app;
+
+        await SetStatus(app, Visit, TaskItemStatusEnum.Cancelled);
+        await FieldApp.Until(() => map.Completed == 1 && map.Map.Pins.OfType<FieldPin>().Count(p => p.FieldId == Visit) == 1);
+        Assert.Equal(TaskItemStatusEnum.CanNotComplete, map.Map.Pins.OfType<FieldPin>().Single(p => p.FieldId == Visit).ItemStatus);
+        Assert.Equal("CAN NOT COMPLETE", map.Tasks.Single(t => t.TaskModel.Id == Visit).Status);
+        Assert.Equal(6, map.Total);
+
+        // The location service's own timer notices the move: restarted at one second rather than 30.
+        var location = app.Get<LocationService>();
+        location.StopListening();
+        location.StartListening(1);
+        PhoneDevice.Position = new Location(52.2604, -113.7702); // at LS-2001
+        await FieldApp.Until(() => map.Tasks.FirstOrDefault()?.TaskModel.Id == InProgress);
+        Assert.Equal("0 ft", map.Tasks[0].Distance);
+    }
+
+    [Fact]
+    public async Task Settings_opens_the_settings_page()
+    {
+        var (app, page, _) = await OnTheMap();
+        await using var __ = app;
+
+        await FieldApp.Press(page.FindByName<Button>("SettingsButton"));
+
+        await app.WaitForPage<SettingsPage>();
+    }
+}
