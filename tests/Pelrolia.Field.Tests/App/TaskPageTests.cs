@@ -128,7 +128,8 @@ public class TaskPageTests
         await FieldApp.Until(() => PhoneDevice.MainThread.RunAsync(() => map.Tasks.FirstOrDefault(t => t.TaskModel.Id == Tag)?.Status).Result == "COMPLETED");
         await FieldApp.Until(() => map.Completed == completedBefore + 1);
         Assert.Equal(TaskItemStatus.Completed, await Cached(app, Tag));
-        Assert.Null(Saved($"Task_Execution_{Vm(page).ExecutionItem.Id}"));
+        // The local copy goes once the uploads that follow the completion are done.
+        await FieldApp.Until(() => Saved($"Task_Execution_{Vm(page).ExecutionItem.Id}") == null);
 
         page = await Open(app, Tag);
         await FieldApp.Until(() => Vm(page).IsComplete && !Vm(page).ShowLoading);
