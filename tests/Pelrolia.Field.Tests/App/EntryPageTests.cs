@@ -20,12 +20,9 @@ public class EntryPageTests
     static async Task<FieldApp> SignedIn(string user = "technician")
     {
         var app = await FieldApp.StartAsync(user);
-        await app.WaitForPage<LoginPage>();
-        await FieldApp.Press(((LoginPage)app.CurrentPage).FindByName<Button>("SignInButton"));
+        await app.PressSignIn();
         return app;
     }
-
-    static Task Navigate(FieldApp app, string page) => FieldApp.OnMain(() => app.Get<NavigationService>().Navigate(page));
 
     static Task Toggle(Switch sw) => FieldApp.OnMain(() => ((ISwitch)sw).IsOn = !sw.IsToggled);
 
@@ -54,10 +51,10 @@ public class EntryPageTests
         await PhoneDevice.TakeNetworkAway();
 
         // Back at login, the stored session goes on to Initialize again.
-        await Navigate(app, PageDirectory.Offline);
+        await app.Navigate(PageDirectory.Offline);
         await FieldApp.Press((await app.WaitForPage<Offline>()).FindByName<Button>("ResetButton"));
         await FieldApp.Until(() => stack.Count == 2 && stack[1] is Initialize);
-        await Navigate(app, PageDirectory.Offline);
+        await app.Navigate(PageDirectory.Offline);
         await app.WaitForPage<Offline>();
         await PhoneDevice.GiveNetworkBack();
         await FieldApp.Until(() => stack.Count == 2 && stack[1] is Initialize);
@@ -67,7 +64,7 @@ public class EntryPageTests
         await mediator.Send(new BackupCache.Request());
         await BlobCache.LocalMachine.InvalidateAll();
         await PhoneDevice.TakeNetworkAway();
-        await Navigate(app, PageDirectory.Offline);
+        await app.Navigate(PageDirectory.Offline);
 
         var map = await app.WaitForPage<MapPage>();
         await FieldApp.Until(() => ((Base.ViewModels.MapPageViewModel)map.BindingContext).Total > 0);
@@ -94,7 +91,7 @@ public class EntryPageTests
     {
         await using var app = await SignedIn();
         await app.WaitForPage<Initialize>();
-        await Navigate(app, PageDirectory.Permissions);
+        await app.Navigate(PageDirectory.Permissions);
         var page = await app.WaitForPage<PermissionsPage>();
         var filter = page.FindByName<AreaFilterView>("AreaFilter");
         await FieldApp.Until(() => filter.BindingContext is AreaFilterViewModel { Items.Count: > 1 });
@@ -119,7 +116,7 @@ public class EntryPageTests
     {
         await using var app = await SignedIn("supervisor");
         await app.WaitForPage<Initialize>();
-        await Navigate(app, PageDirectory.Permissions);
+        await app.Navigate(PageDirectory.Permissions);
         var page = await app.WaitForPage<PermissionsPage>();
         var divisions = page.FindByName<VerticalStackLayout>("DivisionList");
         await FieldApp.Until(() => divisions.Children.Count == 2);

@@ -39,17 +39,9 @@ public class MapPageTests
     /// <summary>Signed in, the cache filled from the server, then <paramref name="before"/>, then the map opened.</summary>
     static async Task<(FieldApp App, MapPage Page, MapPageViewModel Map)> OnTheMap(Func<FieldApp, Task> before = null)
     {
-        var app = await FieldApp.StartAsync();
-        await app.WaitForPage<LoginPage>();
-        await FieldApp.Press(((LoginPage)app.CurrentPage).FindByName<Button>("SignInButton"));
-        await app.WaitForPage<Initialize>();
-        await app.Get<IMediator>().Send(new ResetCache.Request());
-        if (before != null) await before(app);
-        await FieldApp.OnMain(() => app.Get<NavigationService>().Navigate(PageDirectory.Map));
-        var page = await app.WaitForPage<MapPage>();
-        var map = (MapPageViewModel)page.BindingContext;
-        await FieldApp.Until(() => map.IsInitialized);
-        return (app, page, map);
+        var app = await FieldApp.OnTheMapAsync(before: before);
+        var page = (MapPage)app.CurrentPage;
+        return (app, page, (MapPageViewModel)page.BindingContext);
     }
 
     /// <summary>The task completed on the device while offline: its execution item waits to be sent.</summary>
@@ -160,7 +152,7 @@ public class MapPageTests
             Assert.Equal(id, (await app.WaitForPage<TaskPage>()).TaskId);
             if (id != InProgress) break;
 
-            await FieldApp.OnMain(() => app.Get<NavigationService>().Navigate(PageDirectory.Map));
+            await app.Navigate(PageDirectory.Map);
             await app.WaitForPage<MapPage>();
             await FieldApp.OnMain(() => map.Map.SendMapClick(new Location(52.27, -113.81)));
             await FieldApp.Until(() => list.IsVisible && !details.IsVisible);

@@ -27,15 +27,8 @@ public class SettingsPageTests
 {
     static async Task<(FieldApp App, SettingsPage Page, SettingsViewModel Settings)> OnSettings(string user = "technician")
     {
-        var app = await FieldApp.StartAsync(user);
-        await app.WaitForPage<LoginPage>();
-        await FieldApp.Press(((LoginPage)app.CurrentPage).FindByName<Button>("SignInButton"));
-        await app.WaitForPage<Initialize>();
-        await app.Get<IMediator>().Send(new ResetCache.Request());
-        await FieldApp.OnMain(() => app.Get<NavigationService>().Navigate(PageDirectory.Map));
-        await app.WaitForPage<MapPage>();
-        await FieldApp.Until(() => app.Get<MapPageViewModel>().IsInitialized);
-        await FieldApp.OnMain(() => app.Get<NavigationService>().Navigate(PageDirectory.Settings));
+        var app = await FieldApp.OnTheMapAsync(user);
+        await app.Navigate(PageDirectory.Settings);
         var page = await app.WaitForPage<SettingsPage>();
         var settings = (SettingsViewModel)page.BindingContext;
         await FieldApp.Until(() => settings.Areas != null);

@@ -12,8 +12,6 @@ namespace Pelrolia.Field.Tests.App;
 [Collection(PhoneCollection.Name)]
 public class StartTests
 {
-    static Button SignIn(FieldApp app) => ((LoginPage)app.CurrentPage).FindByName<Button>("SignInButton");
-
     [Fact]
     public async Task The_app_starts_on_the_login_page_and_logs_its_start()
     {
@@ -29,9 +27,8 @@ public class StartTests
     public async Task Signing_in_with_access_opens_the_initialize_page()
     {
         await using var app = await FieldApp.StartAsync();
-        await app.WaitForPage<LoginPage>();
 
-        await FieldApp.Press(SignIn(app));
+        await app.PressSignIn();
 
         await app.WaitForPage<Initialize>();
         Assert.Equal(1, app.Store.Counts.GetValueOrDefault("tokensIssued"));
@@ -41,9 +38,8 @@ public class StartTests
     public async Task Signing_in_without_the_package_opens_NoAccess()
     {
         await using var app = await FieldApp.StartAsync("nopackage");
-        await app.WaitForPage<LoginPage>();
 
-        await FieldApp.Press(SignIn(app));
+        await app.PressSignIn();
 
         await app.WaitForPage<NoAccess>();
     }
@@ -55,7 +51,7 @@ public class StartTests
         await app.WaitForPage<LoginPage>();
         await PhoneDevice.TakeNetworkAway();
 
-        await FieldApp.Press(SignIn(app));
+        await app.PressSignIn();
 
         await app.WaitForPage<Offline>();
         Assert.Equal(0, app.Store.Counts.GetValueOrDefault("tokensIssued"));
@@ -65,8 +61,7 @@ public class StartTests
     public async Task A_stored_session_goes_past_login_and_syncs_at_launch_until_the_server_forgets_it()
     {
         await using var app = await FieldApp.StartAsync();
-        await app.WaitForPage<LoginPage>();
-        await FieldApp.Press(SignIn(app));
+        await app.PressSignIn();
         await app.WaitForPage<Initialize>();
 
         await app.RestartAsync();

@@ -225,23 +225,12 @@ public class TaskPageTests
     // ---------------------------------------------------------------- helpers
 
     /// <summary>Signed in, the cache filled from the server, the map shown.</summary>
-    static async Task<FieldApp> OnTheMap()
-    {
-        var app = await FieldApp.StartAsync();
-        await app.WaitForPage<LoginPage>();
-        await FieldApp.Press(((LoginPage)app.CurrentPage).FindByName<Button>("SignInButton"));
-        await app.WaitForPage<Initialize>();
-        await app.Get<IMediator>().Send(new ResetCache.Request());
-        await FieldApp.OnMain(() => app.Get<NavigationService>().Navigate(PageDirectory.Map));
-        await app.WaitForPage<MapPage>();
-        await FieldApp.Until(() => app.Get<MapPageViewModel>().IsInitialized);
-        return app;
-    }
+    static Task<FieldApp> OnTheMap() => FieldApp.OnTheMapAsync();
 
     /// <summary>As the map's View and Start Progress do.</summary>
     static async Task<TaskPage> Open(FieldApp app, Guid id)
     {
-        await FieldApp.OnMain(() => app.Get<NavigationService>().Navigate(PageDirectory.TaskDetails, id));
+        await app.Navigate(PageDirectory.TaskDetails, id);
         return await app.WaitForPage<TaskPage>();
     }
 

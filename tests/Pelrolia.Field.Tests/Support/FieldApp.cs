@@ -5,7 +5,12 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
+using MediatR;
 using Pelrolia.Field.Base;
+using Pelrolia.Field.Base.Services;
+using Pelrolia.Field.Base.ViewModels;
+using Pelrolia.Field.Base.Views;
+using Pelrolia.Field.Core.Cache;
 using Pelrolia.Field.Core.Core;
 using Pelrolia.Field.Device;
 using Pelrolia.Field.Server;
@@ -54,6 +59,26 @@ public sealed class FieldApp : IAsyncDisposable
     });
 
     public T Get<T>() => Maui.Services.GetRequiredService<T>();
+
+    /// <summary>Presses Sign In on the login page.</summary>
+    public async Task PressSignIn() => await Press((await WaitForPage<LoginPage>()).FindByName<Button>("SignInButton"));
+
+    /// <summary>Goes to the page as the app's own navigation does.</summary>
+    public Task Navigate(string page, Guid? id = null) => OnMain(() => Get<NavigationService>().Navigate(page, id));
+
+    /// <summary>Signed in, the cache filled from the server, then <paramref name="before"/>, then the map opened.</summary>
+    public static async Task<FieldApp> OnTheMapAsync(string user = "technician", Func<FieldApp, Task> before = null)
+    {
+        var app = await StartAsync(user);
+        await app.PressSignIn();
+        await app.WaitForPage<Initialize>();
+        await app.Get<IMediator>().Send(new ResetCache.Request());
+        if (before != null) await before(app);
+        await app.Navigate(PageDirectory.Map);
+        await app.WaitForPage<MapPage>();
+        await Until(() => app.Get<MapPageViewModel>().IsInitialized);
+        return app;
+    }
 
     public Page CurrentPage => ((NavigationPage)Window.Page).CurrentPage;
 
