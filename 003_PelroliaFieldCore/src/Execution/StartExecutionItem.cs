@@ -51,10 +51,14 @@ public static class StartExecutionItem
             // set task to start
             await _mediator.Send(new UpdateTaskStatus.Request(task.Id, TaskItemStatusEnum.StartProgress), cancellationToken);
 
-            // set execution item to start
-            executionItem.TaskStatus = TaskItemStatusEnum.StartProgress.ToString();
-            executionItem.CurrentTaskStatus = TaskItemStatusEnum.StartProgress;
-            await _mediator.Send(new UpdateDirtyExecutionItemCache.Command(executionItem), cancellationToken);
+            // set execution item to start, unless it was completed since (a start replayed by sync):
+            // then it stays completed, so the sync still sends it
+            if (executionItem.CurrentTaskStatus != TaskItemStatusEnum.Completed)
+            {
+                executionItem.TaskStatus = TaskItemStatusEnum.StartProgress.ToString();
+                executionItem.CurrentTaskStatus = TaskItemStatusEnum.StartProgress;
+                await _mediator.Send(new UpdateDirtyExecutionItemCache.Command(executionItem), cancellationToken);
+            }
  
             // current
             try

@@ -5,7 +5,6 @@ using Pelrolia.Field.Core.Connectivity;
 using Pelrolia.Field.Core.Execution;
 using Pelrolia.Field.Core.Logs;
 using Pelrolia.Field.Core.Tasks.FieldTasks;
-using Pelrolia.Field.Core.Tasks.Views;
 using MediatR;
 using Microsoft.Extensions.Logging;
 
@@ -77,15 +76,7 @@ public static class SyncData
                             $"SYNC ACTION | Syncing {order} of {startActions.Count()} Start Actions | {task.Id} - {task.TaskTarget.Identifier} - {task.TaskTemplateName}");
                         _connectivityService.UpdateSync(
                             $"Syncing {order} of {startActions.Count()} Task Actions");
-                        // The start marks the cached item StartProgress: an item completed offline
-                        // since gets its status back, so the execution stage below still sends it.
-                        var status = task.CurrentTaskStatus;
                         await _mediator.Send(new StartExecutionItem.Command(task), cancellationToken);
-                        if (status == TaskItemStatusEnum.Completed)
-                        {
-                            (task.TaskStatus, task.CurrentTaskStatus) = (status.ToString(), status);
-                            await _mediator.Send(new UpdateDirtyExecutionItemCache.Command(task), cancellationToken);
-                        }
 
                         order++;
                     }
