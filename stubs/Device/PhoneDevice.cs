@@ -1,6 +1,6 @@
 // Stands in for the phone (Android) that runs the app: installs the device's MAUI Essentials services, its
 // main thread and dispatcher through MAUI's own hooks, and gives tests and the host the controls a user or
-// the world would use on a phone (position, network, picked file, browser, window).
+// the world would use on a phone (position, network, picked file, permission answers, browser, window).
 using System.Reflection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Authentication;
@@ -40,6 +40,9 @@ public static class PhoneDevice
     /// <summary>The file the media and file pickers answer (a full path), or null for a user who cancels.</summary>
     public static string? PickedFile { get; set; }
 
+    /// <summary>What the phone's user answers the OS's permission checks and prompts: Granted unless a test has them refuse.</summary>
+    public static PermissionStatus PermissionAnswer { get; set; } = PermissionStatus.Granted;
+
     public static bool HasNetwork => _connectivity?.NetworkAccess == NetworkAccess.Internet;
 
     /// <summary>The addresses the app asked the browser to open, oldest first.</summary>
@@ -56,6 +59,7 @@ public static class PhoneDevice
         mainThread.ClearUnhandledExceptions();
         Position = DefaultPosition;
         PickedFile = null;
+        PermissionAnswer = PermissionStatus.Granted;
         _connectivity = new PhoneConnectivity();
         _browser = new PhoneBrowser();
 
@@ -75,6 +79,7 @@ public static class PhoneDevice
         Hook(typeof(Browser), "SetDefault", _browser);
         Hook(typeof(Microsoft.Maui.ApplicationModel.MainThread), "SetCustomImplementation",
             (Func<bool>)(() => mainThread.IsCurrent), (Action<Action>)mainThread.Post);
+        PhoneOs.Patch();
     }
 
     /// <summary>The network goes away; ConnectivityChanged is raised on the main thread, done when its handlers returned.</summary>

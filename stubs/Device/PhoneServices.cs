@@ -51,24 +51,12 @@ internal sealed class PhoneGeolocation : IGeolocation
     private static Location Fix() => new(PhoneDevice.Position) { Timestamp = DateTimeOffset.UtcNow, Accuracy = 5 };
 }
 
-/// <summary>A file the device holds, made with its content type (FileResult cannot work it out on net10.0).</summary>
+/// <summary>The file the device holds that the user picks or takes (its type is the OS's, from its extension).</summary>
 internal static class PickedFiles
 {
-    public static FileResult? Picked() => PhoneDevice.PickedFile is { } path ? new FileResult(path, ContentType(path)) : null;
+    public static FileResult? Picked() => PhoneDevice.PickedFile is { } path ? new FileResult(path) : null;
 
     public static List<FileResult> PickedList() => Picked() is { } file ? [file] : [];
-
-    private static string ContentType(string path) => Path.GetExtension(path).ToLowerInvariant() switch
-    {
-        ".jpg" or ".jpeg" => "image/jpeg",
-        ".png" => "image/png",
-        ".gif" => "image/gif",
-        ".mp4" => "video/mp4",
-        ".pdf" => "application/pdf",
-        ".txt" => "text/plain",
-        ".json" => "application/json",
-        _ => "application/octet-stream",
-    };
 }
 
 internal sealed class PhoneMediaPicker : IMediaPicker

@@ -2,10 +2,14 @@ using System.Reactive.Linq;
 using Akavache;
 using MediatR;
 using Microsoft.Maui;
+using CommunityToolkit.Maui.Views;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Pelrolia.Field.Base.Services;
+using Pelrolia.Field.Base.ViewModels;
 using Pelrolia.Field.Base.Views;
 using Pelrolia.Field.Common.Area;
+using Pelrolia.Field.Common.Confirmation;
 using Pelrolia.Field.Core.Cache;
 using Pelrolia.Field.Core.Permissions;
 using Pelrolia.Field.Device;
@@ -24,8 +28,6 @@ public class EntryPageTests
         return app;
     }
 
-    static Task Toggle(Switch sw) => FieldApp.OnMain(() => ((ISwitch)sw).IsOn = !sw.IsToggled);
-
     [Fact]
     public async Task NoAccess_lists_the_companies_and_switching_signs_in_again_through_login()
     {
@@ -43,66 +45,73 @@ public class EntryPageTests
     }
 
     [Fact]
-    public async Task Offline_goes_back_to_login_on_reset_or_network_and_shows_the_restored_cache_on_the_map()
+    public async Task Offline_goes_back_to_login_on_try_again_or_network_and_shows_the_restored_cache_on_the_map()
     {
-        await using var app = await SignedIn();
-        await app.WaitForPage<Initialize>();
-        var stack = ((NavigationPage)app.Window.Page).Navigation.NavigationStack;
+        await using var app = await FieldApp.StartAsync();
         await PhoneDevice.TakeNetworkAway();
-
-        // Back at login, the stored session goes on to Initialize again.
-        await app.Navigate(PageDirectory.Offline);
+        await app.PressSignIn();
         await FieldApp.Press((await app.WaitForPage<Offline>()).FindByName<Button>("ResetButton"));
-        await FieldApp.Until(() => stack.Count == 2 && stack[1] is Initialize);
-        await app.Navigate(PageDirectory.Offline);
+        await app.WaitForPage<LoginPage>();
+        await app.PressSignIn();
         await app.WaitForPage<Offline>();
         await PhoneDevice.GiveNetworkBack();
-        await FieldApp.Until(() => stack.Count == 2 && stack[1] is Initialize);
+        await app.WaitForPage<LoginPage>();
 
-        var mediator = app.Get<IMediator>();
-        await mediator.Send(new ResetCache.Request());
-        await mediator.Send(new BackupCache.Request());
-        await BlobCache.LocalMachine.InvalidateAll();
+        // On the map, the cache backed up (as the app does when it goes to sleep); logged out, then signing in offline restores it.
+        await app.PressSignIn();
+        await app.SetPermissionsAsync();
+        await app.WaitForPage<MapPage>();
+        await app.Get<IMediator>().Send(new BackupCache.Request());
+        await app.Navigate(PageDirectory.Settings);
+        await FieldApp.Press((await app.WaitForPage<SettingsPage>()).FindByName<Button>("LogoutButton"));
+        await FieldApp.Until(() => app.Window.Page!.Navigation.ModalStack.LastOrDefault() is PopupPage);
+        await FieldApp.OnMain(() => ((IButtonController)((ConfirmationPopup)((PopupPage)app.Window.Page!.Navigation.ModalStack[^1]).Popup).ConfirmButton).SendClicked());
+        await app.WaitForPage<LoginPage>();
         await PhoneDevice.TakeNetworkAway();
-        await app.Navigate(PageDirectory.Offline);
+        await app.PressSignIn();
 
         var map = await app.WaitForPage<MapPage>();
         await FieldApp.Until(() => ((Base.ViewModels.MapPageViewModel)map.BindingContext).Total > 0);
     }
 
     [Fact]
-    public async Task Initialize_survives_its_permission_checks_and_NeedsPermissions_picks_the_next_page()
+    public async Task Initialize_refused_shows_its_denied_panel_and_granted_opens_the_permissions_page_or_the_map_where_nothing_is_needed()
     {
-        await using var app = await SignedIn();
-        await app.WaitForPage<Initialize>();
-        // The OS permission checks cannot be answered without a phone: the failure reaches the main loop, which goes on.
-        await FieldApp.Until(() => PhoneDevice.MainThread.UnhandledExceptions.Count > 0);
+        await using var app = await FieldApp.StartAsync();
+        PhoneDevice.PermissionAnswer = PermissionStatus.Denied;
+        await app.PressSignIn();
+        var initialize = (InitializeViewModel)(await app.WaitForPage<Initialize>()).BindingContext;
+        await FieldApp.Until(() => initialize.ShowLocationDenied);
+        await Task.Delay(300);
+        Assert.IsType<Initialize>(app.CurrentPage);
 
-        var mediator = app.Get<IMediator>();
-        Assert.True(await mediator.Send(new NeedsPermissions.Request()));
-        await mediator.Send(new ResetCache.Request());
-        Assert.False(await mediator.Send(new NeedsPermissions.Request()));
+        // Allowed in the phone's settings and opened again: nothing cached yet, so the areas are asked for.
+        await app.RestartAsync();
+        await app.SetPermissionsAsync();
+        await app.WaitForPage<MapPage>();
+        // Opened again with the areas cached, straight to the map; the back office's reset flag asks for them again.
+        await app.RestartAsync();
+        await app.WaitForPage<MapPage>();
         lock (app.Store.Gate) app.Store.Data.Users.Single(u => u.Key == "technician").ResetFlag = true;
-        Assert.True(await mediator.Send(new NeedsPermissions.Request()));
+        await app.RestartAsync();
+        await app.WaitForPage<PermissionsPage>();
     }
 
     [Fact]
     public async Task A_technician_picks_areas_searched_and_saved_then_sees_the_map()
     {
         await using var app = await SignedIn();
-        await app.WaitForPage<Initialize>();
-        await app.Navigate(PageDirectory.Permissions);
         var page = await app.WaitForPage<PermissionsPage>();
         var filter = page.FindByName<AreaFilterView>("AreaFilter");
         await FieldApp.Until(() => filter.BindingContext is AreaFilterViewModel { Items.Count: > 1 });
         var areas = (AreaFilterViewModel)filter.BindingContext;
 
-        var search = (await Descendants<SearchBar>(filter)).Single();
+        var search = (await FieldApp.Descendants<SearchBar>(filter)).Single();
         await FieldApp.OnMain(() => search.Text = "lake");
         Assert.Equal("Lakeside", Assert.Single(areas.Items).Name);
         await FieldApp.OnMain(() => search.Text = "");
         Assert.True(areas.Items.Count > 1);
-        await Toggle((await Descendants<Switch>(filter))[areas.Items.ToList().FindIndex(a => a.Name == "Lakeside")]);
+        await FieldApp.Toggle((await FieldApp.Descendants<Switch>(filter))[areas.Items.ToList().FindIndex(a => a.Name == "Lakeside")]);
         await FieldApp.Press(page.FindByName<Button>("SetAreasButton"));
 
         await app.WaitForPage<MapPage>();
@@ -115,18 +124,16 @@ public class EntryPageTests
     public async Task Another_role_picks_divisions_first_then_areas()
     {
         await using var app = await SignedIn("supervisor");
-        await app.WaitForPage<Initialize>();
-        await app.Navigate(PageDirectory.Permissions);
         var page = await app.WaitForPage<PermissionsPage>();
         var divisions = page.FindByName<VerticalStackLayout>("DivisionList");
         await FieldApp.Until(() => divisions.Children.Count == 2);
         Assert.False(page.FindByName<AreaFilterView>("AreaFilter").Parent is VisualElement { IsVisible: true });
 
-        await Toggle((await Descendants<Switch>(divisions))[0]);
+        await FieldApp.Toggle((await FieldApp.Descendants<Switch>(divisions))[0]);
         await FieldApp.Press(page.FindByName<Button>("SetDivisionsButton"));
         var filter = page.FindByName<AreaFilterView>("AreaFilter");
         await FieldApp.Until(() => filter.BindingContext is AreaFilterViewModel { Items.Count: > 0 });
-        await Toggle((await Descendants<Switch>(filter))[0]);
+        await FieldApp.Toggle((await FieldApp.Descendants<Switch>(filter))[0]);
         await FieldApp.Press(page.FindByName<Button>("SetAreasButton"));
 
         await app.WaitForPage<MapPage>();
@@ -134,7 +141,4 @@ public class EntryPageTests
         Assert.Single(user.Divisions);
         Assert.Single(user.Areas);
     }
-
-    static Task<List<T>> Descendants<T>(Element root) =>
-        PhoneDevice.MainThread.RunAsync(() => root.GetVisualTreeDescendants().OfType<T>().ToList());
 }

@@ -36,7 +36,7 @@ public class MapPageTests
     static readonly Guid InProgress = Guid.Parse("70000000-0000-0000-0000-000000000004");
     static readonly Guid Visit = Guid.Parse("70000000-0000-0000-0000-000000000006");
 
-    /// <summary>Signed in, the cache filled from the server, then <paramref name="before"/>, then the map opened.</summary>
+    /// <summary>The server's data set by <paramref name="before"/>, then signed in to the map as a user does.</summary>
     static async Task<(FieldApp App, MapPage Page, MapPageViewModel Map)> OnTheMap(Func<FieldApp, Task> before = null)
     {
         var app = await FieldApp.OnTheMapAsync(before: before);
@@ -75,23 +75,17 @@ public class MapPageTests
     static (double, double) Center(MapPageViewModel map) => (map.Map.VisibleRegion.Center.Latitude, map.Map.VisibleRegion.Center.Longitude);
 
     [Fact]
-    public async Task Opening_lists_and_pins_the_tasks_nearest_first_around_the_device_with_the_totals_and_needs_sync()
+    public async Task Opening_lists_and_pins_the_tasks_nearest_first_around_the_device_with_the_totals()
     {
-        var (app, page, map) = await OnTheMap(async app =>
-        {
-            await CompletedOffline(app, Tag);
-            await SetStatus(app, Visit, TaskItemStatusEnum.Cancelled);
-        });
+        var (app, page, map) = await OnTheMap();
         await using var _ = app;
 
-        // The task completed here was placed where the device is.
-        Assert.Equal(["Tag NR-1002", "Inspect NR-1003", "Inspect NR-1001", "Visit Ridge Yard", "Inspect LS-2002", "Inspect LS-2001"],
+        Assert.Equal(["Inspect NR-1003", "Inspect NR-1001", "Visit Ridge Yard", "Tag NR-1002", "Inspect LS-2002", "Inspect LS-2001"],
             map.Tasks.Select(t => t.Name));
         Assert.Equal(map.Tasks.Select(t => t.TaskModel.Id).Order(), map.Map.Pins.OfType<FieldPin>().Select(p => p.FieldId).Order());
         Assert.Same(map.Map, page.FindByName<ContentView>("MapView").Content);
         Assert.Equal((PhoneDevice.Position.Latitude, PhoneDevice.Position.Longitude), Center(map));
-        Assert.Equal((6, 2), (map.Total, map.Completed));
-        Assert.True(map.NeedsSync);
+        Assert.Equal((6, 0), (map.Total, map.Completed));
     }
 
     [Fact]
@@ -110,7 +104,7 @@ public class MapPageTests
                         Latitude = model.Latitude + 0.05 + i * 0.001, Longitude = model.Longitude, Execution = model.Execution,
                     });
             }
-            return app.Get<IMediator>().Send(new GetTasks.Request { Reset = true });
+            return Task.CompletedTask;
         });
         await using var _ = app;
         var list = page.FindByName<CollectionView>("TaskList");
@@ -163,8 +157,10 @@ public class MapPageTests
     [Fact]
     public async Task Sync_sends_the_waiting_work_showing_its_progress_and_offline_shows_the_offline_state()
     {
-        var (app, page, map) = await OnTheMap(app => CompletedOffline(app, Tag));
+        var (app, page, map) = await OnTheMap();
         await using var _ = app;
+        await CompletedOffline(app, Tag);
+        await FieldApp.Until(() => map.NeedsSync);
         var messages = new List<string>();
         map.PropertyChanged += (_, e) =>
         {

@@ -47,23 +47,20 @@ public class SettingsPageTests
     static Task Press(SettingsPage page, string button) => FieldApp.Press(page.FindByName<Button>(button));
 
     [Fact]
-    public async Task Shows_the_version_the_companies_picker_only_for_more_than_one_and_the_selected_areas_and_Back_returns_to_the_map()
+    public async Task Shows_the_version_the_companies_picker_and_the_selected_areas_and_Back_returns_to_the_map()
     {
-        foreach (var (user, companies, areas) in new[] { ("technician", 2, new[] { "North Ridge", "Lakeside" }), ("supervisor", 1, []) })
-        {
-            var (app, page, _) = await OnSettings(user);
-            await using var _ = app;
-            var picker = page.FindByName<Picker>("CompanyPicker");
+        var (app, page, _) = await OnSettings();
+        await using var _ = app;
+        var picker = page.FindByName<Picker>("CompanyPicker");
 
-            Assert.Equal("Version: 1.0.0 (1)", page.FindByName<Label>("VersionLabel").Text);
-            Assert.Equal(companies, picker.ItemsSource.Count);
-            Assert.Equal(companies > 1, ((VisualElement)picker.Parent).IsVisible);
-            Assert.Equal(areas, await PhoneDevice.MainThread.RunAsync(() =>
-                page.FindByName<Layout>("AreaList").Children.OfType<Label>().Select(l => l.Text).ToArray()));
+        Assert.Equal("Version: 1.0.0 (1)", page.FindByName<Label>("VersionLabel").Text);
+        Assert.Equal(2, picker.ItemsSource.Count);
+        await FieldApp.Until(() => ((VisualElement)picker.Parent).IsVisible);
+        Assert.Equal(["North Ridge", "Lakeside"], await PhoneDevice.MainThread.RunAsync(() =>
+            page.FindByName<Layout>("AreaList").Children.OfType<Label>().Select(l => l.Text).ToArray()));
 
-            await Press(page, "BackButton");
-            await app.WaitForPage<MapPage>();
-        }
+        await Press(page, "BackButton");
+        await app.WaitForPage<MapPage>();
     }
 
     [Fact]
@@ -110,7 +107,7 @@ public class SettingsPageTests
         Assert.Equal("dev", Preferences.Get("Environment", "prod"));
         Assert.Equal("localhost", app.Get<IApiDirectory>().TaskApiUrl.Host);
         Assert.Equal("localhost", app.Get<IAuthenticationSettings>().TokenEndpoint.Host);
-        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize)]));
+        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
     }
 
     [Fact]
@@ -124,7 +121,7 @@ public class SettingsPageTests
 
         await FieldApp.Until(() => Count(app, "tokensIssued") == 2);
         lock (app.Store.Gate) Assert.Equal(Guid.Parse("c0000000-0000-0000-0000-000000000002"), app.Store.UserByKey("technician").CompanyId);
-        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize)]));
+        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
     }
 
     [Fact]

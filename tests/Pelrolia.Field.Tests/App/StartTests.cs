@@ -24,17 +24,6 @@ public class StartTests
     }
 
     [Fact]
-    public async Task Signing_in_with_access_opens_the_initialize_page()
-    {
-        await using var app = await FieldApp.StartAsync();
-
-        await app.PressSignIn();
-
-        await app.WaitForPage<Initialize>();
-        Assert.Equal(1, app.Store.Counts.GetValueOrDefault("tokensIssued"));
-    }
-
-    [Fact]
     public async Task Signing_in_without_the_package_opens_NoAccess()
     {
         await using var app = await FieldApp.StartAsync("nopackage");
@@ -62,10 +51,10 @@ public class StartTests
     {
         await using var app = await FieldApp.StartAsync();
         await app.PressSignIn();
-        await app.WaitForPage<Initialize>();
+        await app.WaitForPage<PermissionsPage>();
 
         await app.RestartAsync();
-        await app.WaitForPage<Initialize>();
+        await app.WaitForPage<PermissionsPage>();
         await FieldApp.Until(() => Cached<DateTimeOffset>("Last_Cache") != null);
 
         lock (app.Store.Gate) app.Store.AccessTokens.Clear();

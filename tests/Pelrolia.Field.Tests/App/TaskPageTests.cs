@@ -13,6 +13,7 @@ using Pelrolia.Field.Common.Controls.PelroliaSwitch;
 using Pelrolia.Field.Common.Tasks.Actions.Check;
 using Pelrolia.Field.Common.Tasks.Actions.Comment;
 using Pelrolia.Field.Common.Tasks.Actions.Geolocate;
+using Pelrolia.Field.Common.Tasks.Actions.Photo;
 using Pelrolia.Field.Common.Tasks.Actions.Verify;
 using Pelrolia.Field.Common.Tasks.ExecutionItem;
 using Pelrolia.Field.Common.Tasks.ExecutionSection;
@@ -23,6 +24,7 @@ using Pelrolia.Field.Core.Cache;
 using Pelrolia.Field.Device;
 using Pelrolia.Field.Server;
 using Pelrolia.Field.Tests.Support;
+using SkiaSharp;
 using Xunit;
 
 namespace Pelrolia.Field.Tests.App;
@@ -101,16 +103,22 @@ public class TaskPageTests
     }
 
     [Fact]
-    public async Task Complete_after_the_confirmation_posts_the_item_completes_the_task_updates_the_map_and_opens_read_only_again()
+    public async Task Complete_after_the_confirmation_posts_the_item_uploads_the_photo_completes_the_task_updates_the_map_and_opens_read_only_again()
     {
         await using var app = await OnTheMap();
         var map = app.Get<MapPageViewModel>();
         var completedBefore = map.Completed;
         var page = await Start(app, Tag);
-        var step = Vm(page).ExecutionViewModel.Sections[0].Steps[0];
+        var steps = Vm(page).ExecutionViewModel.Sections[0].Steps;
         var tag = Guid.NewGuid();
 
-        await FieldApp.Press((await Shown<Button>(page, step)).Single());                           // AssignTag, through the QR popup
+        PhoneDevice.PickedFile = Path.Combine(PhoneDevice.Folder, "unit.jpg");                      // Photo, taken with the camera
+        using (var bitmap = new SKBitmap(800, 600))
+            await File.WriteAllBytesAsync(PhoneDevice.PickedFile, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Jpeg, 100).ToArray());
+        await FieldApp.Press((await Shown<Button>(page, steps[1]))[0]);
+        await FieldApp.Until(() => ((PhotoActionViewModel)steps[1].Item).Photo != null);
+        Assert.Equal(400, SKBitmap.Decode(PhoneDevice.PickedFile).Width);
+        await FieldApp.Press((await Shown<Button>(page, steps[0])).Single());                       // AssignTag, through the QR popup
         var nav = app.Window.Page!.Navigation;
         await FieldApp.Until(() => nav.ModalStack.LastOrDefault() is PopupPage);
         var camera = (await Find<CameraView>(nav.ModalStack.Last())).Single();
@@ -124,6 +132,10 @@ public class TaskPageTests
         await app.WaitForPage<MapPage>();
         await FieldApp.Until(() => Server(app, Tag).Status == TaskItemStatus.Completed);
         lock (app.Store.Gate) Assert.Equal(tag, app.Store.Data.Inventory.Single(i => i.Identifier == "NR-1002").TagId);
+        var photo = $"{Vm(page).ExecutionItem.Id}_unit.jpg";
+        await FieldApp.Until(() => (bool)Server(app, Tag).Execution["isUploadComplete"]);
+        lock (app.Store.Gate)
+            Assert.Equal((photo, "image/jpeg"), (Server(app, Tag).Execution["sections"]![0]!["steps"]![1]!["executionItem"]!["fileId"]!.ToString(), app.Store.Files[photo].ContentType));
         // The map's list is changed on the main thread (the device's moves rebuild it): read it there.
         await FieldApp.Until(() => PhoneDevice.MainThread.RunAsync(() => map.Tasks.FirstOrDefault(t => t.TaskModel.Id == Tag)?.Status).Result == "COMPLETED");
         await FieldApp.Until(() => map.Completed == completedBefore + 1);

@@ -70,7 +70,6 @@ public class TaskTests
     [Fact]
     public async Task CompleteExecutionItem_posts_the_completed_item_and_drops_the_local_item()
     {
-        // No photo taken: reading one needs FileResult.OpenReadAsync, which has no stand-in here.
         await using var app = await Jobs.SignedIn();
         var (_, item, started) = await Start(app, Inspection);
         item.Sections[0].Steps[1].ExecutionItem["answer"] = true;

@@ -5,12 +5,10 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
-using MediatR;
 using Pelrolia.Field.Base;
 using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.ViewModels;
 using Pelrolia.Field.Base.Views;
-using Pelrolia.Field.Core.Cache;
 using Pelrolia.Field.Core.Core;
 using Pelrolia.Field.Device;
 using Pelrolia.Field.Server;
@@ -66,18 +64,35 @@ public sealed class FieldApp : IAsyncDisposable
     /// <summary>Goes to the page as the app's own navigation does.</summary>
     public Task Navigate(string page, Guid? id = null) => OnMain(() => Get<NavigationService>().Navigate(page, id));
 
-    /// <summary>Signed in, the cache filled from the server, then <paramref name="before"/>, then the map opened.</summary>
+    /// <summary>Signed in as a user does it: <paramref name="before"/> (the server's data before the user comes), Sign In,
+    /// Initialize's checks granted, the Permissions page's Set, then the map.</summary>
     public static async Task<FieldApp> OnTheMapAsync(string user = "technician", Func<FieldApp, Task> before = null)
     {
         var app = await StartAsync(user);
-        await app.PressSignIn();
-        await app.WaitForPage<Initialize>();
-        await app.Get<IMediator>().Send(new ResetCache.Request());
         if (before != null) await before(app);
-        await app.Navigate(PageDirectory.Map);
+        await app.PressSignIn();
+        await app.SetPermissionsAsync();
         await app.WaitForPage<MapPage>();
         await Until(() => app.Get<MapPageViewModel>().IsInitialized);
         return app;
+    }
+
+    /// <summary>On the Permissions page: the first division where divisions are asked for, the areas the user has (else
+    /// the first), then Set.</summary>
+    public async Task SetPermissionsAsync()
+    {
+        var page = await WaitForPage<PermissionsPage>();
+        var permissions = (PermissionsPageViewModel)page.BindingContext;
+        await Until(() => permissions.ShowAreas || permissions.ShowDivisions);
+        if (permissions.ShowDivisions)
+        {
+            await Toggle((await Descendants<Switch>(page.FindByName<VerticalStackLayout>("DivisionList")))[0]);
+            await Press(page.FindByName<Button>("SetDivisionsButton"));
+            await Until(() => permissions.ShowAreas);
+        }
+        if (!permissions.AreaControl.Items.Any(a => a.IsSelected))
+            await Toggle((await Descendants<Switch>(page.FindByName<VisualElement>("AreaFilter")))[0]);
+        await Press(page.FindByName<Button>("SetAreasButton"));
     }
 
     public Page CurrentPage => ((NavigationPage)Window.Page).CurrentPage;
@@ -102,6 +117,12 @@ public sealed class FieldApp : IAsyncDisposable
     public static Task Press(Button button) => PhoneDevice.MainThread.RunAsync(() => ((IButtonController)button).SendClicked());
 
     public static Task OnMain(Action work) => PhoneDevice.MainThread.RunAsync(work);
+
+    /// <summary>Flips a switch as a finger does.</summary>
+    public static Task Toggle(Switch sw) => OnMain(() => ((ISwitch)sw).IsOn = !sw.IsToggled);
+
+    public static Task<List<T>> Descendants<T>(Element root) =>
+        PhoneDevice.MainThread.RunAsync(() => root.GetVisualTreeDescendants().OfType<T>().ToList());
 
     // The location service's timer would go on polling into the next test's device.
     private void StopListening() =>

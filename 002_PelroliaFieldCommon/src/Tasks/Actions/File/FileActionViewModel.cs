@@ -100,7 +100,7 @@ public partial class FileActionViewModel : ObservableObject, IExecutionAction
             // A cancelled pick yields null and leaves any earlier file in place.
             if (result?.FullPath is not null)
             {
-                File = new(result.FullPath, result.ContentType);
+                File = new(result.FullPath);
                 SetIcon();
             }
         }
@@ -149,7 +149,7 @@ public partial class FileActionViewModel : ObservableObject, IExecutionAction
         Category = load?.Category;
         Description = load?.Description;
         // A null or empty saved path means no file.
-        File = !String.IsNullOrEmpty(load?.FilePath) ? new(load.FilePath, load.ContentType) : null;
+        File = !String.IsNullOrEmpty(load?.FilePath) ? new(load.FilePath) : null;
         SetIcon();
     }
 

@@ -68,7 +68,7 @@ public partial class PhotoActionViewModel : ObservableObject, IExecutionAction
                 // points at the shrunk file. If compression fails, the error is logged and Photo
                 // is still set to the uncompressed file.
                 await ExtractPhoto(result);
-                Photo = new FileResult(result.FullPath, result.ContentType);
+                Photo = new FileResult(result.FullPath);
             }
         }
         catch (Exception e)
@@ -93,7 +93,7 @@ public partial class PhotoActionViewModel : ObservableObject, IExecutionAction
             if (result?.FullPath is not null)
             {
                await ExtractPhoto(result);
-                Photo = new FileResult(result.FullPath, result.ContentType);
+                Photo = new FileResult(result.FullPath);
             }
         }
         catch(Exception e)
@@ -164,7 +164,7 @@ public partial class PhotoActionViewModel : ObservableObject, IExecutionAction
         Category = execution?.Category;
         Description = execution?.Description;
         // A null or empty stored path means there is no photo.
-        Photo = !string.IsNullOrEmpty(execution?.FilePath) ? new FileResult(execution.FilePath, execution.ContentType) : null;
+        Photo = !string.IsNullOrEmpty(execution?.FilePath) ? new FileResult(execution.FilePath) : null;
     }
 
     public TaskExecutionStep Save()
