@@ -1,6 +1,9 @@
 using Akavache;
 using MediatR;
 using Microsoft.Extensions.Logging;
+using Pelrolia.Inventory.Tasking.Engine.Execution;
+using Pelrolia.Inventory.Tasking.Engine.Execution.Actions.AssignTag;
+using Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Verify;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
 using Pelrolia.Inventory.Tasking.Engine.Templates.Views;
 using System.Reactive.Linq;
@@ -15,12 +18,13 @@ using Pelrolia.Field.Core.Tasks.Generation;
 using Pelrolia.Field.Core.Tasks.FieldTasks;
 using Pelrolia.Field.Core.Tasks.Views;
 using Pelrolia.Field.Core.Execution.Content;
+using Pelrolia.Field.Core.Inventory;
 
 namespace Pelrolia.Field.Core.Execution;
 
 /// <summary>
 /// Completes a cached execution: marks it and its task complete, and when online records the route
-/// point and uploads photo and signature content before the local copy is evicted.
+/// point and uploads photo, file and signature content before the local copy is evicted.
 /// </summary>
 public static class CompleteExecutionItem
 {
@@ -113,6 +117,10 @@ public static class CompleteExecutionItem
 
                         await _mediator.Send(new UpsertExecutionItem.Command(dirtyItem), cancellationToken);
 
+                        // The sent item takes the place of the one fetched before any work, so the
+                        // completed task opens with its answers.
+                        await _mediator.Send(new UpdateExecutionItemCache.Command(dirtyItem), cancellationToken);
+
                         _logger.LogInformation("Cache Action | REMOVING ITEM | Execution Item " + JsonConvert.SerializeObject(dirtyItem));
 
                         // Runs only once the item was sent; any exception above skips this, so
@@ -130,8 +138,41 @@ public static class CompleteExecutionItem
             }
         }
 
+        /// <summary>
+        /// Writes what the completed item changed on its inventory target into the cached item: the
+        /// tag an AssignTag step scanned, and the value a Verify step on an anchor changed.
+        /// </summary>
         private async Task UpdateTargetItem(TaskExecutionItem item, CancellationToken cancellationToken)
         {
+            if (item.TaskTarget.Type != TaskTargetEnum.Inventory) return;
+
+            var inventoryItem = await _mediator.Send(new GetInventoryItem.Request(item.TaskTarget.Id), cancellationToken);
+
+            if (inventoryItem == null) return;
+
+            foreach (var step in item.FindTaskExecutionActions(ActionTypeEnum.AssignTag))
+            {
+                var tag = step.ExecutionItem.ToObject<AssignTagExecution>();
+
+                if (tag?.TagId != null)
+                {
+                    inventoryItem.TagId = tag.TagId;
+                    inventoryItem.IsTagged = true;
+                }
+            }
+
+            foreach (var step in item.FindTaskExecutionActions(ActionTypeEnum.Verify))
+            {
+                var verification = step.ExecutionItem.ToObject<VerifyActionExecution>();
+                var anchor = inventoryItem.Anchors?.FirstOrDefault(x => x.AnchorId == verification?.AnchorId);
+
+                if (anchor != null && verification.IsVerified == false && !string.IsNullOrEmpty(verification.UpdatedValue))
+                {
+                    anchor.Value = verification.UpdatedValue;
+                }
+            }
+
+            await _mediator.Send(new UpdateInventoryItemCache.Request(inventoryItem), cancellationToken);
         }
 
         private async Task UploadSectionContent(TaskExecutionSection section, Guid requestId, CancellationToken cancellationToken)
@@ -143,12 +184,12 @@ public static class CompleteExecutionItem
         }
 
         /// <summary>
-        /// Recurses through conditional steps and sections so nested photos and signatures are
-        /// uploaded too.
+        /// Recurses through conditional steps and sections so nested photos, files and signatures
+        /// are uploaded too.
         /// </summary>
         private async Task UploadStepContent(TaskExecutionSection section, TaskExecutionStep step, Guid requestId, CancellationToken cancellationToken)
         {
-            if (step.ActionType is ActionTypeEnum.Photo or ActionTypeEnum.Signature)
+            if (step.ActionType is ActionTypeEnum.Photo or ActionTypeEnum.Signature or ActionTypeEnum.File)
             {
                 // Steps with no file path are skipped without error.
                 var fileItem = ((JToken)step.ExecutionItem).ToObject<ContentItem>();

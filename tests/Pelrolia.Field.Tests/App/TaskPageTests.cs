@@ -1,4 +1,5 @@
 using System.Reactive.Linq;
+using System.Reflection;
 using Akavache;
 using BarcodeScanning;
 using CommunityToolkit.Maui.Views;
@@ -21,6 +22,7 @@ using Pelrolia.Field.Common.Tasks.ExecutionStep;
 using Pelrolia.Field.Common.Tasks.Static;
 using Pelrolia.Field.Core.Apis.Execution.Views;
 using Pelrolia.Field.Core.Cache;
+using Pelrolia.Field.Core.Inventory;
 using Pelrolia.Field.Device;
 using Pelrolia.Field.Server;
 using Pelrolia.Field.Tests.Support;
@@ -38,6 +40,8 @@ public class TaskPageTests
     static readonly Guid Assigned = Guid.Parse("70000000-0000-0000-0000-000000000003");
     static readonly Guid InProgress = Guid.Parse("70000000-0000-0000-0000-000000000004");
     static readonly Guid Visit = Guid.Parse("70000000-0000-0000-0000-000000000006");
+    static readonly Guid Nr1002 = Guid.Parse("10000000-0000-0000-0000-000000000002");
+    static readonly Guid Model = Guid.Parse("ac000000-0000-0000-0000-000000000001");
 
     [Fact]
     public async Task An_outstanding_task_asks_to_start_cancelled_goes_back_confirmed_is_in_progress_here_and_on_the_server()
@@ -103,7 +107,7 @@ public class TaskPageTests
     }
 
     [Fact]
-    public async Task Complete_after_the_confirmation_posts_the_item_uploads_the_photo_completes_the_task_updates_the_map_and_opens_read_only_again()
+    public async Task Complete_after_the_confirmation_posts_the_answers_uploads_the_files_updates_the_target_and_the_map_and_opens_read_only_again()
     {
         await using var app = await OnTheMap();
         var map = app.Get<MapPageViewModel>();
@@ -112,18 +116,29 @@ public class TaskPageTests
         var steps = Vm(page).ExecutionViewModel.Sections[0].Steps;
         var tag = Guid.NewGuid();
 
+        await FieldApp.Press((await Shown<Button>(page, steps[0])).Single());                       // AssignTag, through the QR popup
+        var nav = app.Window.Page!.Navigation;
+        await FieldApp.Until(() => nav.ModalStack.LastOrDefault() is PopupPage);
+        var camera = (await Find<CameraView>(nav.ModalStack.Last())).Single();
+        await FieldApp.OnMain(() => camera.Detect($"https://tag.pelrolia.example/tags/{tag}"));
         PhoneDevice.PickedFile = Path.Combine(PhoneDevice.Folder, "unit.jpg");                      // Photo, taken with the camera
         using (var bitmap = new SKBitmap(800, 600))
             await File.WriteAllBytesAsync(PhoneDevice.PickedFile, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Jpeg, 100).ToArray());
         await FieldApp.Press((await Shown<Button>(page, steps[1]))[0]);
         await FieldApp.Until(() => ((PhotoActionViewModel)steps[1].Item).Photo != null);
         Assert.Equal(400, SKBitmap.Decode(PhoneDevice.PickedFile).Width);
-        await FieldApp.Press((await Shown<Button>(page, steps[0])).Single());                       // AssignTag, through the QR popup
-        var nav = app.Window.Page!.Navigation;
-        await FieldApp.Until(() => nav.ModalStack.LastOrDefault() is PopupPage);
-        var camera = (await Find<CameraView>(nav.ModalStack.Last())).Single();
-        await FieldApp.OnMain(() => camera.Detect($"https://tag.pelrolia.example/tags/{tag}"));
+        var model = (await Shown<Picker>(page, steps[2])).Single();                                 // Verify, the model changed
+        await FieldApp.OnMain(() => model.SelectedItem = "Heater 400");
+        PhoneDevice.PickedFile = Path.Combine(PhoneDevice.Folder, "plan.pdf");                      // File
+        await File.WriteAllTextAsync(PhoneDevice.PickedFile, "%PDF-1.4");
+        await FieldApp.Press((await Shown<Button>(page, steps[3])).Single());
         var complete = await CompleteButton(page);
+        await Task.Delay(300);
+        Assert.False(complete.IsEnabled);
+        var entries = await Shown<Entry>(page, steps[4]);                                           // Inventory: identifier, serial, area, division
+        await FieldApp.OnMain(() => (entries[0].Text, entries[1].Text) = ("NR-1002", "SN-20-0099"));
+        foreach (var choice in await Shown<Picker>(page, steps[4]))
+            await FieldApp.OnMain(() => choice.SelectedIndex = 0);
         await FieldApp.Until(() => complete.IsEnabled);
 
         await FieldApp.Press(complete);
@@ -131,11 +146,20 @@ public class TaskPageTests
 
         await app.WaitForPage<MapPage>();
         await FieldApp.Until(() => Server(app, Tag).Status == TaskItemStatus.Completed);
-        lock (app.Store.Gate) Assert.Equal(tag, app.Store.Data.Inventory.Single(i => i.Identifier == "NR-1002").TagId);
-        var photo = $"{Vm(page).ExecutionItem.Id}_unit.jpg";
+        var (photo, plan) = ($"{Vm(page).ExecutionItem.Id}_unit.jpg", $"{Vm(page).ExecutionItem.Id}_plan.pdf");
         await FieldApp.Until(() => (bool)Server(app, Tag).Execution["isUploadComplete"]);
         lock (app.Store.Gate)
-            Assert.Equal((photo, "image/jpeg"), (Server(app, Tag).Execution["sections"]![0]!["steps"]![1]!["executionItem"]!["fileId"]!.ToString(), app.Store.Files[photo].ContentType));
+        {
+            var unit = app.Store.Data.Inventory.Single(i => i.Identifier == "NR-1002");
+            Assert.Equal((tag, "Heater 400"), (unit.TagId, unit.Anchors[Model]));
+            var sent = Server(app, Tag).Execution["sections"]![0]!["steps"]!;
+            Assert.Equal((photo, "image/jpeg"), (sent[1]!["executionItem"]!["fileId"]!.ToString(), app.Store.Files[photo].ContentType));
+            Assert.Equal((plan, "application/pdf"), (sent[3]!["executionItem"]!["fileId"]!.ToString(), app.Store.Files[plan].ContentType));
+            Assert.Equal("NR-1002", sent[4]!["executionItem"]!["identifier"]!.ToString());
+        }
+        var mediator = app.Get<IMediator>();
+        Assert.Equal("Heater 400", (await mediator.Send(new GetInventoryItem.Request(Nr1002))).Anchors!.Single(a => a.AnchorId == Model).Value);
+        Assert.Equal(Nr1002, (await mediator.Send(new FindInventoryItem.Request(tag))).Id);
         // The map's list is changed on the main thread (the device's moves rebuild it): read it there.
         await FieldApp.Until(() => PhoneDevice.MainThread.RunAsync(() => map.Tasks.FirstOrDefault(t => t.TaskModel.Id == Tag)?.Status).Result == "COMPLETED");
         await FieldApp.Until(() => map.Completed == completedBefore + 1);
@@ -148,7 +172,9 @@ public class TaskPageTests
         var view = (await Find<StaticTaskExecutionView>(page)).Single();
         Assert.True(Visible(view));
         Assert.Equal(Tag, view.ExecutionItem.TaskId);
-        Assert.Single(await Find<Label>(view, l => l.Text == "Tag"));
+        await Tap((await Find<Grid>(view, g => g.GestureRecognizers.Any())).Single());
+        Assert.Single(await Find<Label>(view, l => l.Text == "Updated Value: Heater 400"));
+        Assert.Single(await Find<Label>(view, l => l.Text == "plan.pdf"));
         Assert.Empty(nav.ModalStack);
         Assert.Empty((await Find<Button>(page)).Where(Visible));
         Assert.Empty((await Find<Entry>(page)).Where(Visible));
@@ -268,6 +294,10 @@ public class TaskPageTests
 
     static Task Answer(ConfirmationPopup popup, bool confirm) =>
         FieldApp.OnMain(() => ((IButtonController)(confirm ? popup.ConfirmButton : popup.CancelButton)).SendClicked());
+
+    /// <summary>A finger's tap on a view that listens for one.</summary>
+    static Task Tap(View view) => FieldApp.OnMain(() => typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)!
+        .Invoke(view.GestureRecognizers.OfType<TapGestureRecognizer>().Single(), [view, null]));
 
     static async Task<Button> CompleteButton(Page page) => (await Find<Button>(page, b => b.Text == "Complete")).Single();
 

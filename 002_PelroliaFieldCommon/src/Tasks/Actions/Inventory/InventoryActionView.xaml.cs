@@ -3,7 +3,7 @@ namespace Pelrolia.Field.Common.Tasks.Actions.Inventory;
 public partial class InventoryActionView : ContentView
 {
     /// <summary>
-    /// Placeholder view that only shows a fixed label and binds nothing.
+    /// Lists the step's entries (its Data), each shown by an InventoryEntryView.
     /// </summary>
     public InventoryActionView()
     {
