@@ -1,4 +1,6 @@
+using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.Views;
+using Pelrolia.Field.Core.Authentication;
 using Pelrolia.Field.Core.Core;
 using Pelrolia.Field.Core.Logs;
 using Pelrolia.Field.Core.Sync;
@@ -18,17 +20,19 @@ public partial class App : Application
     }
 
     /// <summary>
-    /// The window's page is a NavigationPage, on which NavigationService stacks the pages, with the
-    /// sign-in page at its root.
+    /// The window's page is a NavigationPage, on which NavigationService stacks the pages, with an
+    /// empty page at its root: NavigationService's Login pops to it and pushes the sign-in page.
     /// </summary>
     protected override Window CreateWindow(IActivationState? activationState)
     {
-        return new Window(new NavigationPage(_services.GetRequiredService<LoginPage>()));
+        return new Window(new NavigationPage(new ContentPage()));
     }
 
     protected override async void OnStart()
     {
         base.OnStart();
+
+        _services.GetRequiredService<NavigationService>().Navigate(PageDirectory.Login);
 
         var mediator = _services.GetRequiredService<IMediator>();
         await mediator.Send(new LogAppStartup.Request());
@@ -36,7 +40,11 @@ public partial class App : Application
         // The map listens to the device's moves.
         _services.GetRequiredService<LocationService>().StartListening();
 
-        await mediator.Send(new SyncAtLaunch.Command());
+        // Nothing to sync until someone has signed in.
+        if (await _services.GetRequiredService<ICurrentSession>().Get(CancellationToken.None) is not null)
+        {
+            await mediator.Send(new SyncAtLaunch.Command());
+        }
     }
 
     protected override async void OnSleep()

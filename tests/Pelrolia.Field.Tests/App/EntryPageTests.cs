@@ -41,7 +41,7 @@ public class EntryPageTests
         await FieldApp.Until(() => app.Store.Counts.GetValueOrDefault("tokensIssued") == 2);
         Assert.Equal("c0000000-0000-0000-0000-000000000001", app.Store.Data.Users.Single(u => u.Key == "nopackage").CompanyId.ToString());
         await app.WaitForPage<NoAccess>();
-        Assert.IsType<LoginPage>(((NavigationPage)app.Window.Page).RootPage);
+        Assert.Equal([typeof(ContentPage), typeof(LoginPage), typeof(NoAccess)], app.Window.Page!.Navigation.NavigationStack.Select(p => p.GetType()).ToArray());
     }
 
     [Fact]
@@ -72,6 +72,7 @@ public class EntryPageTests
 
         var map = await app.WaitForPage<MapPage>();
         await FieldApp.Until(() => ((Base.ViewModels.MapPageViewModel)map.BindingContext).Total > 0);
+        Assert.False(await app.Get<IMediator>().Send(new NeedsPermissions.Request()));
     }
 
     [Fact]

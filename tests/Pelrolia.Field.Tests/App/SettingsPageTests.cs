@@ -107,7 +107,7 @@ public class SettingsPageTests
         Assert.Equal("dev", Preferences.Get("Environment", "prod"));
         Assert.Equal("localhost", app.Get<IApiDirectory>().TaskApiUrl.Host);
         Assert.Equal("localhost", app.Get<IAuthenticationSettings>().TokenEndpoint.Host);
-        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
+        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(ContentPage), typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
     }
 
     [Fact]
@@ -121,7 +121,7 @@ public class SettingsPageTests
 
         await FieldApp.Until(() => Count(app, "tokensIssued") == 2);
         lock (app.Store.Gate) Assert.Equal(Guid.Parse("c0000000-0000-0000-0000-000000000002"), app.Store.UserByKey("technician").CompanyId);
-        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
+        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(ContentPage), typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
     }
 
     [Fact]
@@ -173,7 +173,7 @@ public class SettingsPageTests
         await FieldApp.Until(() => PhoneDevice.OpenedBrowserUris.Count > 0);
 
         Assert.Equal([logoutPage], PhoneDevice.OpenedBrowserUris);
-        Assert.Equal([typeof(LoginPage)], Stack(app));
+        Assert.Equal([typeof(ContentPage), typeof(LoginPage)], Stack(app));
         Assert.Null(await session.Get(default));
         Assert.Empty(await BlobCache.LocalMachine.GetAllKeys());
         Assert.False(Preferences.ContainsKey("GatewayUrl"));

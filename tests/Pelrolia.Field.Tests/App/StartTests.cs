@@ -19,8 +19,10 @@ public class StartTests
 
         await app.WaitForPage<LoginPage>();
         var log = Path.Combine(FileSystem.AppDataDirectory, "spark.app.log");
-        await FieldApp.Until(() => File.Exists(log) && ReadShared(log).Contains("app is online and is connected"));
-        Assert.Contains("Starting Application", ReadShared(log));
+        await FieldApp.Until(() => File.Exists(log) && ReadShared(log).Contains("Starting Application"));
+        // Nobody has signed in: nothing is synced at launch.
+        await Task.Delay(500);
+        Assert.DoesNotContain("RESET CACHE", ReadShared(log));
     }
 
     [Fact]
