@@ -95,13 +95,6 @@ public static class PhoneDevice
     /// <summary>Gives the window a handler holding the context, so that animations and services are found from its pages.</summary>
     public static void GiveWindowHandler(Window window, IMauiContext context) => window.Handler = new PhoneWindowHandler(context);
 
-    public static IMauiContext GiveWindowHandler(Window window, IServiceProvider appServices)
-    {
-        var context = CreateMauiContext(appServices);
-        GiveWindowHandler(window, context);
-        return context;
-    }
-
     private static Task SetNetwork(bool available)
     {
         var connectivity = _connectivity ?? throw new InvalidOperationException("Install the device first.");

@@ -180,7 +180,6 @@ public class Store
 
     public Dictionary<string, (string User, string RedirectUri)> Codes { get; } = new();
     public Dictionary<string, string> AccessTokens { get; } = new();
-    public Dictionary<string, string> RefreshTokens { get; } = new();
 
     public void Count(string what) => Counts[what] = Counts.GetValueOrDefault(what) + 1;
 

@@ -1,6 +1,6 @@
 // Stands in for the back end gateway (the routes of Core's Refit interfaces, under the paths of
-// Core's UpdateApiDirectory) and for the sign-in service (connect/authorize, connect/token,
-// account/logout of UpdateSettings). Both are served from one address.
+// Core's UpdateApiDirectory) and for the sign-in service (connect/authorize and connect/token of
+// UpdateSettings). Both are served from one address.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -41,7 +41,7 @@ public static class StubServer
         app.Use(async (ctx, next) =>
         {
             var path = ctx.Request.Path.Value ?? "";
-            if (path.StartsWith("/connect/") || path.StartsWith("/account/logout"))
+            if (path.StartsWith("/connect/"))
             {
                 await next();
                 return;
@@ -118,8 +118,6 @@ public static class StubServer
 
     private static string NewToken(string prefix) => prefix + Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
 
-    private static string Base64Url(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-
     private static IResult Bytes(StoredFile file) =>
         file == null ? Results.NotFound() : Results.Bytes(file.Bytes, file.ContentType ?? "application/octet-stream", file.FileName);
 
@@ -156,48 +154,21 @@ public static class StubServer
         {
             if (!request.HasFormContentType) return Problem(400, "invalid_request");
             var form = await request.ReadFormAsync();
-            string user;
+            if (form["grant_type"] != "authorization_code") return Problem(400, "unsupported_grant_type");
             lock (store.Gate)
             {
-                switch (form["grant_type"].ToString())
-                {
-                    case "authorization_code":
-                        if (!store.Codes.Remove(form["code"].ToString(), out var issued)
-                            || (!string.IsNullOrEmpty(form["redirect_uri"]) && form["redirect_uri"] != issued.RedirectUri))
-                            return Problem(400, "invalid_grant");
-                        user = issued.User;
-                        break;
-                    case "refresh_token":
-                        if (!store.RefreshTokens.TryGetValue(form["refresh_token"].ToString(), out user))
-                            return Problem(400, "invalid_grant");
-                        break;
-                    default:
-                        return Problem(400, "unsupported_grant_type");
-                }
+                if (!store.Codes.Remove(form["code"].ToString(), out var issued)
+                    || (!string.IsNullOrEmpty(form["redirect_uri"]) && form["redirect_uri"] != issued.RedirectUri))
+                    return Problem(400, "invalid_grant");
                 var access = NewToken("at_");
-                var refresh = NewToken("rt_");
-                store.AccessTokens[access] = user;
-                store.RefreshTokens[refresh] = user;
+                store.AccessTokens[access] = issued.User;
                 store.Count("tokensIssued");
-                var u = store.UserByKey(user);
-                var idToken = Base64Url("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." +
-                              Base64Url(JsonConvert.SerializeObject(new { sub = u.Id, name = u.UserName, email = u.UserName })) + ".";
                 return Results.Json(new Dictionary<string, object>
                 {
-                    ["access_token"] = access, ["refresh_token"] = refresh, ["token_type"] = "Bearer",
-                    ["expires_in"] = 3600, ["id_token"] = idToken, ["scope"] = form["scope"].ToString(),
+                    ["access_token"] = access, ["token_type"] = "Bearer", ["expires_in"] = 3600, ["scope"] = form["scope"].ToString(),
                 });
             }
         });
-
-        app.MapPost("/connect/introspect", async (HttpRequest request) =>
-        {
-            var token = request.HasFormContentType ? (await request.ReadFormAsync())["token"].ToString() : "";
-            lock (store.Gate) return Results.Json(new { active = store.AccessTokens.ContainsKey(token) });
-        });
-
-        app.MapMethods("/account/logout", new[] { "GET", "POST" }, () =>
-            Results.Content("<html><body>You are signed out.</body></html>", "text/html"));
     }
 
     // ---------------------------------------------------------------- gateway

@@ -25,9 +25,7 @@ public static class MauiProgram
             // Core's UploadLogFile uploads the file of this name.
             .ConfigureLogging("spark.app");
 
-#if ANDROID
         builder.ConfigureAndroidHandlers();
-#endif
 
         builder.Services
             .ConfigureCoreServices()

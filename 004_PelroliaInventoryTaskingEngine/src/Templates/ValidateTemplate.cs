@@ -66,7 +66,8 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates
                 if(triggeredExceptions.Any())
                 {
                     throw new ValidationException("There are errors with the execution item",triggeredExceptions);
-                }            }
+                }
+            }
 
             /// <summary>
             /// Validates a section and then each of its steps in collection order. Conditional
@@ -96,6 +97,8 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates
             {
 
                 var errors = new List<ValidationFailure>();
+                var result = await new TaskTemplateStepValidator().ValidateAsync(step, cancellationToken);
+                errors.AddRange(result.Errors);
 
                 // An action type with no case here gets no definition check, but its exceptions
                 // and conditionals below are still validated.

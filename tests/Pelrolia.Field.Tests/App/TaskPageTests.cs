@@ -230,8 +230,11 @@ public class TaskPageTests
         await app.WaitForPage<MapPage>();
         await FieldApp.Until(() => Server(app, InProgress).Status == TaskItemStatus.CanNotComplete);
         Assert.Equal("The gate is locked", Server(app, InProgress).Reason);
+        Assert.Equal(TaskItemStatus.CanNotComplete, await Cached(app, InProgress));
 
         page = await Start(app, Assigned);
+        var key = $"Task_Execution_{Vm(page).ExecutionItem.Id}";
+        Assert.NotNull(Saved(key));
         await FieldApp.Until(() => Server(app, Assigned).Status == TaskItemStatus.StartProgress && Server(app, Assigned).Routes.Count == 1);
         await FieldApp.Press((await Find<Button>(page, b => b.Text == "Release")).Single());
         await Answer(await Popup(app), true);
@@ -240,6 +243,7 @@ public class TaskPageTests
         await FieldApp.Until(() => Server(app, Assigned).Status == TaskItemStatus.Outstanding);
         Assert.Null(Server(app, Assigned).AssignedTo);
         Assert.Equal(TaskItemStatus.Outstanding, await Cached(app, Assigned));
+        await FieldApp.Until(() => Saved(key) == null);
     }
 
     [Fact]

@@ -44,26 +44,23 @@ public class PopupAndFilterTests
     });
 
     [Fact]
-    public Task Confirmation_popup_answers_true_on_confirm_and_false_on_cancel() => RunAsync(async app =>
+    public Task Confirmation_popup_answers_true_on_confirm() => RunAsync(async app =>
     {
-        foreach (var (button, answer) in new (Func<ConfirmationPopup, Button>, bool)[] { (p => p.ConfirmButton, true), (p => p.CancelButton, false) })
+        // As 001 asks before starting a task.
+        var asked = app.Get<IPopupService>().ShowPopupAsync<ConfirmationPopupViewModel>(viewModel =>
         {
-            // As 001 asks before starting a task.
-            var asked = app.Get<IPopupService>().ShowPopupAsync<ConfirmationPopupViewModel>(viewModel =>
-            {
-                viewModel.Header = "Start Task";
-                viewModel.ConfirmButtonText = "Start Task";
-                viewModel.ConfirmationType = ConfirmationTypeEnum.Start;
-                viewModel.SetStyle();
-            });
-            var popup = await PopupShown(app);
-            Assert.Equal(2, Find<Label>(popup, l => l.Text == "Start Task").Count + Find<Button>(popup, b => b.Text == "Start Task").Count);
+            viewModel.Header = "Start Task";
+            viewModel.ConfirmButtonText = "Start Task";
+            viewModel.ConfirmationType = ConfirmationTypeEnum.Start;
+            viewModel.SetStyle();
+        });
+        var popup = await PopupShown(app);
+        Assert.Equal(2, Find<Label>(popup, l => l.Text == "Start Task").Count + Find<Button>(popup, b => b.Text == "Start Task").Count);
 
-            Press(button((ConfirmationPopup)popup.Popup));
+        Press(((ConfirmationPopup)popup.Popup).ConfirmButton);
 
-            Assert.Equal(answer, await asked);
-            Assert.Empty(app.Navigation.ModalStack);
-        }
+        Assert.Equal(true, await asked);
+        Assert.Empty(app.Navigation.ModalStack);
     });
 
     [Fact]

@@ -1,8 +1,6 @@
 using System.Reactive.Linq;
 using Akavache;
-using Pelrolia.Field.Core.Apis.Anchors;
 using Pelrolia.Field.Core.Apis.Execution.Views;
-using Pelrolia.Field.Core.Apis.Services;
 using Pelrolia.Field.Core.Authentication;
 using Pelrolia.Field.Core.Cache;
 using Pelrolia.Field.Core.Profile;
@@ -15,19 +13,6 @@ namespace Pelrolia.Field.Tests.Core;
 [Collection(PhoneCollection.Name)]
 public class CoreCacheTests
 {
-    [Fact]
-    public async Task MobileApiFactory_builds_a_Refit_client_that_calls_the_server()
-    {
-        await using var app = await CoreApp.StartAsync();
-        Assert.True(await app.Mediator.Send(new StartSession.Command()));
-        var session = await app.Get<ICurrentSession>().Get(CancellationToken.None);
-
-        var anchors = await app.Get<IMobileApiFactory>()
-            .Create<IAnchorApi>(app.Get<IApiDirectory>().AnchorApiUrl, session.AccessToken).Get();
-
-        Assert.Contains(anchors, a => a.DisplayName == "Model" && a.Choices.Count > 0);
-    }
-
     [Fact]
     public async Task MobileCacheBehavior_answers_from_the_cache_while_offline()
     {

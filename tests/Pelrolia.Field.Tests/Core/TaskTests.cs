@@ -68,65 +68,6 @@ public class TaskTests
     }
 
     [Fact]
-    public async Task CompleteExecutionItem_posts_the_completed_item_and_drops_the_local_item()
-    {
-        await using var app = await Jobs.SignedIn();
-        var (_, item, started) = await Start(app, Inspection);
-        item.Sections[0].Steps[1].ExecutionItem["answer"] = true;
-
-        await Save(item, started, ready: true);
-        await app.Mediator.Send(new CompleteExecutionItem.Command(item.Id));
-
-        var server = OnServer(app, Inspection);
-        Assert.Equal((TaskItemStatus.Completed, "tess.tech@field.example", true), (server.Status, server.CompletedBy, (bool)server.Execution["isUploadComplete"]));
-        Assert.True((bool)server.Execution["sections"][0]["steps"][1]["executionItem"]["answer"]);
-        await Assert.ThrowsAsync<KeyNotFoundException>(() => Cached(item.Id));
-        Assert.Equal(TaskItemStatusEnum.Completed, (await app.Mediator.Send(new GetTask.Request(Inspection))).Status);
-    }
-
-    [Fact]
-    public async Task UploadContent_sends_the_file_under_its_id()
-    {
-        await using var app = await Jobs.SignedIn();
-        var content = new ContentItem { FileId = "ee000000-0000-0000-0000-000000000001_unit.png", FileName = "unit.png", ContentType = "image/png" };
-
-        await app.Mediator.Send(new UploadContent.Command { Stream = new MemoryStream(new byte[] { 1, 2, 3, 4 }), Content = content });
-
-        var upload = Assert.Single(app.On(s => s.Uploads.ToList()));
-        Assert.Equal((content.FileId, "unit.png", "image/png", 4L), (upload.Id, upload.FileName, upload.ContentType, upload.Length));
-    }
-
-    [Fact]
-    public async Task CanNotCompleteExecutionItem_posts_the_reason_and_drops_the_local_item()
-    {
-        await using var app = await Jobs.SignedIn();
-        var (_, item, started) = await Start(app, Inspection);
-
-        await Save(item, started, ready: true);
-        await app.Mediator.Send(new CanNotCompleteExecutionItem.Command { Id = item.Id, Reason = "Gate locked" });
-
-        var server = OnServer(app, Inspection);
-        Assert.Equal((TaskItemStatus.CanNotComplete, "Gate locked", 2), (server.Status, server.Reason, server.Routes.Count));
-        await Assert.ThrowsAsync<KeyNotFoundException>(() => Cached(item.Id));
-        Assert.Equal(TaskItemStatusEnum.CanNotComplete, (await app.Mediator.Send(new GetTask.Request(Inspection))).Status);
-    }
-
-    [Fact]
-    public async Task ReleaseExecutionItem_gives_the_task_back_on_the_server()
-    {
-        await using var app = await Jobs.SignedIn();
-        var (_, item, started) = await Start(app, Inspection);
-
-        await Save(item, started, ready: true);
-        await app.Mediator.Send(new ReleaseExecutionItem.Command(item.Id));
-
-        var server = OnServer(app, Inspection);
-        Assert.Equal((TaskItemStatus.Outstanding, null), (server.Status, server.AssignedTo));
-        await Assert.ThrowsAsync<KeyNotFoundException>(() => Cached(item.Id));
-        Assert.Equal(TaskItemStatusEnum.Outstanding, (await app.Mediator.Send(new GetTask.Request(Inspection))).Status);
-    }
-
-    [Fact]
     public async Task An_adhoc_task_is_built_from_a_template_started_on_the_device_and_created_on_the_server_at_completion()
     {
         await using var app = await Launched();

@@ -39,7 +39,7 @@ public class EngineTests
         check.ConditionalSections.Add(new TaskTemplateConditionalSectionDefinition
         {
             Condition = JObject.FromObject(new { answer = true }),
-            Section = new TaskTemplateSection { Name = "Repair", Steps = { Step(1, ActionTypeEnum.Geolocate, new { }) } }
+            Section = new TaskTemplateSection { Name = "Repair", Steps = { Step(1, ActionTypeEnum.Geolocate, new { description = "Stand at the door" }) } }
         });
         check.Exceptions.Add(new TaskTemplateExceptionDefinition
         {
@@ -61,7 +61,7 @@ public class EngineTests
                         Step(3, ActionTypeEnum.Photo, new { category = "Door", description = "Front" }),
                         Step(4, ActionTypeEnum.File, new { category = "Plans", description = "Door plan" }),
                         Step(5, ActionTypeEnum.Inventory, new { anchors = new[] { new { id = AnchorId, required = true, activated = true } } }),
-                        Step(6, ActionTypeEnum.AssignTag, new { }),
+                        Step(6, ActionTypeEnum.AssignTag, new { description = "Scan the new tag" }),
                         Step(7, ActionTypeEnum.End, null)
                     }
                 }
@@ -115,6 +115,7 @@ public class EngineTests
         steps[1].ActionDefinition = JObject.FromObject(new { });
         steps[2].ActionDefinition = JObject.FromObject(new { description = "Front" });
         steps[0].Exceptions[0].Name = "";
+        steps[5].Order = 0;
         var error = await Assert.ThrowsAsync<ValidationException>(() => mediator.Send(new ValidateTemplate.Request(bad)));
         var messages = error.Errors.Select(e => e.ErrorMessage).ToList();
         Assert.Contains(messages, m => m.Contains("Name") && !m.Contains("Section"));
@@ -123,6 +124,7 @@ public class EngineTests
         Assert.Contains(messages, m => m.Contains("Adhoc definition needs a data type"));
         Assert.Contains(messages, m => m.Contains("(Photo) - Category cannot be empty"));
         Assert.Contains(messages, m => m.Contains("(Exception) - Name cannot be empty"));
+        Assert.Contains(messages, m => m.Contains("'Order' must be greater than '0'"));
     }
 
     [Fact]

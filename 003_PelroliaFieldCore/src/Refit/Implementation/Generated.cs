@@ -29,7 +29,7 @@ namespace Refit.Implementation
     {
         /// <summary>
         /// This empty initializer runs once when the module loads. Its DynamicDependency attribute
-        /// tells the trimmer to keep every member of Generated, so the nested client classes stay
+        /// tells the trimmer to keep every member of GeneratedPelrolia_Field_Core, so the nested client classes stay
         /// available when they are reached only through reflection.
         /// </summary>
         [System.Runtime.CompilerServices.ModuleInitializer]

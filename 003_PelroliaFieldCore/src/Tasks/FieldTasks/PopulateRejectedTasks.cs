@@ -54,7 +54,6 @@ public static class PopulateRejectedTasks
                 if (!File.Exists(executionItem.FilePath))
                 {
                     executionItem.FilePath = await _mediator.Send(new DownloadTaskContent.Request(executionItem.FileId), cancellationToken);
-                    step.ExecutionItem = Newtonsoft.Json.Linq.JObject.FromObject(executionItem);
                 }
             }
             if (step.ActionType == ActionTypeEnum.Photo)
@@ -63,7 +62,6 @@ public static class PopulateRejectedTasks
                 if (!File.Exists(executionItem.FilePath))
                 {
                     executionItem.FilePath = await _mediator.Send(new DownloadTaskContent.Request(executionItem.FileId), cancellationToken);
-                    step.ExecutionItem = Newtonsoft.Json.Linq.JObject.FromObject(executionItem);
                 }
             }
         }

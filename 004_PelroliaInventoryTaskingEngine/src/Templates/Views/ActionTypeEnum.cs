@@ -1,13 +1,9 @@
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
-
 namespace Pelrolia.Inventory.Tasking.Engine.Templates.Views
 {
     /// <summary>
     /// Written to JSON by name. Numbers start at one: zero is no action, which
     /// TaskTemplateStepValidator rejects.
     /// </summary>
-    [JsonConverter(typeof(StringEnumConverter))]
     public enum ActionTypeEnum
     {
         AssignTag = 1,
