@@ -61,6 +61,9 @@ public class EntryPageTests
         await app.PressSignIn();
         await app.SetPermissionsAsync();
         await app.WaitForPage<MapPage>();
+        // Reached without being sent back to login: the Offline page, no longer shown, leaves connectivity changes alone.
+        Assert.Equal([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage), typeof(MapPage)],
+            app.Window.Page!.Navigation.NavigationStack.Select(p => p.GetType()));
         await app.Get<IMediator>().Send(new BackupCache.Request());
         await app.Navigate(PageDirectory.Settings);
         await FieldApp.Press((await app.WaitForPage<SettingsPage>()).FindByName<Button>("LogoutButton"));

@@ -31,7 +31,6 @@ namespace Pelrolia.Field.Tests.App;
 [Collection(PhoneCollection.Name)]
 public class MapPageTests
 {
-    static readonly Guid Inspect = Guid.Parse("70000000-0000-0000-0000-000000000001");
     static readonly Guid Tag = Guid.Parse("70000000-0000-0000-0000-000000000002");
     static readonly Guid InProgress = Guid.Parse("70000000-0000-0000-0000-000000000004");
     static readonly Guid Visit = Guid.Parse("70000000-0000-0000-0000-000000000006");
@@ -134,7 +133,8 @@ public class MapPageTests
         var list = page.FindByName<CollectionView>("TaskList");
         var details = page.FindByName<VisualElement>("Details");
 
-        foreach (var (id, button) in new[] { (InProgress, "ActionButton"), (Inspect, "ViewButton") })
+        // The second time, the row selected before is tapped again.
+        foreach (var (id, button) in new[] { (InProgress, "ActionButton"), (InProgress, "ViewButton") })
         {
             var task = map.Tasks.Single(t => t.TaskModel.Id == id);
             await FieldApp.OnMain(() => list.SelectedItem = task);
@@ -144,7 +144,6 @@ public class MapPageTests
 
             await FieldApp.Press(page.FindByName<Button>(button));
             Assert.Equal(id, (await app.WaitForPage<TaskPage>()).TaskId);
-            if (id != InProgress) break;
 
             await app.Navigate(PageDirectory.Map);
             await app.WaitForPage<MapPage>();
@@ -172,6 +171,8 @@ public class MapPageTests
         await FieldApp.Until(() => !map.IsSyncing);
         Assert.Equal(TaskItemStatus.Completed, OnServer(app, Tag));
         Assert.False(map.NeedsSync);
+        // The completed task is no longer the server's to give: the reset's list, pins and totals show it gone.
+        await FieldApp.Until(() => (map.Tasks.Count, map.Map.Pins.Count, map.Total) == (5, 5, 5));
         lock (messages) Assert.Contains("Syncing 1 of 1 Tasks - NR-1002 - Tag Unit", messages);
 
         await PhoneDevice.TakeNetworkAway();

@@ -108,6 +108,9 @@ public class SettingsPageTests
         Assert.Equal("localhost", app.Get<IApiDirectory>().TaskApiUrl.Host);
         Assert.Equal("localhost", app.Get<IAuthenticationSettings>().TokenEndpoint.Host);
         await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
+        await app.SetPermissionsAsync();
+        await app.WaitForPage<MapPage>();
+        await FieldApp.Until(() => app.Get<MapPageViewModel>().Tasks.Select(t => t.Name).SequenceEqual(["Inspect NR-1001", "Visit Ridge Yard", "Tag NR-1002"]));
     }
 
     [Fact]
@@ -122,6 +125,9 @@ public class SettingsPageTests
         await FieldApp.Until(() => Count(app, "tokensIssued") == 2);
         lock (app.Store.Gate) Assert.Equal(Guid.Parse("c0000000-0000-0000-0000-000000000002"), app.Store.UserByKey("technician").CompanyId);
         await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
+        await app.SetPermissionsAsync();
+        await app.WaitForPage<MapPage>();
+        await FieldApp.Until(() => app.Get<MapPageViewModel>().Tasks.Select(t => t.Name).SequenceEqual(["Visit Old Town Plant"]));
     }
 
     [Fact]
@@ -143,14 +149,22 @@ public class SettingsPageTests
     }
 
     [Fact]
-    public async Task Change_areas_opens_the_permissions_page()
+    public async Task Change_areas_opens_the_permissions_page_which_offers_the_areas_of_the_divisions_just_set()
     {
-        var (app, page, _) = await OnSettings();
+        var (app, page, _) = await OnSettings("supervisor");
         await using var __ = app;
 
         await Press(page, "PermissionsButton");
 
-        await app.WaitForPage<PermissionsPage>();
+        var permissions = await app.WaitForPage<PermissionsPage>();
+        var viewModel = (PermissionsPageViewModel)permissions.BindingContext;
+        await FieldApp.Until(() => viewModel.ShowDivisions);
+        var divisions = await FieldApp.Descendants<Switch>(permissions.FindByName<VerticalStackLayout>("DivisionList"));
+        await Toggle(divisions[0], false);
+        await Toggle(divisions[1], true);
+        await FieldApp.Press(permissions.FindByName<Button>("SetDivisionsButton"));
+        await FieldApp.Until(() => viewModel.ShowAreas);
+        Assert.Equal(["Riverbend", "Airport Flats"], viewModel.AreaControl.Items.Select(a => a.Name));
     }
 
     [Fact]

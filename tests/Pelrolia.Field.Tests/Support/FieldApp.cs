@@ -77,16 +77,18 @@ public sealed class FieldApp : IAsyncDisposable
         return app;
     }
 
-    /// <summary>On the Permissions page: the first division where divisions are asked for, the areas the user has (else
-    /// the first), then Set.</summary>
+    /// <summary>On the Permissions page: the divisions the user has (else the first) where divisions are asked for, the
+    /// areas the user has (else the first), then Set.</summary>
     public async Task SetPermissionsAsync()
     {
         var page = await WaitForPage<PermissionsPage>();
         var permissions = (PermissionsPageViewModel)page.BindingContext;
-        await Until(() => permissions.ShowAreas || permissions.ShowDivisions);
+        // A page shown again keeps its last Set's loading panel until it has loaded anew.
+        await Until(() => !permissions.ShowLoading && (permissions.ShowAreas || permissions.ShowDivisions));
         if (permissions.ShowDivisions)
         {
-            await Toggle((await Descendants<Switch>(page.FindByName<VerticalStackLayout>("DivisionList")))[0]);
+            if (!permissions.DivisionControl.Items.Any(d => d.IsSelected))
+                await Toggle((await Descendants<Switch>(page.FindByName<VerticalStackLayout>("DivisionList")))[0]);
             await Press(page.FindByName<Button>("SetDivisionsButton"));
             await Until(() => permissions.ShowAreas);
         }

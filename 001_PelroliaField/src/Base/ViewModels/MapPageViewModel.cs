@@ -465,6 +465,8 @@ public partial class MapPageViewModel : ObservableObject
                 _connectivityService.ResetSpottyServiceMode();
                 _connectivityService.ResetOfflineMode();
                 await _mediator.Send(new SyncAndResetData.Command());
+                // The reset replaced the cached tasks, so the map is loaded again from them.
+                await MainThread.InvokeOnMainThreadAsync(InitializeAsync);
                 NeedsSync = false;
                 IsSyncing = false;
                 IsOffline = !_connectivityService.IsConnected();

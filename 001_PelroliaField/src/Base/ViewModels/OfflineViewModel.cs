@@ -58,11 +58,17 @@ public partial class OfflineViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Any connectivity change goes to login, whichever way it changed.
+    /// While the Offline page is shown, any connectivity change goes to login, whichever way it
+    /// changed.
     /// </summary>
     private void ConnectivityServiceOnConnectivityChanged(object? sender, EventArgs e)
     {
-        _navigationService.Navigate(PageDirectory.Login);
+        // The page shown is looked at on the main thread, where pages are pushed and popped.
+        MainThread.BeginInvokeOnMainThread(() =>
+        {
+            if (_navigationService.GetNavigation().NavigationStack.LastOrDefault() is Offline)
+                _navigationService.Navigate(PageDirectory.Login);
+        });
     }
 
     public async Task InitializeAsync()

@@ -124,7 +124,7 @@ namespace Pelrolia.Field.Base.ViewModels
                 await DivisionControl.UpdatePermissions();
                 // Areas are fetched only after the division choices are saved, so the area list
                 // follows those divisions.
-                var areas = await _mediator.Send(new GetAreas.Request());
+                var areas = await _mediator.Send(new GetAreas.Request { Reset = true });
                 if (areas.Count == 0)
                 {
                     _navigationService.Navigate(PageDirectory.NoAccess);
@@ -163,8 +163,9 @@ namespace Pelrolia.Field.Base.ViewModels
                 // The cache is reset only after the area choices are saved, so the refreshed data
                 // reflects the new permissions.
                 await _mediator.Send(new ResetCache.Request());
-                //Do a fake navigation to the map page, to setup the map page etc...
-                await _mapPageViewModel.InitializeAsync();
+                // The map page loads again when it is shown: it may have been taken off the stack
+                // to reach this page, and its drawer cannot move off the window.
+                _mapPageViewModel.IsInitialized = false;
                 LoadingMessage = "Ready!";
                 _navigationService.Navigate(PageDirectory.Map);
             }

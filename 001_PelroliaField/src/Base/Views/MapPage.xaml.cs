@@ -25,7 +25,8 @@ public partial class MapPage
     {
         base.OnAppearing();
 
-        // Loaded once; the view model is reloaded by whoever changes its data (permissions, cache refresh).
+        // Loaded when first shown and when shown after Permissions' Set; while shown, the view model is reloaded
+        // by whoever changes its data (cache refresh, sync).
         if (!this.viewModel.IsInitialized)
         {
             await this.viewModel.InitializeAsync();
