@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Pelrolia.Field.Common.Tasks.Actions.AssignTag;
 using Pelrolia.Field.Common.Tasks.Actions.Check;
 using Pelrolia.Field.Common.Tasks.Actions.End;
-using Pelrolia.Field.Common.Tasks.Actions.Inventory;
 using Pelrolia.Field.Common.Tasks.Actions.Verify;
 using Pelrolia.Field.Common.Tasks.ExecutionItem;
 using Pelrolia.Field.Common.Tasks.ExecutionSection;
@@ -199,20 +198,19 @@ public class TaskStepTests
     });
 
     [Fact]
-    public Task Inventory_entries_are_filled_from_the_offered_choices() => RunAsync(async app =>
+    public Task Inventory_entries_are_typed_or_picked_from_the_offered_choices() => RunAsync(async app =>
     {
         Assert.True(await app.Mediator.Send(new StartSession.Command()));
         var item = await app.Mediator.Send(new InitializeExecutionItem.Request(await Generate(app, Section(
             $"{{order:1,actionType:'Inventory',isRequired:true,actionDefinition:{{anchors:[{{id:'{ModelAnchor}',required:true,activated:true}},{{id:'ac000000-0000-0000-0000-000000000002',required:false,activated:true}}]}}}}"))));
-        var (task, _) = await Open(app, item);
+        var (task, view) = await Open(app, item);
         var step = task.Sections[0].Steps[0];
-        var entries = Item<InventoryActionViewModel>(step).Data;
-        Assert.Equal(["Identifier", "Area", "Division", "Model", "Serial Number"], entries.Select(e => e.Name));
+        Assert.Equal(["Identifier", "Area", "Division", "Model", "Serial Number"], Find<Label>(StepView(view, step), Shown).Select(l => l.Text));
         Assert.False(step.IsValid());
 
-        entries[0].Value = "NR-2001";
-        foreach (var (entry, choice) in entries.Skip(1).Zip(["Lakeside", "North Division", "Boiler X"]))
-            entry.SelectedItem = entry.AvailableChoices.Single(c => c == choice);
+        Find<Entry>(StepView(view, step), Shown)[0].Text = "NR-2001";                 // Identifier; Serial Number stays empty
+        foreach (var (picker, choice) in Find<Picker>(StepView(view, step), Shown).Zip(["Lakeside", "North Division", "Boiler X"]))
+            picker.SelectedItem = choice;
 
         Assert.True(step.IsValid());
         var saved = step.Save().ExecutionItem.ToObject<InitiatedInventoryActionExecution>();
