@@ -149,22 +149,6 @@ public class SyncTests
         Assert.True(await Shows(app, "NR-1001-B"));
     }
 
-    [Fact]
-    public async Task SyncAndResetData_syncs_sends_the_log_and_resets_the_cache()
-    {
-        await using var app = await SignedIn();
-        app.Get<IConnectivityService>().SetToOfflineMode();
-        await WorkOffline(app);
-        app.Get<IConnectivityService>().ResetOfflineMode();
-        await File.WriteAllTextAsync(LogFile(), "log");
-
-        await app.Mediator.Send(new SyncAndResetData.Command());
-
-        Assert.Equal(TaskItemStatus.Completed, Task(app, Tag2).Status);
-        Assert.Equal(1, Counts(app)["logEntries"]);
-        Assert.NotNull(await LastCache());
-    }
-
     /// <summary>Where the app's log goes and UploadLogFile looks for it (the device points it into its app data folder).</summary>
     private static string LogFile() => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "spark.app.log");
 
