@@ -1,4 +1,3 @@
-using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.Views;
 using Pelrolia.Field.Core.Authentication;
 using Pelrolia.Field.Core.Core;
@@ -20,19 +19,17 @@ public partial class App : Application
     }
 
     /// <summary>
-    /// The window's page is a NavigationPage, on which NavigationService stacks the pages, with an
-    /// empty page at its root: NavigationService's Login pops to it and pushes the sign-in page.
+    /// The window's page is a NavigationPage, on which NavigationService stacks the pages, with the
+    /// sign-in page at its root.
     /// </summary>
     protected override Window CreateWindow(IActivationState? activationState)
     {
-        return new Window(new NavigationPage(new ContentPage()));
+        return new Window(new NavigationPage(_services.GetRequiredService<LoginPage>()));
     }
 
     protected override async void OnStart()
     {
         base.OnStart();
-
-        _services.GetRequiredService<NavigationService>().Navigate(PageDirectory.Login);
 
         var mediator = _services.GetRequiredService<IMediator>();
         await mediator.Send(new LogAppStartup.Request());

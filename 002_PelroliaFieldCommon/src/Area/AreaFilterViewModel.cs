@@ -29,7 +29,7 @@ public partial class AreaFilterViewModel : ObservableObject
     [RelayCommand]
     public async Task UpdatePermissions()
     {
-        var ids = Items.Where(x => x.IsSelected).Select(x => x.Id).ToList();
+        var ids = Areas.Where(x => x.IsSelected).Select(x => x.Id).ToList();
 
         await _mediator.Send(new SetAreas.Command(ids));
     }

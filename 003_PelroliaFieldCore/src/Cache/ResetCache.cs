@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
+using Pelrolia.Field.Core.Authentication;
 using MediatR;
 using Microsoft.Extensions.Logging;
 
@@ -22,15 +23,23 @@ public static class ResetCache
     {
         private readonly IMediator _mediator;
         private readonly ILogger<Handler> _logger;
+        private readonly ICurrentSession _currentSession;
 
-        public Handler(IMediator mediator, ILogger<Handler> logger)
+        public Handler(IMediator mediator, ILogger<Handler> logger, ICurrentSession currentSession)
         {
             _mediator = mediator;
             _logger = logger;
+            _currentSession = currentSession;
         }
 
         public async Task Handle(Request request, CancellationToken cancellationToken)
         {
+            // Nothing to fetch until someone has signed in.
+            if (await _currentSession.Get(cancellationToken) is null)
+            {
+                return;
+            }
+
             try
             {
                 _logger.LogInformation("RESET CACHE | Fetching cached data from the server");

@@ -117,15 +117,16 @@ public static class CompleteExecutionItem
 
                         await _mediator.Send(new UpsertExecutionItem.Command(dirtyItem), cancellationToken);
 
-                        // The sent item takes the place of the one fetched before any work, so the
-                        // completed task opens with its answers.
-                        await _mediator.Send(new UpdateExecutionItemCache.Command(dirtyItem), cancellationToken);
-
                         _logger.LogInformation("Cache Action | REMOVING ITEM | Execution Item " + JsonConvert.SerializeObject(dirtyItem));
 
                         // Runs only once the item was sent; any exception above skips this, so
                         // the cached item survives a failed completion.
                         await cache.InvalidateObject<TaskExecutionDirtyItem>(cacheKey);
+
+                        // The sent item takes the place of the one fetched before any work, so the
+                        // completed task opens with its answers. It follows the removal: a failure
+                        // here (the cached list expired) leaves nothing queued.
+                        await _mediator.Send(new UpdateExecutionItemCache.Command(dirtyItem), cancellationToken);
                     }
 
                     _logger.LogInformation($"Execution Action | Completed Execution Item (Status = 3) | Execution Item {dirtyItem.Id} - {dirtyItem.TaskTarget.Identifier}");

@@ -35,13 +35,37 @@ public class EntryPageTests
         var page = await app.WaitForPage<NoAccess>();
         var picker = page.FindByName<Picker>("CompanyPicker");
         await FieldApp.Until(() => picker.ItemsSource?.Count == 2 && picker.SelectedItem != null);
+        var noAccess = (NoAccessViewModel)page.BindingContext;
+        var companies = noAccess.Companies;
 
         await FieldApp.OnMain(() => picker.SelectedIndex = 1 - picker.SelectedIndex);
 
         await FieldApp.Until(() => app.Store.Counts.GetValueOrDefault("tokensIssued") == 2);
         Assert.Equal("c0000000-0000-0000-0000-000000000001", app.Store.Data.Users.Single(u => u.Key == "nopackage").CompanyId.ToString());
         await app.WaitForPage<NoAccess>();
-        Assert.Equal([typeof(ContentPage), typeof(LoginPage), typeof(NoAccess)], app.Window.Page!.Navigation.NavigationStack.Select(p => p.GetType()).ToArray());
+        Assert.Equal([typeof(LoginPage), typeof(NoAccess)], app.Window.Page!.Navigation.NavigationStack.Select(p => p.GetType()).ToArray());
+        // Shown again, the page has loaded the companies anew.
+        await FieldApp.Until(() => noAccess.Companies != companies && noAccess.CurrentCompany != null);
+    }
+
+    [Fact]
+    public async Task Reopened_without_network_on_the_permissions_page_stays_on_Offline()
+    {
+        await using var app = await SignedIn();
+        await app.WaitForPage<PermissionsPage>();
+        await FieldApp.Until(() => app.Get<PermissionsPageViewModel>().ShowAreas);
+
+        await app.RestartAsync(withoutNetwork: true);
+
+        await app.WaitForPage<Offline>();
+        var permissions = app.Get<PermissionsPageViewModel>();
+        var pushed = 0;
+        await FieldApp.OnMain(() => ((NavigationPage)app.Window.Page!).Pushed += (_, _) => pushed++);
+        await FieldApp.Until(() => permissions.ShowAreas);
+        await Task.Delay(500);
+        Assert.Equal(0, pushed);
+        Assert.Equal([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage), typeof(Offline)],
+            app.Window.Page!.Navigation.NavigationStack.Select(p => p.GetType()));
     }
 
     [Fact]
@@ -62,7 +86,7 @@ public class EntryPageTests
         await app.SetPermissionsAsync();
         await app.WaitForPage<MapPage>();
         // Reached without being sent back to login: the Offline page, no longer shown, leaves connectivity changes alone.
-        Assert.Equal([typeof(ContentPage), typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage), typeof(MapPage)],
+        Assert.Equal([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage), typeof(MapPage)],
             app.Window.Page!.Navigation.NavigationStack.Select(p => p.GetType()));
         await app.Get<IMediator>().Send(new BackupCache.Request());
         await app.Navigate(PageDirectory.Settings);
@@ -74,7 +98,7 @@ public class EntryPageTests
         await app.PressSignIn();
 
         var map = await app.WaitForPage<MapPage>();
-        await FieldApp.Until(() => ((Base.ViewModels.MapPageViewModel)map.BindingContext).Total > 0);
+        await FieldApp.Until(() => ((MapPageViewModel)map.BindingContext) is { Total: > 0, IsInitialized: true });
         Assert.False(await app.Get<IMediator>().Send(new NeedsPermissions.Request()));
     }
 
@@ -93,34 +117,38 @@ public class EntryPageTests
         await app.RestartAsync();
         await app.SetPermissionsAsync();
         await app.WaitForPage<MapPage>();
+        await FieldApp.Until(() => app.Get<MapPageViewModel>().IsInitialized);
         // Opened again with the areas cached, straight to the map; the back office's reset flag asks for them again.
         await app.RestartAsync();
         await app.WaitForPage<MapPage>();
+        await FieldApp.Until(() => app.Get<MapPageViewModel>().IsInitialized);
         lock (app.Store.Gate) app.Store.Data.Users.Single(u => u.Key == "technician").ResetFlag = true;
         await app.RestartAsync();
         await app.WaitForPage<PermissionsPage>();
+        await FieldApp.Until(() => app.Get<PermissionsPageViewModel>().ShowAreas);
     }
 
     [Fact]
-    public async Task A_technician_picks_areas_searched_and_saved_then_sees_the_map()
+    public async Task A_technician_switches_on_an_area_found_by_search_and_saves_it_with_those_the_search_hides_then_sees_the_map()
     {
         await using var app = await SignedIn();
         var page = await app.WaitForPage<PermissionsPage>();
         var filter = page.FindByName<AreaFilterView>("AreaFilter");
         await FieldApp.Until(() => filter.BindingContext is AreaFilterViewModel { Items.Count: > 1 });
         var areas = (AreaFilterViewModel)filter.BindingContext;
+        Assert.Equal(["North Ridge", "Lakeside"], areas.Items.Where(a => a.IsSelected).Select(a => a.Name));
 
         var search = (await FieldApp.Descendants<SearchBar>(filter)).Single();
-        await FieldApp.OnMain(() => search.Text = "lake");
-        Assert.Equal("Lakeside", Assert.Single(areas.Items).Name);
-        await FieldApp.OnMain(() => search.Text = "");
-        Assert.True(areas.Items.Count > 1);
-        await FieldApp.Toggle((await FieldApp.Descendants<Switch>(filter))[areas.Items.ToList().FindIndex(a => a.Name == "Lakeside")]);
+        await FieldApp.OnMain(() => search.Text = "river");
+        Assert.Equal("Riverbend", Assert.Single(areas.Items).Name);
+        await FieldApp.Toggle((await FieldApp.Descendants<Switch>(filter)).Single());
         await FieldApp.Press(page.FindByName<Button>("SetAreasButton"));
 
         await app.WaitForPage<MapPage>();
+        await FieldApp.Until(() => app.Get<MapPageViewModel>().IsInitialized);
         var user = app.Store.Data.Users.Single(u => u.Key == "technician");
-        Assert.DoesNotContain(Guid.Parse("a0000000-0000-0000-0000-000000000002"), user.Areas);
+        Assert.Equal(["a0000000-0000-0000-0000-000000000001", "a0000000-0000-0000-0000-000000000002", "a0000000-0000-0000-0000-000000000003"],
+            user.Areas.Select(a => a.ToString()).Where(a => a != "a0000000-0000-0000-0000-000000000004").Order());
         Assert.True(await BlobCache.LocalMachine.GetObject<DateTimeOffset>("Last_Cache") > DateTimeOffset.Now.AddMinutes(-1));
     }
 
@@ -141,6 +169,7 @@ public class EntryPageTests
         await FieldApp.Press(page.FindByName<Button>("SetAreasButton"));
 
         await app.WaitForPage<MapPage>();
+        await FieldApp.Until(() => app.Get<MapPageViewModel>().IsInitialized);
         var user = app.Store.Data.Users.Single(u => u.Key == "supervisor");
         Assert.Single(user.Divisions);
         Assert.Single(user.Areas);

@@ -8,6 +8,8 @@ using Newtonsoft.Json;
 using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.ViewModels;
 using Pelrolia.Field.Base.Views;
+using Microsoft.Maui;
+using Pelrolia.Field.Common.Confirmation;
 using Pelrolia.Field.Common.Helpers.Maps;
 using Pelrolia.Field.Common.QrCode;
 using Pelrolia.Field.Core.Apis.Execution.Views;
@@ -70,6 +72,10 @@ public class MapPageTests
     {
         lock (app.Store.Gate) return app.Store.FindTask(id).Status;
     }
+
+    /// <summary>The task's pins, read on the main thread where the map changes them.</summary>
+    static List<FieldPin> PinsOf(MapPageViewModel map, Guid id) =>
+        PhoneDevice.MainThread.RunAsync(() => map.Map.Pins.OfType<FieldPin>().Where(p => p.FieldId == id).ToList()).Result;
 
     static (double, double) Center(MapPageViewModel map) => (map.Map.VisibleRegion.Center.Latitude, map.Map.VisibleRegion.Center.Longitude);
 
@@ -154,6 +160,28 @@ public class MapPageTests
     }
 
     [Fact]
+    public async Task A_task_started_from_its_row_has_one_pin_where_the_device_is_when_the_map_is_shown_again()
+    {
+        var (app, page, map) = await OnTheMap();
+        await using var _ = app;
+        var modals = app.Window.Page!.Navigation.ModalStack;
+
+        await FieldApp.OnMain(() => page.FindByName<CollectionView>("TaskList").SelectedItem = map.Tasks.Single(t => t.TaskModel.Id == Visit));
+        await FieldApp.Press(page.FindByName<Button>("ActionButton"));
+        var task = (TaskDetailsPageViewModel)(await app.WaitForPage<TaskPage>()).BindingContext;
+        await FieldApp.Until(() => modals.LastOrDefault() is PopupPage { Popup: ConfirmationPopup });
+        await FieldApp.OnMain(() => ((IButtonController)((ConfirmationPopup)((PopupPage)modals[^1]).Popup).ConfirmButton).SendClicked());
+        await FieldApp.Until(() => task.InProgress && app.StartSent(Visit, task.ExecutionItem.Id));
+        await FieldApp.OnMain(() => ((NavigationPage)app.Window.Page!).SendBackButtonPressed());
+        await app.WaitForPage<MapPage>();
+
+        // The start's updates (its status, then its position) each replace the task's pin.
+        await FieldApp.Until(() => PinsOf(map, Visit).Any(p => p.Location.Latitude == PhoneDevice.Position.Latitude));
+        await Task.Delay(300);
+        Assert.Single(PinsOf(map, Visit));
+    }
+
+    [Fact]
     public async Task Sync_sends_the_waiting_work_showing_its_progress_and_offline_shows_the_offline_state()
     {
         var (app, page, map) = await OnTheMap();
@@ -221,6 +249,15 @@ public class MapPageTests
         PhoneDevice.Position = new Location(52.2604, -113.7702); // at LS-2001
         await FieldApp.Until(() => map.Tasks.FirstOrDefault()?.TaskModel.Id == InProgress);
         Assert.Equal("0 ft", map.Tasks[0].Distance);
+
+        // Moved on again, its pin, made before the moves, shows the row listed now.
+        PhoneDevice.Position = PhoneDevice.DefaultPosition;
+        await FieldApp.Until(() => map.Tasks.FirstOrDefault()?.TaskModel.Id != InProgress);
+        var pin = PinsOf(map, InProgress).Single();
+        await FieldApp.OnMain(() => pin.SendMarkerClick());
+        await FieldApp.Until(() => map.SelectedTask?.TaskModel.Id == InProgress);
+        Assert.Equal(await PhoneDevice.MainThread.RunAsync(() => map.Tasks.Single(t => t.TaskModel.Id == InProgress).Distance), map.SelectedTask.Distance);
+        Assert.NotEqual("0 ft", map.SelectedTask.Distance);
     }
 
     [Fact]
@@ -231,6 +268,7 @@ public class MapPageTests
 
         await FieldApp.Press(page.FindByName<Button>("SettingsButton"));
 
-        await app.WaitForPage<SettingsPage>();
+        var settings = (SettingsViewModel)(await app.WaitForPage<SettingsPage>()).BindingContext;
+        await FieldApp.Until(() => settings.Areas != null);
     }
 }

@@ -64,14 +64,19 @@ public class SettingsPageTests
     }
 
     [Fact]
-    public async Task Upload_logs_sends_the_log_file_to_the_server()
+    public async Task Upload_logs_sends_the_log_file_to_the_server_and_takes_the_app_online()
     {
-        var (app, page, _) = await OnSettings();
+        var (app, page, settings) = await OnSettings();
         await using var __ = app;
+        var online = page.FindByName<Switch>("OnlineSwitch");
+        await Toggle(online, false);
 
         await Press(page, "UploadLogsButton");
 
         await FieldApp.Until(() => Count(app, "logEntries") == 1);
+        await FieldApp.Until(() => !settings.IsBusy);
+        Assert.True(app.Get<IConnectivityService>().IsConnected());
+        Assert.True(online.IsToggled);
         lock (app.Store.Gate)
             Assert.Contains("Viewing Settings Page", Encoding.UTF8.GetString(app.Store.Files["logEntry-1"].Bytes));
     }
@@ -107,7 +112,7 @@ public class SettingsPageTests
         Assert.Equal("dev", Preferences.Get("Environment", "prod"));
         Assert.Equal("localhost", app.Get<IApiDirectory>().TaskApiUrl.Host);
         Assert.Equal("localhost", app.Get<IAuthenticationSettings>().TokenEndpoint.Host);
-        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(ContentPage), typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
+        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
         await app.SetPermissionsAsync();
         await app.WaitForPage<MapPage>();
         await FieldApp.Until(() => app.Get<MapPageViewModel>().Tasks.Select(t => t.Name).SequenceEqual(["Inspect NR-1001", "Visit Ridge Yard", "Tag NR-1002"]));
@@ -124,7 +129,7 @@ public class SettingsPageTests
 
         await FieldApp.Until(() => Count(app, "tokensIssued") == 2);
         lock (app.Store.Gate) Assert.Equal(Guid.Parse("c0000000-0000-0000-0000-000000000002"), app.Store.UserByKey("technician").CompanyId);
-        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(ContentPage), typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
+        await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
         await app.SetPermissionsAsync();
         await app.WaitForPage<MapPage>();
         await FieldApp.Until(() => app.Get<MapPageViewModel>().Tasks.Select(t => t.Name).SequenceEqual(["Visit Old Town Plant"]));
@@ -142,10 +147,12 @@ public class SettingsPageTests
         Assert.False(app.Get<IConnectivityService>().IsConnected());
         Assert.True(map.IsOffline);
 
+        var back = DateTimeOffset.Now;
         await Toggle(online, true);
         Assert.False(map.IsOffline);
         // SyncAndResetData sends the log among the rest.
         await FieldApp.Until(() => Count(app, "logEntries") == 1);
+        await FieldApp.Until(() => app.SyncedSince(back));
     }
 
     [Fact]
@@ -187,7 +194,7 @@ public class SettingsPageTests
         await FieldApp.Until(() => PhoneDevice.OpenedBrowserUris.Count > 0);
 
         Assert.Equal([logoutPage], PhoneDevice.OpenedBrowserUris);
-        Assert.Equal([typeof(ContentPage), typeof(LoginPage)], Stack(app));
+        Assert.Equal([typeof(LoginPage)], Stack(app));
         Assert.Null(await session.Get(default));
         Assert.Empty(await BlobCache.LocalMachine.GetAllKeys());
         Assert.False(Preferences.ContainsKey("GatewayUrl"));

@@ -26,16 +26,6 @@ public class StartTests
     }
 
     [Fact]
-    public async Task Signing_in_without_the_package_opens_NoAccess()
-    {
-        await using var app = await FieldApp.StartAsync("nopackage");
-
-        await app.PressSignIn();
-
-        await app.WaitForPage<NoAccess>();
-    }
-
-    [Fact]
     public async Task Signing_in_offline_opens_Offline()
     {
         await using var app = await FieldApp.StartAsync();

@@ -6,6 +6,8 @@ using CommunityToolkit.Maui.Views;
 using MediatR;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Storage;
+using Newtonsoft.Json.Linq;
 using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.ViewModels;
 using Pelrolia.Field.Base.Views;
@@ -173,6 +175,7 @@ public class TaskPageTests
         Assert.True(Visible(view));
         Assert.Equal(Tag, view.ExecutionItem.TaskId);
         await Tap((await Find<Grid>(view, g => g.GestureRecognizers.Any())).Single());
+        Assert.Single(await Find<Label>(view, l => l.Text == "Original Value: Heater 200"));
         Assert.Single(await Find<Label>(view, l => l.Text == "Updated Value: Heater 400"));
         Assert.Single(await Find<Label>(view, l => l.Text == "plan.pdf"));
         Assert.Empty(nav.ModalStack);
@@ -190,7 +193,6 @@ public class TaskPageTests
         await FieldApp.Press((await Shown<Button>(page, steps[1])).Single(b => b.Text == "Safe"));
         var complete = await CompleteButton(page);
         await FieldApp.Until(() => complete.IsEnabled);
-        await FieldApp.Until(() => Server(app, Visit).Routes.Count == 1);
         await PhoneDevice.TakeNetworkAway();
 
         await FieldApp.Press(complete);
@@ -201,12 +203,15 @@ public class TaskPageTests
         await FieldApp.Until(() => Saved(key)?.CurrentTaskStatus == Field.Core.Tasks.Views.TaskItemStatusEnum.Completed);
         await Task.Delay(300);
         Assert.Equal(TaskItemStatus.StartProgress, Server(app, Visit).Status);
+        ADayGoesBy();
+        var back = DateTimeOffset.Now;
 
         await PhoneDevice.GiveNetworkBack();
 
         await FieldApp.Until(() => Server(app, Visit).Status == TaskItemStatus.Completed);
         lock (app.Store.Gate) Assert.True((bool)Server(app, Visit).Execution["sections"]![0]!["steps"]![1]!["executionItem"]!["answer"]!);
         await FieldApp.Until(() => Saved(key) == null);
+        await FieldApp.Until(() => app.SyncedSince(back));
     }
 
     [Fact]
@@ -276,12 +281,13 @@ public class TaskPageTests
         return await app.WaitForPage<TaskPage>();
     }
 
-    /// <summary>Opened, the start confirmed, each section expanded with its button.</summary>
+    /// <summary>Opened, the start confirmed and sent, each section expanded with its button.</summary>
     static async Task<TaskPage> Start(FieldApp app, Guid id)
     {
         var page = await Open(app, id);
         await Answer(await Popup(app), true);
         await FieldApp.Until(() => Vm(page).InProgress);
+        await FieldApp.Until(() => app.StartSent(id, Vm(page).ExecutionItem.Id));
         foreach (var section in await Find<TaskSectionView>(page, v => Vm(page).ExecutionViewModel.Sections.Contains(v.BindingContext)))
             await FieldApp.Press((await Find<Button>(section))[0]);
         return page;
@@ -324,6 +330,16 @@ public class TaskPageTests
     /// <summary>The task as the device holds it.</summary>
     static async Task<TaskItemStatus> Cached(FieldApp app, Guid id) =>
         (TaskItemStatus)(int)(await app.Get<IMediator>().Send(new Field.Core.Tasks.FieldTasks.GetTask.Request(id))).Status;
+
+    /// <summary>A day passes on the device: every cached entry that expires (after 24 hours) has expired.</summary>
+    static void ADayGoesBy()
+    {
+        var path = Path.Combine(FileSystem.AppDataDirectory, "Akavache", "LocalMachine.json");
+        var entries = JObject.Parse(File.ReadAllText(path));
+        foreach (var entry in entries.Properties().Select(p => p.Value).Where(e => e["Expires"]!.Type != JTokenType.Null))
+            entry["Expires"] = DateTimeOffset.Now.AddMinutes(-1).ToString("o");
+        File.WriteAllText(path, entries.ToString());
+    }
 
     /// <summary>The work saved on the device for an execution item, if any.</summary>
     static TaskExecutionDirtyItem Saved(string key)

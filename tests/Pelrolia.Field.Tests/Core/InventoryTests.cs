@@ -71,7 +71,8 @@ public class InventoryTests
 
         lock (app.Store.Gate)
             Assert.Equal(Nr1002, app.Store.Data.Inventory.Single(i => i.TagId == tag).Id);
-        Assert.Equal(Nr1002, (await app.Mediator.Send(new FindInventoryItem.Request(tag))).Id);
+        var tagged = await app.Mediator.Send(new FindInventoryItem.Request(tag));
+        Assert.Equal((Nr1002, true), (tagged.Id, tagged.IsTagged));
         // The suggestions are rebuilt from the changed list.
         var suggestion = (await app.Mediator.Send(new SearchSuggestedInventoryItems.Request("NR-1002"))).Single();
         Assert.Equal(tag, suggestion.Item.TagId);

@@ -1,4 +1,6 @@
+using System.Reactive.Linq;
 using System.Reflection;
+using Akavache;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -9,6 +11,7 @@ using Pelrolia.Field.Base;
 using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.ViewModels;
 using Pelrolia.Field.Base.Views;
+using Pelrolia.Field.Core.Connectivity;
 using Pelrolia.Field.Core.Core;
 using Pelrolia.Field.Device;
 using Pelrolia.Field.Server;
@@ -37,11 +40,12 @@ public sealed class FieldApp : IAsyncDisposable
         return app;
     }
 
-    /// <summary>Closes the app and opens it again on the same device, as a phone's restart does.</summary>
-    public async Task RestartAsync()
+    /// <summary>Closes the app and opens it again on the same device, as a phone's restart does, with or without network.</summary>
+    public async Task RestartAsync(bool withoutNetwork = false)
     {
         StopListening();
         PhoneDevice.Install(DeviceFolder);
+        if (withoutNetwork) await PhoneDevice.TakeNetworkAway();
         await OpenAsync();
     }
 
@@ -95,6 +99,24 @@ public sealed class FieldApp : IAsyncDisposable
         if (!permissions.AreaControl.Items.Any(a => a.IsSelected))
             await Toggle((await Descendants<Switch>(page.FindByName<VisualElement>("AreaFilter")))[0]);
         await Press(page.FindByName<Button>("SetAreasButton"));
+    }
+
+    /// <summary>Whether the task's start, sent in the background, is done: the server has the route it adds, and its
+    /// execution item has then left the starts waiting to be sent.</summary>
+    public bool StartSent(Guid taskId, Guid executionItemId)
+    {
+        lock (Store.Gate)
+            if (Store.FindTask(taskId).Routes.Count == 0) return false;
+        try { return !BlobCache.LocalMachine.GetObject<List<Guid>>("start-actions").Wait().Contains(executionItemId); }
+        catch (KeyNotFoundException) { return false; }
+    }
+
+    /// <summary>Whether the sync begun after <paramref name="since"/> is done: its last step, the cache reset, has
+    /// stamped the time, and the connectivity service has ended it.</summary>
+    public bool SyncedSince(DateTimeOffset since)
+    {
+        try { return BlobCache.LocalMachine.GetObject<DateTimeOffset>("Last_Cache").Wait() > since && !Get<IConnectivityService>().IsSyncing; }
+        catch (KeyNotFoundException) { return false; }
     }
 
     public Page CurrentPage => ((NavigationPage)Window.Page).CurrentPage;

@@ -27,14 +27,17 @@ public class NavigationService
 
     public void Navigate(string page, Guid? id = null)
     {
-        // Login pops to the root first, so the sign-in page lands on an otherwise empty stack.
+        // Login pops to the root first, where the sign-in page is; it is pushed only onto another root.
         if (page == PageDirectory.Login)
         {
             ResetStack();
 
-            var loginPage = _serviceProvider.GetRequiredService<LoginPage>();
+            if (GetNavigation().NavigationStack.FirstOrDefault() is not LoginPage)
+            {
+                var loginPage = _serviceProvider.GetRequiredService<LoginPage>();
 
-            NavigateToPage(loginPage);
+                NavigateToPage(loginPage);
+            }
 
             return;
         }

@@ -93,6 +93,10 @@ public partial class MapPageViewModel : ObservableObject
         WeakReferenceMessenger.Default.Register<object, Core.Tasks.FieldTasks.TaskUpdatedMessage>(this,
             async (r, m) =>
             {
+                // A map not loaded yet is left alone: it loads every task from the cache when it
+                // is first shown.
+                if (Map == null) return;
+
                 TaskMapItem updatedTask =
                     await _mediator.Send(new Core.Tasks.FieldTasks.GetTask.Request(m.Value.Id));
 
@@ -109,15 +113,6 @@ public partial class MapPageViewModel : ObservableObject
                 }
 
 
-                var oldPin = Map.Pins.OfType<FieldPin>().FirstOrDefault(x => x.FieldId == viewModel.TaskModel.Id);
-                if (oldPin != null)
-                {
-                    // Removal and the add below are both queued on the main thread in this order,
-                    // so the old pin is gone before its replacement appears.
-                    MainThread.BeginInvokeOnMainThread(() => { Map.Pins.Remove(oldPin); });
-                }
-
-
                 // The pin is rebuilt from the freshly fetched task, so its status, title and
                 // position follow the update.
                 var pin = new FieldPin(updatedTask.Status)
@@ -130,10 +125,17 @@ public partial class MapPageViewModel : ObservableObject
                 pin.MarkerClicked += async (s, args) =>
                 {
                     _logger.LogInformation($"MAP/CONTROL | PIN_CLICKED | pin clicked for item {updatedTask.Id}.");
-                    await ShowTaskDetails(viewModel);
+                    await ShowTaskDetails(Listed(viewModel));
                 };
 
-                MainThread.BeginInvokeOnMainThread(() => { Map.Pins.Add(pin); });
+                // Every pin of the task is removed and the new one added in one main-thread pass,
+                // so updates that come close together leave the task one pin.
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    foreach (var oldPin in Map.Pins.OfType<FieldPin>().Where(x => x.FieldId == updatedTask.Id).ToList())
+                        Map.Pins.Remove(oldPin);
+                    Map.Pins.Add(pin);
+                });
 
                 // Totals are recounted because an update can move a task into or out of a finished
                 // state.
@@ -258,6 +260,10 @@ public partial class MapPageViewModel : ObservableObject
         await _drawerService.PeekDrawer();
     }
 
+
+    /// <summary>The row now listed for the task (the device's moves and a search replace the rows), else the one
+    /// the pin was made with.</summary>
+    private TaskViewModel Listed(TaskViewModel task) => Tasks.FirstOrDefault(x => x.TaskModel.Id == task.TaskModel.Id) ?? task;
 
     private void DisplayList()
     {
@@ -403,7 +409,7 @@ public partial class MapPageViewModel : ObservableObject
                 pin.MarkerClicked += async (s, args) =>
                 {
                     _logger.LogInformation($"MAP/CONTROL | PIN_CLICKED | pin clicked for item {vm.TaskModel.Id}.");
-                    await ShowTaskDetails(vm);
+                    await ShowTaskDetails(Listed(vm));
                 };
                 pins.Add(pin);
             }

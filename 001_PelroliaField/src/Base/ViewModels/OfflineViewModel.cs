@@ -58,11 +58,13 @@ public partial class OfflineViewModel : ObservableObject
     }
 
     /// <summary>
-    /// While the Offline page is shown, any connectivity change goes to login, whichever way it
-    /// changed.
+    /// While the Offline page is shown, a change of the network goes to login, whichever way it
+    /// changed; the app's own mode changes (raised with empty args) leave it.
     /// </summary>
     private void ConnectivityServiceOnConnectivityChanged(object? sender, EventArgs e)
     {
+        if (e is not ConnectivityChangedEventArgs) return;
+
         // The page shown is looked at on the main thread, where pages are pushed and popped.
         MainThread.BeginInvokeOnMainThread(() =>
         {

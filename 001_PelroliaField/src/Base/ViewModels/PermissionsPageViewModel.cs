@@ -92,7 +92,7 @@ namespace Pelrolia.Field.Base.ViewModels
                 }
                 else
                 {
-                    var divisions = await _mediator.Send(new GetDivisions.Request());
+                    var divisions = await _mediator.Send(new GetDivisions.Request { Reset = true });
                     if (divisions.Count == 0)
                     {
                         _navigationService.Navigate(PageDirectory.NoAccess);

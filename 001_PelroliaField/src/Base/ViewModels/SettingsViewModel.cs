@@ -117,6 +117,7 @@ public partial class SettingsViewModel : ObservableObject
         _connectivityService.ResetSpottyServiceMode();
         _connectivityService.ResetOfflineMode();
         await _mediator.Send(new UploadLogFile.Command(false));
+        InOnlineMode = !_connectivityService.InForcedOfflineMode;
         IsBusy = false;
     }
 
@@ -139,6 +140,7 @@ public partial class SettingsViewModel : ObservableObject
         {
         }
         await ReloadMap();
+        InOnlineMode = !_connectivityService.InForcedOfflineMode;
         IsBusy = false;
     }
     

@@ -207,8 +207,10 @@ public partial class TaskDetailsPageViewModel : ObservableObject
         }
         catch (KeyNotFoundException exception)
         {
-            // With no cached progress yet, a fresh execution item is built from the server copy.
-            ExecutionItem = await _mediator.Send(new Pelrolia.Field.Core.Tasks.FieldTasks.InitializeExecutionItem.Request(ExecutionItem));
+            // With no cached progress yet, a fresh execution item is built from the server copy; a
+            // completed one is shown as it was sent.
+            if (!IsComplete)
+                ExecutionItem = await _mediator.Send(new Pelrolia.Field.Core.Tasks.FieldTasks.InitializeExecutionItem.Request(ExecutionItem));
         }
 
         return ExecutionItem;

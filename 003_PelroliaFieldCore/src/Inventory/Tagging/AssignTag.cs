@@ -50,6 +50,7 @@ namespace Pelrolia.Field.Core.Inventory.Tagging
                 // Only the local copy changes here; the server link is made by AssociateAsset
                 // below.
                 item.TagId = request.TagId;
+                item.IsTagged = true;
 
                 // If this call throws, the cache update below is skipped, so the local cache never
                 // shows a tag the server did not accept.
