@@ -1,4 +1,3 @@
-using System.Reactive.Linq;
 using Akavache;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
@@ -47,19 +46,13 @@ public class StartTests
 
         await app.RestartAsync();
         await app.WaitForPage<PermissionsPage>();
-        await FieldApp.Until(() => Cached<DateTimeOffset>("Last_Cache") != null);
+        await FieldApp.Until(() => FieldApp.Cached<DateTimeOffset?>("Last_Cache") != null);
 
         lock (app.Store.Gate) app.Store.AccessTokens.Clear();
         await app.RestartAsync();
-        await FieldApp.Until(() => Cached<object>("current-session", BlobCache.Secure) == null);
+        await FieldApp.Until(() => FieldApp.Cached<object>("current-session", BlobCache.Secure) == null);
         await Task.Delay(500);
         Assert.IsType<LoginPage>(app.CurrentPage);
-    }
-
-    static object Cached<T>(string key, IBlobCache cache = null)
-    {
-        try { return cache is null ? BlobCache.LocalMachine.GetObject<T>(key).Wait() : cache.GetObject<T>(key).Wait(); }
-        catch (KeyNotFoundException) { return null; }
     }
 
     static string ReadShared(string path)

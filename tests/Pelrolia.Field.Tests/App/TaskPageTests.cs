@@ -342,9 +342,5 @@ public class TaskPageTests
     }
 
     /// <summary>The work saved on the device for an execution item, if any.</summary>
-    static TaskExecutionDirtyItem Saved(string key)
-    {
-        try { return BlobCache.LocalMachine.GetObject<TaskExecutionDirtyItem>(key).Wait(); }
-        catch (KeyNotFoundException) { return null; }
-    }
+    static TaskExecutionDirtyItem Saved(string key) => FieldApp.Cached<TaskExecutionDirtyItem>(key);
 }

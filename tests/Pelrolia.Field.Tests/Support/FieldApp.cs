@@ -107,16 +107,18 @@ public sealed class FieldApp : IAsyncDisposable
     {
         lock (Store.Gate)
             if (Store.FindTask(taskId).Routes.Count == 0) return false;
-        try { return !BlobCache.LocalMachine.GetObject<List<Guid>>("start-actions").Wait().Contains(executionItemId); }
-        catch (KeyNotFoundException) { return false; }
+        return Cached<List<Guid>>("start-actions")?.Contains(executionItemId) == false;
     }
 
     /// <summary>Whether the sync begun after <paramref name="since"/> is done: its last step, the cache reset, has
     /// stamped the time, and the connectivity service has ended it.</summary>
-    public bool SyncedSince(DateTimeOffset since)
+    public bool SyncedSince(DateTimeOffset since) => Cached<DateTimeOffset?>("Last_Cache") > since && !Get<IConnectivityService>().IsSyncing;
+
+    /// <summary>What the device's cache holds under the key, or the default when it holds nothing live there.</summary>
+    public static T Cached<T>(string key, IBlobCache cache = null)
     {
-        try { return BlobCache.LocalMachine.GetObject<DateTimeOffset>("Last_Cache").Wait() > since && !Get<IConnectivityService>().IsSyncing; }
-        catch (KeyNotFoundException) { return false; }
+        try { return (cache ?? BlobCache.LocalMachine).GetObject<T>(key).Wait(); }
+        catch (KeyNotFoundException) { return default; }
     }
 
     public Page CurrentPage => ((NavigationPage)Window.Page).CurrentPage;
