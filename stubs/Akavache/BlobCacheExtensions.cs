@@ -1,7 +1,9 @@
 // Stands in for Akavache's object extension methods (the package is not served here): typed values stored
 // as JSON, so every read is a copy. The work is done at the call, as callers do not always await it;
-// the observable carries the result or the error (KeyNotFoundException for a missing or expired key).
+// the observable carries the result or the error (KeyNotFoundException for a missing or expired key), and
+// hands it on later, from the task pool, as the package's own observables do from their background scheduler.
 using System.Reactive;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 
@@ -31,7 +33,7 @@ public static class BlobCacheExtensions
         Task<T> task;
         try { task = GetOrFetch(); }
         catch (Exception e) { task = Task.FromException<T>(e); }
-        return task.ToObservable();
+        return task.ToObservable(TaskPoolScheduler.Default);
     }
 
     public static IObservable<T> GetOrCreateObject<T>(this IBlobCache blobCache, string key, Func<T> fetchFunc, DateTimeOffset? absoluteExpiration = null) =>
@@ -41,8 +43,8 @@ public static class BlobCacheExtensions
 
     internal static IObservable<T> Run<T>(Func<T> work)
     {
-        try { return Observable.Return(work()); }
-        catch (Exception e) { return Observable.Throw<T>(e); }
+        try { return Observable.Return(work(), TaskPoolScheduler.Default); }
+        catch (Exception e) { return Observable.Throw<T>(e, TaskPoolScheduler.Default); }
     }
 
     private static JsonFileCache Store(IBlobCache blobCache) =>

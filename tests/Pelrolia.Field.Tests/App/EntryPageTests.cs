@@ -69,6 +69,18 @@ public class EntryPageTests
     }
 
     [Fact]
+    public async Task Reopened_without_network_with_the_areas_cached_shows_the_map_with_its_tasks()
+    {
+        await using var app = await FieldApp.OnTheMapAsync();
+
+        await app.RestartAsync(withoutNetwork: true);
+
+        var map = (MapPageViewModel)(await app.WaitForPage<MapPage>()).BindingContext;
+        await FieldApp.Until(() => map is { IsInitialized: true, Total: 6 } && map.Map.Pins.Count == 6);
+        Assert.Empty(PhoneDevice.MainThread.UnhandledExceptions);
+    }
+
+    [Fact]
     public async Task Offline_goes_back_to_login_on_try_again_or_network_and_shows_the_restored_cache_on_the_map()
     {
         await using var app = await FieldApp.StartAsync();
@@ -85,6 +97,7 @@ public class EntryPageTests
         await app.PressSignIn();
         await app.SetPermissionsAsync();
         await app.WaitForPage<MapPage>();
+        await FieldApp.Until(() => app.Get<MapPageViewModel>().IsInitialized);
         // Reached without being sent back to login: the Offline page, no longer shown, leaves connectivity changes alone.
         Assert.Equal([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage), typeof(MapPage)],
             app.Window.Page!.Navigation.NavigationStack.Select(p => p.GetType()));

@@ -4,6 +4,7 @@ using BarcodeScanning;
 using CommunityToolkit.Maui.Views;
 using MediatR;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Devices;
 using Newtonsoft.Json;
 using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.ViewModels;
@@ -138,6 +139,7 @@ public class MapPageTests
         await using var _ = app;
         var list = page.FindByName<CollectionView>("TaskList");
         var details = page.FindByName<VisualElement>("Details");
+        var taskPage = app.Get<TaskDetailsPageViewModel>();
 
         // The second time, the row selected before is tapped again.
         foreach (var (id, button) in new[] { (InProgress, "ActionButton"), (InProgress, "ViewButton") })
@@ -148,8 +150,11 @@ public class MapPageTests
             Assert.Same(task, map.SelectedTask);
             Assert.Equal((task.TaskModel.Latitude, task.TaskModel.Longitude), Center(map));
 
+            var loaded = taskPage.ExecutionViewModel;
             await FieldApp.Press(page.FindByName<Button>(button));
             Assert.Equal(id, (await app.WaitForPage<TaskPage>()).TaskId);
+            // The task page has loaded its task before the map is shown again.
+            await FieldApp.Until(() => taskPage.ExecutionViewModel != loaded && !taskPage.ShowLoading);
 
             await app.Navigate(PageDirectory.Map);
             await app.WaitForPage<MapPage>();
@@ -205,8 +210,10 @@ public class MapPageTests
 
         await PhoneDevice.TakeNetworkAway();
         Assert.True(map.IsOffline);
+        var shown = map.Map;
         await FieldApp.Press(sync);
-        await FieldApp.Until(() => !map.IsSyncing);
+        // Offline, the sync still reloads the map, and lets the screen go off when it is done.
+        await FieldApp.Until(() => !map.IsSyncing && map.Map != shown && !DeviceDisplay.KeepScreenOn);
         Assert.True(map.IsOffline);
     }
 

@@ -115,7 +115,8 @@ public class SettingsPageTests
         await FieldApp.Until(() => Stack(app).SequenceEqual([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage)]));
         await app.SetPermissionsAsync();
         await app.WaitForPage<MapPage>();
-        await FieldApp.Until(() => app.Get<MapPageViewModel>().Tasks.Select(t => t.Name).SequenceEqual(["Inspect NR-1001", "Visit Ridge Yard", "Tag NR-1002"]));
+        await FieldApp.Until(() => app.Get<MapPageViewModel>() is { IsInitialized: true } map
+            && map.Tasks.Select(t => t.Name).SequenceEqual(["Inspect NR-1001", "Visit Ridge Yard", "Tag NR-1002"]));
     }
 
     [Fact]

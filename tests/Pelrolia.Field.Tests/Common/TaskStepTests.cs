@@ -267,7 +267,7 @@ public class TaskStepTests
 
         Press(Find<Button>(StepView(view, task.Sections[0].Steps[0]), b => b.Text == "YES").Single());
 
-        Assert.True(canComplete);
+        Assert.True(await Until(() => canComplete));
         TaskExecutionDirtyItem saved = null;
         Assert.True(await Until(() =>
         {
