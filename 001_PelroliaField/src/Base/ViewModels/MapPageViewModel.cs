@@ -51,6 +51,7 @@ public partial class MapPageViewModel : ObservableObject
     /// </summary>
     int _take = 50;
     private Location? CurrentLocation { get; set; }
+    private readonly SemaphoreSlim _taskUpdates = new(1, 1);
     public bool IsInitialized { get; set; }
 
     #region Services
@@ -97,45 +98,56 @@ public partial class MapPageViewModel : ObservableObject
                 // is first shown.
                 if (Map == null) return;
 
-                TaskMapItem updatedTask =
-                    await _mediator.Send(new Core.Tasks.FieldTasks.GetTask.Request(m.Value.Id));
-
-                var viewModel = Tasks.FirstOrDefault(x => x.TaskModel.Id == m.Value.Id);
-                if (viewModel == null)
+                // Updates are read and placed one at a time, so the last placed is the one read last,
+                // however the cache's answers come back.
+                TaskViewModel viewModel;
+                await _taskUpdates.WaitAsync();
+                try
                 {
-                    viewModel = new();
-                    viewModel.Initialize(updatedTask);
-                    Tasks.Add(viewModel);
+                    TaskMapItem updatedTask =
+                        await _mediator.Send(new Core.Tasks.FieldTasks.GetTask.Request(m.Value.Id));
+
+                    viewModel = Tasks.FirstOrDefault(x => x.TaskModel.Id == m.Value.Id);
+                    if (viewModel == null)
+                    {
+                        viewModel = new();
+                        viewModel.Initialize(updatedTask);
+                        Tasks.Add(viewModel);
+                    }
+                    else
+                    {
+                        viewModel.Initialize(updatedTask);
+                    }
+
+
+                    // The pin is rebuilt from the freshly fetched task, so its status, title and
+                    // position follow the update.
+                    var pin = new FieldPin(updatedTask.Status)
+                    {
+                        FieldId = updatedTask.Id,
+                        Label = updatedTask.Title,
+                        Location = new Location(updatedTask.Latitude, updatedTask.Longitude)
+                    };
+
+                    pin.MarkerClicked += async (s, args) =>
+                    {
+                        _logger.LogInformation($"MAP/CONTROL | PIN_CLICKED | pin clicked for item {updatedTask.Id}.");
+                        await ShowTaskDetails(Listed(viewModel));
+                    };
+
+                    // Every pin of the task is removed and the new one added in one main-thread pass,
+                    // so updates that come close together leave the task one pin.
+                    await MainThread.InvokeOnMainThreadAsync(() =>
+                    {
+                        foreach (var oldPin in Map.Pins.OfType<FieldPin>().Where(x => x.FieldId == updatedTask.Id).ToList())
+                            Map.Pins.Remove(oldPin);
+                        Map.Pins.Add(pin);
+                    });
                 }
-                else
+                finally
                 {
-                    viewModel.Initialize(updatedTask);
+                    _taskUpdates.Release();
                 }
-
-
-                // The pin is rebuilt from the freshly fetched task, so its status, title and
-                // position follow the update.
-                var pin = new FieldPin(updatedTask.Status)
-                {
-                    FieldId = updatedTask.Id,
-                    Label = updatedTask.Title,
-                    Location = new Location(updatedTask.Latitude, updatedTask.Longitude)
-                };
-
-                pin.MarkerClicked += async (s, args) =>
-                {
-                    _logger.LogInformation($"MAP/CONTROL | PIN_CLICKED | pin clicked for item {updatedTask.Id}.");
-                    await ShowTaskDetails(Listed(viewModel));
-                };
-
-                // Every pin of the task is removed and the new one added in one main-thread pass,
-                // so updates that come close together leave the task one pin.
-                MainThread.BeginInvokeOnMainThread(() =>
-                {
-                    foreach (var oldPin in Map.Pins.OfType<FieldPin>().Where(x => x.FieldId == updatedTask.Id).ToList())
-                        Map.Pins.Remove(oldPin);
-                    Map.Pins.Add(pin);
-                });
 
                 // Totals are recounted because an update can move a task into or out of a finished
                 // state.
