@@ -138,7 +138,8 @@ public class TaskState
 
 public class SeedFile { public string Id { get; set; } public string FileName { get; set; } public string ContentType { get; set; } public string Base64 { get; set; } }
 
-public class StoredFile { public string FileName { get; set; } public string ContentType { get; set; } public byte[] Bytes { get; set; } }
+/// <summary>Chunked: sent without a Content-Length, as a server streaming or compressing it does.</summary>
+public class StoredFile { public string FileName { get; set; } public string ContentType { get; set; } public byte[] Bytes { get; set; } public bool Chunked { get; set; } }
 
 public class UploadRecord { public string Kind { get; set; } public string Id { get; set; } public string FileName { get; set; } public string ContentType { get; set; } public long Length { get; set; } public string UserName { get; set; } }
 

@@ -119,7 +119,9 @@ public static class StubServer
     private static string NewToken(string prefix) => prefix + Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
 
     private static IResult Bytes(StoredFile file) =>
-        file == null ? Results.NotFound() : Results.Bytes(file.Bytes, file.ContentType ?? "application/octet-stream", file.FileName);
+        file == null ? Results.NotFound()
+        : file.Chunked ? Results.Stream(body => body.WriteAsync(file.Bytes).AsTask(), file.ContentType ?? "application/octet-stream", file.FileName)
+        : Results.Bytes(file.Bytes, file.ContentType ?? "application/octet-stream", file.FileName);
 
     // Request bodies (Newtonsoft matches camelCase names case-insensitively).
     private class IdBody { public Guid Id { get; set; } }

@@ -54,7 +54,8 @@ public static class DownloadTaskContent
 
             var stream = await SavePhoto(request, cancellationToken);
             
-            await File.WriteAllBytesAsync(filepath, stream, cancellationToken);
+            // An empty file (a Content-Length of zero) is written empty.
+            await File.WriteAllBytesAsync(filepath, stream ?? [], cancellationToken);
             
             return filepath;
         }
@@ -66,12 +67,13 @@ public static class DownloadTaskContent
             byte[] image = null;
         
             var api = _apiFactory.Create<IInventoryApi>(_apiDirectory.InventoryApiUrl, session.AccessToken, Priority.UserInitiated);
-            var response = await api.DownloadTaskContent(request.FileId);
-            // Throws if the response carries no Content-Length header or it is not an integer.
-            var content = int.Parse(response.Content.Headers.First(h => h.Key.Equals("Content-Length")).Value.First());
+            using var response = await api.DownloadTaskContent(request.FileId);
+            // Null when the response carries no Content-Length header (sent chunked or compressed);
+            // its body is read all the same.
+            var content = response.Content.Headers.ContentLength;
 
-            // With a zero length the result stays null, and the caller then writes a null array.
-            if (content > 0)
+            // With a zero length the result stays null, and the caller then writes an empty file.
+            if (content != 0)
             {
                 image = await response.Content.ReadAsByteArrayAsync();
             }

@@ -45,9 +45,10 @@ public static class UpdateExecutionItemCache
     /// </summary>
     private static async Task UpdateCacheItem(TaskExecutionItem item, IBlobCache cache, string key) 
     {
-        var tasks = await cache.GetObject<List<TaskExecutionItem>>(key);
+        var tasks = await cache.GetObject<List<TaskExecutionItem>>(key).Catch((KeyNotFoundException _) => Observable.Return<List<TaskExecutionItem>>(null));
 
-        // The cache is only updated when the list already exists under this key.
+        // The cache is only updated when the list already exists under this key; a missing or
+        // expired one answers null above.
         if (tasks != null)
         {
             var existing = tasks.FirstOrDefault(x => x.Id == item.Id);

@@ -52,7 +52,7 @@ public static class DownloadInventoryContent
             if (!File.Exists(filepath))
             {
                 var photoAsByteArray = await SavePhoto(request, cancellationToken);
-                await File.WriteAllBytesAsync(filepath, photoAsByteArray, cancellationToken);
+                await File.WriteAllBytesAsync(filepath, photoAsByteArray ?? [], cancellationToken);
             }
             
             return filepath;
@@ -66,17 +66,17 @@ public static class DownloadInventoryContent
             var session = await _currentSession.Get(cancellationToken);
             byte[] image = null;
 
-            var response = await _apiFactory
+            using var response = await _apiFactory
                 .Create<IInventoryApi>(_apiDirectory.InventoryApiUrl, session.AccessToken, Fusillade.Priority.UserInitiated)
                 .DownloadContent(request.ContentId);
 
-            // First throws if the content headers have no Content-Length entry, and int.Parse
-            // throws if its value is not a number.
-            var length = response.Content.Headers.First(h => h.Key.Equals("Content-Length")).Value.First();
+            // Null when the content headers have no Content-Length entry (sent chunked or
+            // compressed); the body is read all the same.
+            var length = response.Content.Headers.ContentLength;
 
-            // Only a positive length reads the body; with zero, image stays null and that null
-            // reaches WriteAllBytesAsync in Handle.
-            if (int.Parse(length) > 0)
+            // Only a length of zero leaves the body unread; image then stays null and Handle
+            // writes an empty file.
+            if (length != 0)
             {
                 image = await response.Content.ReadAsByteArrayAsync();
             }

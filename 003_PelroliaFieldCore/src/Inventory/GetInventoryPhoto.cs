@@ -62,8 +62,7 @@ public static class GetInventoryPhoto
         }
 
         /// <summary>
-        /// Swallows all errors and returns null, so callers never see an exception from the network
-        /// or header parsing.
+        /// Swallows all errors and returns null, so callers never see an exception from the network.
         /// </summary>
         public async Task<byte[]?> SavePhoto(Request request, CancellationToken cancellationToken)
         {
@@ -75,15 +74,15 @@ public static class GetInventoryPhoto
 
                 var api = _apiFactory.Create<IInventoryApi>(_apiDirectory.InventoryApiUrl, session.AccessToken);
 
-                var response = await api.GetPhoto(request.ItemId);
+                using var response = await api.GetPhoto(request.ItemId);
 
-                // Throws if the response has no Content-Length header or it is not an integer; the
-                // catch below turns that into a null result.
-                var contentLength = int.Parse(response.Content.Headers.First(h => h.Key.Equals("Content-Length")).Value.First());
+                // Null when the response has no Content-Length header (sent chunked or
+                // compressed); the body is read all the same.
+                var contentLength = response.Content.Headers.ContentLength;
 
                 // A zero length yields null, so no empty file is written and a later call will
                 // retry the download.
-                if(contentLength > 0)
+                if(contentLength != 0)
                 {
                     image = await response.Content.ReadAsByteArrayAsync();
                 }

@@ -31,9 +31,9 @@ public static class UpdateInventoryItemCache
         {
             var sink = BlobCache.LocalMachine;
 
-            // Only an existing cached list is updated; with nothing cached, the item is not stored
-            // and suggestions are not rebuilt.
-            var items = await sink.GetObject<List<InventoryMapItem>>(GetInventoryItems.CacheKey);
+            // Only an existing cached list is updated; with nothing cached (a missing or expired
+            // key answers null), the item is not stored and suggestions are not rebuilt.
+            var items = await sink.GetObject<List<InventoryMapItem>>(GetInventoryItems.CacheKey).Catch((KeyNotFoundException _) => Observable.Return<List<InventoryMapItem>>(null));
 
             if (items != null)
             {

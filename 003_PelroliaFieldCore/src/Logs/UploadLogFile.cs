@@ -74,13 +74,14 @@ public static class UploadLogFile
                             
                             var apiService = apiFactory.Create<ILogApi>(apiDirectory.LogApiUrl, session.AccessToken, Priority.UserInitiated);
                         
-                            // The stream stays open until the end of the try block, so the Delete
-                            // below runs while it is still open.
+                            // The stream is closed once sent, so the Delete below does not run
+                            // while it is still open.
                             await using var fileStream = File.OpenRead(logFilePath);
                         
                             await apiService.UploadLog(
                                 new StreamPart(fileStream, logFilePath, "text/plain")
                             );
+                            await fileStream.DisposeAsync();
                         
                             // Reached only after UploadLog returns, so a failed upload leaves the
                             // file for the next attempt.

@@ -3,6 +3,10 @@ using Akavache;
 using Pelrolia.Field.Core.Apis.Execution.Views;
 using Pelrolia.Field.Core.Authentication;
 using Pelrolia.Field.Core.Cache;
+using Pelrolia.Field.Core.Execution;
+using Pelrolia.Field.Core.Inventory;
+using Pelrolia.Field.Core.Apis.Inventory.Views;
+using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
 using Pelrolia.Field.Core.Profile;
 using Pelrolia.Field.Device;
 using Pelrolia.Field.Tests.Support;
@@ -46,5 +50,20 @@ public class CoreCacheTests
         Assert.Equal(unsent.Id, (await BlobCache.LocalMachine.GetAllObjects<TaskExecutionDirtyItem>()).Single().Id);
         await PhoneDevice.TakeNetworkAway();
         Assert.Equal(profile.UserName, (await app.Mediator.Send(new GetProfile.Request())).UserName);
+    }
+
+    [Fact]
+    public async Task An_item_update_with_its_list_not_cached_or_expired_leaves_the_list_to_the_next_fetch()
+    {
+        await using var app = await CoreApp.StartAsync();
+        await app.Mediator.Send(new StartSession.Command());
+        var execution = new TaskExecutionItem { Id = Guid.NewGuid() };
+        var inventory = new InventoryMapItem { Id = Guid.NewGuid() };
+
+        await app.Mediator.Send(new UpdateExecutionItemCache.Command(execution));
+        await app.Mediator.Send(new UpdateInventoryItemCache.Request(inventory));
+
+        Assert.DoesNotContain(await app.Mediator.Send(new GetExecutionItems.Request()), i => i.Id == execution.Id);
+        Assert.Equal(5, (await app.Mediator.Send(new GetInventoryItems.Request())).Count);
     }
 }

@@ -8,6 +8,8 @@ using Pelrolia.Field.Core.Inventory.Tagging;
 using Pelrolia.Field.Core.Locations;
 using Pelrolia.Field.Core.Locations.Map;
 using Pelrolia.Field.Device;
+using Pelrolia.Field.Server;
+using MediatR;
 using Pelrolia.Field.Tests.Support;
 using Xunit;
 
@@ -57,6 +59,28 @@ public class InventoryTests
         Assert.Equal(Stored(app, "content-nameplate"), await File.ReadAllBytesAsync(download));
         // An item without a photo gives a path where no file is.
         Assert.False(File.Exists(await app.Mediator.Send(new GetInventoryPhoto.Request(Nr1002))));
+    }
+
+    [Fact]
+    public async Task Files_sent_chunked_or_empty_are_downloaded_as_sent()
+    {
+        await using var app = await CoreApp.StartAsync();
+        await app.Mediator.Send(new StartSession.Command());
+        const string unit = "ee000000-0000-0000-0000-000000000005_unit.png";
+        Guid nameplate = new("cf000000-0000-0000-0000-000000000001"), blank = Guid.NewGuid();
+        lock (app.Store.Gate)
+        {
+            app.Store.Files["photo-nr-1001"].Chunked = app.Store.Files["content-nameplate"].Chunked = true; // no Content-Length
+            app.Store.Files[unit].Bytes = []; // Content-Length 0
+            app.Store.Data.Inventory.Single(i => i.Id == Nr1002).Contents.Add(new ContentEntry { Id = blank, File = unit });
+        }
+        async Task<byte[]> Got(IRequest<string> download) => await File.ReadAllBytesAsync(await app.Mediator.Send(download));
+
+        Assert.Equal(Stored(app, "photo-nr-1001"), await Got(new GetInventoryPhoto.Request(Nr1001)));
+        Assert.Equal(Stored(app, "photo-nr-1001"), await Got(new DownloadTaskContent.Request("photo-nr-1001")));
+        Assert.Equal(Stored(app, "content-nameplate"), await Got(new DownloadInventoryContent.Request(nameplate)));
+        Assert.Empty(await Got(new DownloadTaskContent.Request(unit)));
+        Assert.Empty(await Got(new DownloadInventoryContent.Request(blank)));
     }
 
     [Fact]

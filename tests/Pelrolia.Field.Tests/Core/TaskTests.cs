@@ -6,6 +6,7 @@ using Pelrolia.Field.Core.Apis.Tasks.ViewModels;
 using Pelrolia.Field.Core.Cache;
 using Pelrolia.Field.Core.Core;
 using Pelrolia.Field.Core.Execution;
+using Pelrolia.Field.Core.Execution.Actions;
 using Pelrolia.Field.Core.Execution.Content;
 using Pelrolia.Field.Core.Tasks.FieldTasks;
 using Pelrolia.Field.Core.Tasks.Generation;
@@ -65,6 +66,33 @@ public class TaskTests
         Assert.Equal((started, Here.Latitude, Here.Longitude), (route.Timestamp, route.Latitude, route.Longitude));
         Assert.Empty(await BlobCache.LocalMachine.GetObject<List<Guid>>("start-actions"));
         Assert.Equal(TaskItemStatusEnum.StartProgress, (await Cached(item.Id)).CurrentTaskStatus);
+    }
+
+    [Fact]
+    public async Task A_task_whose_anchors_were_deleted_starts_with_its_steps_still_on_them()
+    {
+        await using var app = await Jobs.SignedIn();
+        Guid tagUnit = Jobs.Id("7", 2), model = Jobs.Id("ac", 1), serial = Jobs.Id("ac", 2); // TAG-0002: Verify the Model, Inventory asks the Serial Number
+        app.On(s => s.Data.Anchors.RemoveAll(a => a.Id == model || a.Id == serial)); // deleted in the back office
+
+        var (_, item, _) = await Start(app, tagUnit);
+
+        var steps = item.Sections[0].Steps;
+        Assert.Equal((model, serial), ((Guid)steps[2].ExecutionItem["anchorId"], (Guid)steps[4].ExecutionItem["anchors"][0]["id"]));
+        Assert.Equal(TaskItemStatus.StartProgress, OnServer(app, tagUnit).Status);
+    }
+
+    [Fact]
+    public async Task PopulateRejectedTasks_downloads_a_missing_photo_and_the_task_opens_with_it()
+    {
+        await using var app = await Jobs.SignedIn();
+        var rejected = Jobs.Id("7", 5); // INS-0005: its photo is on the server only
+
+        await app.Mediator.Send(new PopulateRejectedTasks.Command());
+
+        var item = await app.Mediator.Send(new GetExecutionItem.Request(rejected));
+        var photo = item.Sections[1].Steps[2].ExecutionItem.ToObject<InitiatedPhotoActionExecution>();
+        Assert.Equal(app.On(s => s.Files[photo.FileId].Bytes), await File.ReadAllBytesAsync(photo.FilePath));
     }
 
     [Fact]

@@ -80,7 +80,7 @@ public static class InitializeExecutionItem
             {
                 AnchorView? anchor = await _mediator.Send(new Anchors.GetAnchor.Request(executionItem.AnchorId.Value));
 
-                executionItem.DataType = anchor.AnchorType;
+                executionItem.DataType = anchor?.AnchorType;
                 executionItem.Name = anchor?.DisplayName;
                 executionItem.Icon = anchor?.MobileIconName;
                 executionItem.Choices = anchor?.Choices.Select(x => x.Name).ToList();
@@ -91,7 +91,7 @@ public static class InitializeExecutionItem
                 {
                     var inventoryItem = await _mediator.Send(new GetInventoryItem.Request(taskTarget.Id));
                     // If the item lists the same anchor more than once, the first entry is used.
-                    var inventoryValue = inventoryItem.Anchors.FirstOrDefault(x => x.AnchorId == anchor.Id);
+                    var inventoryValue = inventoryItem.Anchors.FirstOrDefault(x => x.AnchorId == anchor?.Id);
                     executionItem.CurrentValue = inventoryValue?.Value;
                 }
             }
@@ -118,10 +118,11 @@ public static class InitializeExecutionItem
             }
 
             // Each anchor entry gets its type, choices, name, parent and icon refreshed from the
-            // fetched anchor list.
+            // fetched anchor list; one not listed there (deleted) keeps what it holds.
             foreach (var anchorItem in executionItem.Anchors)
             {
                 var anchor = anchors.FirstOrDefault(x => x.Id == anchorItem.Id);
+                if (anchor == null) continue;
                 anchorItem.AnchorType = anchor.AnchorType;
                 anchorItem.Choices = anchor.Choices.Select(x => x.Name).ToList();
                 anchorItem.Name = anchor.DisplayName;

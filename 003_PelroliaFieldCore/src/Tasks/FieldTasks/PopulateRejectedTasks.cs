@@ -9,7 +9,7 @@ namespace Pelrolia.Field.Core.Tasks.FieldTasks;
 
 /// <summary>
 /// For tasks sent back as rejected, downloads again any file or photo content that is missing on
-/// the device.
+/// the device, and keeps its new path in the cached execution item.
 /// </summary>
 public static class PopulateRejectedTasks
 {
@@ -40,6 +40,7 @@ public static class PopulateRejectedTasks
                         await DownloadContent(step, cancellationToken);
                     }
                 }
+                await _mediator.Send(new UpdateExecutionItemCache.Command(executionItem), cancellationToken);
             }
             await Task.WhenAll(_tasks);
         }
@@ -54,6 +55,7 @@ public static class PopulateRejectedTasks
                 if (!File.Exists(executionItem.FilePath))
                 {
                     executionItem.FilePath = await _mediator.Send(new DownloadTaskContent.Request(executionItem.FileId), cancellationToken);
+                    step.ExecutionItem = Newtonsoft.Json.Linq.JObject.FromObject(executionItem);
                 }
             }
             if (step.ActionType == ActionTypeEnum.Photo)
@@ -62,6 +64,7 @@ public static class PopulateRejectedTasks
                 if (!File.Exists(executionItem.FilePath))
                 {
                     executionItem.FilePath = await _mediator.Send(new DownloadTaskContent.Request(executionItem.FileId), cancellationToken);
+                    step.ExecutionItem = Newtonsoft.Json.Linq.JObject.FromObject(executionItem);
                 }
             }
         }
