@@ -41,7 +41,7 @@ public class ResilientBehavior<TRequest, TResponse>
             .Or<TaskCanceledException>(ex => !cancellationToken.IsCancellationRequested)
             .Or<TimeoutException>()
             .WaitAndRetryAsync(4, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)),
-                (exception, retryCount, context) =>
+                (exception, wait, retryCount, context) =>
                 {
                     // This runs before each wait, so the mode switches below happen while retries
                     // are still pending.

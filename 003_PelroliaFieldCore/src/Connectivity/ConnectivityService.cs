@@ -76,8 +76,8 @@ namespace Pelrolia.Field.Core.Connectivity
         }
 
         /// <summary>
-        /// The IsSyncing flag skips overlapping calls, but it is not thread-safe. If the command
-        /// throws, IsSyncing stays true and later syncs are skipped.
+        /// The IsSyncing flag skips overlapping calls, but it is not thread-safe. It is cleared
+        /// even when the command throws, so a failed sync does not block the later ones.
         /// </summary>
         public async Task Sync()
         {
@@ -90,11 +90,16 @@ namespace Pelrolia.Field.Core.Connectivity
 
             SynchingChanged?.Invoke(this, EventArgs.Empty);
 
-            await _mediator.Send(new SyncAndResetData.Command());
+            try
+            {
+                await _mediator.Send(new SyncAndResetData.Command());
+            }
+            finally
+            {
+                IsSyncing = false;
 
-            IsSyncing = false;
-
-            SynchingChanged?.Invoke(this, EventArgs.Empty);
+                SynchingChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         public void UpdateSync(string message)
@@ -122,6 +127,7 @@ namespace Pelrolia.Field.Core.Connectivity
                 InSpottyService = false;
 
                 Preferences.Set("spotty-service-mode", false);
+                ConnectivityChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 

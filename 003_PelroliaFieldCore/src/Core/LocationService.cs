@@ -54,10 +54,11 @@ namespace Pelrolia.Field.Core.Core
 
         /// <summary>
         /// The interval is in seconds, so the default polls every 30000 ms. Calling this again
-        /// replaces the timer without stopping the previous one.
+        /// stops the previous timer and replaces it.
         /// </summary>
         public void StartListening(int seconds = 30)
         {
+            StopListening();
             _locationUpdateTimer = new System.Timers.Timer(seconds * 1000);
 
             // Timer callbacks run on thread-pool threads and can overlap if a location request

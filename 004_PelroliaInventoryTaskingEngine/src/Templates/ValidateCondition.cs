@@ -37,8 +37,8 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates
 
         /// <summary>
         /// Section name and step order are put into the message so that an author can find the bad
-        /// branch. NotEmpty rejects a null Answer, and it also rejects false, which is the default
-        /// for bool.
+        /// branch. NotEmpty rejects a null Answer; on a bool? it keeps false, so a branch may
+        /// trigger on a no.
         /// </summary>
         public class CheckConditionValidator : AbstractValidator<CheckConditionDefinition>
         {
@@ -84,14 +84,12 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates
                         }
                         catch (System.Exception)
                         {
-                            // The label says "Question" for both action types, and the attempted
-                            // value is the step definition, not the condition.
                             return new List<ValidationFailure>
                             {
                                 new ValidationFailure(
                                     $"Step {request.Step.Order} - Question",
                                     "Template Definition is Invalid",
-                                    request.Step.ActionDefinition)
+                                    request.Condition)
                             };
                         }
 
@@ -113,9 +111,9 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates
                             return new List<ValidationFailure>
                             {
                                 new ValidationFailure(
-                                    $"Step {request.Step.Order} - Question",
+                                    $"Step {request.Step.Order} - Verify",
                                     "Template Definition is Invalid",
-                                    request.Step.ActionDefinition)
+                                    request.Condition)
                             };
                         }
 

@@ -1,10 +1,13 @@
 using System.Diagnostics;
 using System.Net;
 using Microsoft.Maui.Storage;
+using Newtonsoft.Json.Linq;
 using Pelrolia.Field.Core.Authentication;
 using Pelrolia.Field.Core.Connectivity;
 using Pelrolia.Field.Core.Core;
 using Pelrolia.Field.Core.Inventory;
+using Pelrolia.Field.Core.Inventory.Map;
+using Pelrolia.Field.Core.Locations.Map;
 using Pelrolia.Field.Core.Profile;
 using Pelrolia.Field.Core.Tasks.FieldTasks;
 using Pelrolia.Field.Device;
@@ -36,6 +39,21 @@ public class BehaviourTests
         Assert.Equal("0 ft", tasks["INS-0001"].PrettyDistance);
         Assert.Equal("2 mi", tasks["INS-0004"].PrettyDistance);
         Assert.InRange(tasks["INS-0004"].Distance, 2, 2.2);
+    }
+
+    [Fact]
+    public async Task Map_suggestions_built_by_a_search_are_measured_from_the_phone_and_leave_out_a_place_without_a_marker()
+    {
+        await using var app = await CoreApp.StartAsync();
+        await app.Mediator.Send(new StartSession.Command());
+        lock (app.Store.Gate) app.Store.Data.Locations.Single(l => l.LocationType == "LSD").SpatialData["features"] = new JArray();
+
+        var nearest = await app.Mediator.Send(new SearchSuggestedInventoryItems.Request("nr-") { Take = 2 });
+        var places = await app.Mediator.Send(new SearchSuggestedLocationItems.Request());
+
+        Assert.Equal(new[] { "NR-1003", "NR-1001" }, nearest.Select(s => s.Name));
+        Assert.Equal("1 KM", nearest[0].DisplayDistance);
+        Assert.Equal(("Ridge Yard", "2 KM"), (Assert.Single(places).Name, places[0].DisplayDistance));
     }
 
     [Fact]
@@ -75,10 +93,13 @@ public class BehaviourTests
         var relaunched = new ConnectivityService(app.Mediator, app.Get<Microsoft.Extensions.Logging.ILogger<ConnectivityService>>());
         relaunched.Initialize();
         Assert.True(relaunched.InForcedOfflineMode);
+        var told = false;
+        relaunched.ConnectivityChanged += (_, _) => told = relaunched.IsConnected();
         relaunched.ResetOfflineMode();
         Assert.False(relaunched.IsConnected()); // spotty mode was kept too
         relaunched.ResetSpottyServiceMode();
         Assert.True(relaunched.IsConnected());
+        Assert.True(told); // its listeners are told the app is online again
         Assert.False(Preferences.Get("forced-offline-mode", true) || Preferences.Get("spotty-service-mode", true));
     }
 

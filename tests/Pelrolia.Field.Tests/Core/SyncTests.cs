@@ -107,6 +107,17 @@ public class SyncTests
     }
 
     [Fact]
+    public async Task A_route_point_the_server_failed_to_take_is_sent_again()
+    {
+        await using var app = await SignedIn();
+        lock (app.Store.Gate) app.Store.FailNext.Enqueue(503);
+
+        await app.Mediator.Send(new AddTaskRoute.Command { TaskId = Vis6, Timestamp = DateTimeOffset.Now, Latitude = 52.2, Longitude = -113.2 });
+
+        Assert.Equal(52.2, Assert.Single(Task(app, Vis6).Routes).Latitude);
+    }
+
+    [Fact]
     public async Task ResetCache_fetches_again_and_keeps_the_unsent_work()
     {
         await using var app = await SignedIn();

@@ -1,5 +1,6 @@
 using Akavache;
 using Pelrolia.Field.Core.Apis.Inventory.Views;
+using Pelrolia.Field.Core.Core;
 using Pelrolia.Field.Core.Core.Views;
 using MediatR;
 using Newtonsoft.Json;
@@ -40,11 +41,14 @@ namespace Pelrolia.Field.Core.Inventory.Map
 
             public async Task<List<SuggestedMapItem<InventoryMapItem>>> Handle(Request request, CancellationToken cancellationToken)
             {
-                // On a cache miss this builds with a default Request, so the latitude and
-                // longitude are both zero and distances are measured from that point.
+                // On a cache miss this builds the list with distances from the device's position.
                 var items = await BlobCache.LocalMachine.GetOrFetchObject(
                     key: BuildSuggestedInventoryItems.Key,
-                    fetchFunc: () => _mediator.Send(new BuildSuggestedInventoryItems.Request(), cancellationToken),
+                    fetchFunc: async () =>
+                    {
+                        var here = await _mediator.Send(new CurrentLocation.Request(), cancellationToken);
+                        return await _mediator.Send(new BuildSuggestedInventoryItems.Request { Latitude = here?.Latitude ?? 0, Longitude = here?.Longitude ?? 0 }, cancellationToken);
+                    },
                     absoluteExpiration: DateTimeOffset.Now.AddHours(1))
                     .FirstOrDefaultAsync();
 

@@ -30,8 +30,9 @@ public static class BuildSuggestedLocationItems
             var fieldLocations = await _mediator.Send(new GetLocations.Request(), cancellationToken);
 
             // Distance is straight-line kilometres from the requested position to each marker, and
-            // the list keeps the order GetLocations returned.
-            var locationLookups = fieldLocations.Select(x => new SuggestedMapItem<LocationMapItem>()
+            // the list keeps the order GetLocations returned. A location without a marker has no
+            // position to measure from, so it is not suggested.
+            var locationLookups = fieldLocations.Where(x => x.Marker != null).Select(x => new SuggestedMapItem<LocationMapItem>()
             {
                 Longitude = x.Marker.Longitude,
                 Latitude = x.Marker.Latitude,

@@ -1,5 +1,6 @@
 using Akavache;
 using Pelrolia.Field.Core.Apis.Inventory.Views;
+using Pelrolia.Field.Core.Core;
 using Pelrolia.Field.Core.Core.Views;
 using Pelrolia.Field.Core.Locations.Views;
 using MediatR;
@@ -36,7 +37,12 @@ public static class SearchSuggestedLocationItems
             var items = await BlobCache
                 .LocalMachine
                 .GetOrFetchObject("location-suggestions",
-                    async () => await _mediator.Send(new BuildSuggestedLocationItems.Request(), cancellationToken),
+                    async () =>
+                    {
+                        // Distances are measured from the device's position.
+                        var here = await _mediator.Send(new CurrentLocation.Request(), cancellationToken);
+                        return await _mediator.Send(new BuildSuggestedLocationItems.Request { Latitude = here?.Latitude ?? 0, Longitude = here?.Longitude ?? 0 }, cancellationToken);
+                    },
                     DateTimeOffset.Now.AddHours(1))
                 .FirstOrDefaultAsync();
 

@@ -44,8 +44,8 @@ public static class AddTaskRoute
         
         public async Task Handle(Command command, CancellationToken cancellationToken)
         {
-            // Every failure, offline or online, is logged and swallowed, so the caller never
-            // learns that the point was lost.
+            // Every failure, offline or online, is logged and thrown on, so the caller learns
+            // that the point was neither sent nor cached.
             try
             {
                 // The whole command, coordinates included, is serialised into the log.
@@ -113,6 +113,7 @@ public static class AddTaskRoute
             catch (Exception ex)
             {
                 _logger.LogError(ex, $"ADD ROUTE | TASK:{command.TaskId} | Failed to add route.");
+                throw;
             }
         }
     }

@@ -16,14 +16,12 @@ public class AnchorChoiceView : IEquatable<AnchorChoiceView>
 
     public bool Equals(AnchorChoiceView? other)
     {
-        // Throws when this Name is null.
-        return Name!.Equals(other?.Name, StringComparison.CurrentCultureIgnoreCase);
+        return other != null && string.Equals(Name, other.Name, StringComparison.CurrentCultureIgnoreCase);
     }
 
     public override int GetHashCode()
     {
-        // This hash is case-sensitive while Equals is not, so hashed sets may keep choices that
-        // differ only in case.
-        return Name?.GetHashCode() ?? 0;
+        // Ignores case as Equals does, so choices that differ only in case share a hash.
+        return Name == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(Name);
     }
 }

@@ -54,8 +54,8 @@ namespace Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Verify
                     .WithMessage(
                         $"Section {section.Name}, Step {step.Order} (Verify) - Adhoc definition is a choice data type and there are no choices");
 
-                // On a required step, NotEmpty treats a false IsVerified as empty, as it is the
-                // default value. A required step therefore passes only when IsVerified is true.
+                // On a required step, NotEmpty rejects an unanswered (null) IsVerified; on a bool?
+                // it keeps false, so a step marked not verified passes this rule.
                 RuleFor(x => x.IsVerified)
                     .NotEmpty()
                     .When(x => step.IsRequired);
