@@ -1,5 +1,6 @@
 using Akavache;
 using Pelrolia.Field.Core.Apis.Inventory.Views;
+using Pelrolia.Field.Core.Core;
 using Pelrolia.Field.Core.Inventory.Map;
 using MediatR;
 using System.Reactive.Linq;
@@ -54,8 +55,9 @@ public static class UpdateInventoryItemCache
                 // The expiry resets to 24 hours even if the list was loaded with a custom Window.
                 await sink.InsertObject(GetInventoryItems.CacheKey, items, DateTimeOffset.Now.AddHours(24));
 
-                // refresh mapped suggestions cache items even if just an update
-                await _mediator.Send(new BuildSuggestedInventoryItems.Request(), cancellationToken);
+                // refresh mapped suggestions cache items even if just an update, measured from the device's position
+                var here = await _mediator.Send(new CurrentLocation.Request(), cancellationToken);
+                await _mediator.Send(new BuildSuggestedInventoryItems.Request { Latitude = here?.Latitude ?? 0, Longitude = here?.Longitude ?? 0 }, cancellationToken);
             }
         }
     }

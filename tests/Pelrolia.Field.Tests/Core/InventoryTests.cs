@@ -89,7 +89,7 @@ public class InventoryTests
         await using var app = await CoreApp.StartAsync();
         await app.Mediator.Send(new StartSession.Command());
         var tag = Guid.NewGuid();
-        await app.Mediator.Send(new SearchSuggestedInventoryItems.Request());
+        var distance = (await app.Mediator.Send(new SearchSuggestedInventoryItems.Request("NR-1002"))).Single().DisplayDistance;
 
         await app.Mediator.Send(new AssignTag.Command { TagId = tag, InventoryItemId = Nr1002 });
 
@@ -97,9 +97,9 @@ public class InventoryTests
             Assert.Equal(Nr1002, app.Store.Data.Inventory.Single(i => i.TagId == tag).Id);
         var tagged = await app.Mediator.Send(new FindInventoryItem.Request(tag));
         Assert.Equal((Nr1002, true), (tagged.Id, tagged.IsTagged));
-        // The suggestions are rebuilt from the changed list.
+        // The suggestions are rebuilt from the changed list, measured from the phone.
         var suggestion = (await app.Mediator.Send(new SearchSuggestedInventoryItems.Request("NR-1002"))).Single();
-        Assert.Equal(tag, suggestion.Item.TagId);
+        Assert.Equal((tag, distance), (suggestion.Item.TagId, suggestion.DisplayDistance));
     }
 
     [Fact]
