@@ -31,9 +31,8 @@ public partial class DivisionFilterViewModel : ObservableObject
     [RelayCommand]
     public async Task UpdatePermissions()
     {
-        // Only divisions currently in Items are sent, so ones hidden by an active search are left
-        // out.
-        var ids = Items.Where(x => x.IsSelected).Select(x => x.Id).ToList();
+        // Every selected division is sent, also those hidden by an active search.
+        var ids = Divisions.Where(x => x.IsSelected).Select(x => x.Id).ToList();
         await _mediator.Send(new SetDivisions.Command(ids));
     }
 
@@ -43,8 +42,8 @@ public partial class DivisionFilterViewModel : ObservableObject
         // A null or empty term restores the full list.
         if (string.IsNullOrEmpty(searchTerm))
         {
-            // Each call builds new view models from Divisions, so IsSelected goes back to the
-            // DivisionView value.
+            // Each call builds new view models from Divisions, whose IsSelected holds the user's
+            // choices.
             var items = Divisions.Select(x => new DivisionViewModel(x)).ToList();
             Items = new ObservableCollection<DivisionViewModel>(items);
         }

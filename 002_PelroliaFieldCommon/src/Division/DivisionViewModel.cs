@@ -5,6 +5,8 @@ namespace Pelrolia.Field.Common.Division;
 
 public partial class DivisionViewModel : ObservableObject
 {
+    private readonly DivisionView _division;
+
     public Guid Id { get; set; }
     
     [ObservableProperty]
@@ -15,10 +17,12 @@ public partial class DivisionViewModel : ObservableObject
 
     public DivisionViewModel(DivisionView division)
     {
+        _division = division;
         Id = division.Id;
         Name = division.Name;
-        // The starting selection comes from the DivisionView, and toggling here never writes back
-        // to it.
+        // The starting selection comes from the DivisionView, and toggling here writes back to it.
         IsSelected = division.IsSelected;
     }
+
+    partial void OnIsSelectedChanged(bool value) => _division.IsSelected = value;
 }

@@ -1,5 +1,4 @@
 using System.Reactive.Linq;
-using System.Reflection;
 using Akavache;
 using BarcodeScanning;
 using CommunityToolkit.Maui.Views;
@@ -306,8 +305,7 @@ public class TaskPageTests
         FieldApp.OnMain(() => ((IButtonController)(confirm ? popup.ConfirmButton : popup.CancelButton)).SendClicked());
 
     /// <summary>A finger's tap on a view that listens for one.</summary>
-    static Task Tap(View view) => FieldApp.OnMain(() => typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)!
-        .Invoke(view.GestureRecognizers.OfType<TapGestureRecognizer>().Single(), [view, null]));
+    static Task Tap(View view) => FieldApp.OnMain(() => CommonApp.Tap(view));
 
     static async Task<Button> CompleteButton(Page page) => (await Find<Button>(page, b => b.Text == "Complete")).Single();
 

@@ -84,7 +84,7 @@ public class PopupAndFilterTests
     });
 
     [Fact]
-    public Task Division_filter_searches_and_sends_the_divisions_chosen() => RunAsync(async app =>
+    public Task Division_filter_keeps_the_divisions_chosen_across_searches_and_sends_them_all() => RunAsync(async app =>
     {
         Assert.True(await app.Mediator.Send(new StartSession.Command()));
         var filter = new DivisionFilterViewModel(app.Mediator, await app.Mediator.Send(new GetDivisions.Request()));
@@ -92,8 +92,13 @@ public class PopupAndFilterTests
         await filter.SearchCommand.ExecuteAsync("south");
         Assert.Equal("South Division", filter.Items.Single().Name);
         filter.Items.Single().IsSelected = true;
+        await filter.SearchCommand.ExecuteAsync("");
+        Assert.True(filter.Items.Single(x => x.Name == "South Division").IsSelected);
+        await filter.SearchCommand.ExecuteAsync("north");
+        filter.Items.Single().IsSelected = true;
         await filter.UpdatePermissionsCommand.ExecuteAsync(null);
 
-        Assert.Equal([Guid.Parse("d0000000-0000-0000-0000-000000000002")], app.Store.UserByKey("supervisor").Divisions);
+        Assert.Equal([Guid.Parse("d0000000-0000-0000-0000-000000000001"), Guid.Parse("d0000000-0000-0000-0000-000000000002")],
+            app.Store.UserByKey("supervisor").Divisions.Order());
     }, "supervisor");
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reactive.Linq;
 using Akavache;
 using BarcodeScanning;
@@ -14,6 +15,7 @@ using Pelrolia.Field.Common.Tasks.Actions.Verify;
 using Pelrolia.Field.Common.Tasks.ExecutionItem;
 using Pelrolia.Field.Common.Tasks.ExecutionSection;
 using Pelrolia.Field.Common.Tasks.ExecutionStep;
+using Pelrolia.Field.Common.Tasks.Static;
 using Pelrolia.Field.Core.Apis.Execution.Views;
 using Pelrolia.Field.Core.Authentication;
 using Pelrolia.Field.Core.Execution.Actions;
@@ -39,6 +41,9 @@ public class TaskStepTests
     const string SafetyCheck = @"{order:1,actionType:'Check',isRequired:true,actionDefinition:{question:'Is the site safe?',yesText:'Safe',noText:'Unsafe'},
         conditionalSteps:[{condition:{answer:false},step:{order:1,actionType:'Comment',isRequired:true,actionDefinition:{statement:'What is unsafe?'}}}],
         conditionalSections:[{condition:{answer:true},section:{name:'Work',steps:[{order:1,actionType:'Comment',isRequired:false,actionDefinition:{statement:'Work done'}}]}}]}";
+
+    /// <summary>A required step left unanswered, ahead of the step a test answers.</summary>
+    const string Describe = "{order:1,actionType:'Comment',isRequired:true,actionDefinition:{statement:'Describe the unit'}}";
 
     static string Section(params string[] steps) => $"{{name:'Visit',steps:[{string.Join(",", steps)}]}}";
 
@@ -68,6 +73,21 @@ public class TaskStepTests
         Find<TaskExecutionStepView>(root, v => v.BindingContext == step).Single();
 
     static T Item<T>(TaskExecutionStepViewModel step) => (T)step.Item;
+
+    /// <summary>Runs the work as on a phone whose culture writes decimals with a comma.</summary>
+    static async Task OnACommaDecimalPhone(Func<Task> work)
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try
+        {
+            await work();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
 
     [Fact]
     public Task Check_answer_shows_the_conditional_step_or_section_it_matches() => RunAsync(async app =>
@@ -167,15 +187,18 @@ public class TaskStepTests
     [Fact]
     public Task Geolocate_pins_the_device_position() => RunAsync(async app =>
     {
-        var (task, view) = await Open(app, await Generate(app, Section("{order:1,actionType:'Geolocate',isRequired:true,actionDefinition:{description:'Stand by the unit'}}")));
-        var step = task.Sections[0].Steps[0];
+        var (task, view) = await Open(app, await Generate(app, Section(Describe, "{order:2,actionType:'Geolocate',isRequired:true,actionDefinition:{description:'Stand by the unit'}}")));
+        var step = task.Sections[0].Steps[1];
         var map = Find<Map>(StepView(view, step)).Single();
         PhoneDevice.Position = new Location(52.3001, -113.9002);
 
-        Press(Find<Button>(StepView(view, step)).Single());
-
-        Assert.True(await Until(() => step.IsValid()));
-        Assert.True(Shown(map));
+        await OnACommaDecimalPhone(async () =>
+        {
+            Press(Find<Button>(StepView(view, step)).Single());
+            Assert.True(await Until(() => Shown(map)));
+        });
+        Assert.True(step.IsValid());
+        Assert.Equal("52.3001", step.Save().ExecutionItem["latitude"]!.ToString());
         Assert.Equal((52.3001, -113.9002), (map.Pins.Single().Location.Latitude, map.Pins.Single().Location.Longitude));
         Assert.Equal(52.3001, map.VisibleRegion!.Center.Latitude);
     });
@@ -183,18 +206,37 @@ public class TaskStepTests
     [Fact]
     public Task AssignTag_scans_a_tag_through_the_QR_popup() => RunAsync(async app =>
     {
-        var (task, view) = await Open(app, await Generate(app, Section("{order:1,actionType:'AssignTag',isRequired:true,actionDefinition:{description:'Scan the tag'}}")));
-        var step = task.Sections[0].Steps[0];
+        var (task, view) = await Open(app, await Generate(app, Section(Describe, "{order:2,actionType:'AssignTag',isRequired:true,actionDefinition:{description:'Scan the tag'}}")));
+        var step = task.Sections[0].Steps[1];
         var tag = Guid.NewGuid();
 
         Press(Find<Button>(StepView(view, step)).Single());
         Assert.True(await Until(() => app.Navigation.ModalStack.LastOrDefault() is PopupPage));
         Assert.True(Find<CameraView>(app.Navigation.ModalStack.Last()).Single().Detect($"https://tag.pelrolia.example/tags/{tag}"));
 
-        Assert.True(await Until(() => step.IsValid()));
+        Assert.True(await Until(() => Shown(Find<Map>(StepView(view, step)).Single())));
+        Assert.True(step.IsValid());
         Assert.Empty(app.Navigation.ModalStack);
         Assert.Equal(tag, Item<AssignTagViewModel>(step).TagId);
         Assert.Equal(PhoneDevice.Position.Latitude, Find<Map>(StepView(view, step)).Single().Pins.Single().Location.Latitude);
+    });
+
+    [Fact]
+    public Task Completed_task_shows_its_located_steps_where_they_were_located_on_a_comma_decimal_phone() => RunAsync(async app =>
+    {
+        // As the server keeps a completed task: coordinates written with a dot, and a gap in the step list.
+        var view = new StaticTaskExecutionView { ExecutionItem = JsonConvert.DeserializeObject<TaskExecutionItem>(@"{sections:[{name:'Visit',steps:[null,
+            {order:1,actionType:'Geolocate',isTouched:true,executionItem:{latitude:'52.3001',longitude:'-113.9002'}},
+            {order:2,actionType:'AssignTag',isTouched:true,executionItem:{tagId:'fa000000-0000-0000-0000-000000000001',latitude:'52.2815',longitude:'-113.805'}}]}]}") };
+        await app.ShowAsync(view);
+
+        await OnACommaDecimalPhone(() =>
+        {
+            Tap(Find<Grid>(view, g => g.GestureRecognizers.Any()).Single());
+            return Task.CompletedTask;
+        });
+
+        Assert.Equal([(52.3001, -113.9002), (52.2815, -113.805)], Find<Map>(view, Shown).Select(m => (m.Pins.Single().Location.Latitude, m.Pins.Single().Location.Longitude)));
     });
 
     [Fact]

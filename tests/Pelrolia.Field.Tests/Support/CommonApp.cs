@@ -1,3 +1,4 @@
+using System.Reflection;
 using MediatR;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -67,6 +68,10 @@ public sealed class CommonApp : IAsyncDisposable
 
     /// <summary>A press of the button, as the user's tap.</summary>
     public static void Press(Button button) => ((IButtonController)button).SendClicked();
+
+    /// <summary>A finger's tap on a view that listens for one.</summary>
+    public static void Tap(View view) => typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)!
+        .Invoke(view.GestureRecognizers.OfType<TapGestureRecognizer>().Single(), [view, null]);
 
     /// <summary>Whether the element and every element holding it are visible.</summary>
     public static bool Shown(Element element) => element is null || (element is not VisualElement { IsVisible: false } && Shown(element.Parent));

@@ -45,6 +45,7 @@ namespace Pelrolia.Field.Common.Tasks.ExecutionItem
         /// </summary>
         protected override async void OnPropertyChanged(PropertyChangedEventArgs args)
         {
+            base.OnPropertyChanged(args);
             await Save();
         }
 
@@ -68,7 +69,6 @@ namespace Pelrolia.Field.Common.Tasks.ExecutionItem
                     TaskTemplateId = ExecutionItem.TaskTemplateId,
                     TaskTemplateName = ExecutionItem.TaskTemplateName,
                     TaskTarget = ExecutionItem.TaskTarget,
-                    DateCompleted = DateTimeOffset.Now,  
                     StartDate = StartedOn,
                     DateUpdated = ExecutionItem.DateUpdated,
                     ReadyToCommit = readyToCommit,

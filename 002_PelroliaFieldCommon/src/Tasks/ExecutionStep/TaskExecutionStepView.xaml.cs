@@ -33,11 +33,6 @@ public partial class TaskExecutionStepView
         {
             try
             {
-                // Step (Info) elements are designed only to display information. As such
-                // no specialized views are necessary.
-                if (viewModel.Item.Action == ActionTypeEnum.Info)
-                    return;
-                
                 // Debugging: Log to confirm ViewModel is set and dynamic content is rendering
                 Console.WriteLine($"Dynamic Content Rendering for Action Type: {viewModel.Item.Action}");
 
@@ -45,6 +40,9 @@ public partial class TaskExecutionStepView
                 // type without a case here gets an orange placeholder label.
                 View dynamicContent = viewModel.Item.Action switch
                 {
+                    // Step (Info) elements are designed only to display information. As such
+                    // no specialized views are necessary.
+                    ActionTypeEnum.Info => new ContentView(),
                     ActionTypeEnum.Geolocate => new GeolocateActionView
                     {
                         BindingContext = viewModel.Item

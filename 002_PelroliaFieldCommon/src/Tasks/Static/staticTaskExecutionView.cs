@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Pelrolia.Field.Core.Logs;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Check;
@@ -191,7 +192,7 @@ namespace Pelrolia.Field.Common.Tasks.Static
                     // Only touched steps are listed. Untouched ones stay hidden even if they
                     // belong to the section. Null entries are skipped rather than added as empty
                     // children.
-                    foreach (var step in section.Steps.Where(x => x.IsTouched))
+                    foreach (var step in section.Steps.Where(x => x?.IsTouched == true))
                     {
                         if (step is not null)
                         {
@@ -767,9 +768,9 @@ namespace Pelrolia.Field.Common.Tasks.Static
 
             if (!string.IsNullOrEmpty(step.Latitude) && !string.IsNullOrEmpty(step.Longitude))
             {
-                // The coordinates are parsed with the current culture's number format. The pin's
+                // The coordinates are stored with a dot, whatever the phone's culture. The pin's
                 // address shows the stored strings, not the parsed numbers.
-                var targetLocation = new Location(Double.Parse(step.Latitude), Double.Parse(step.Longitude));
+                var targetLocation = new Location(Double.Parse(step.Latitude, CultureInfo.InvariantCulture), Double.Parse(step.Longitude, CultureInfo.InvariantCulture));
 
                 var locationPin = new Pin()
                 {
@@ -805,7 +806,7 @@ namespace Pelrolia.Field.Common.Tasks.Static
 
             if (!string.IsNullOrEmpty(step.Latitude) && !string.IsNullOrEmpty(step.Longitude))
             {
-                var targetLocation = new Location(Double.Parse(step.Latitude), Double.Parse(step.Longitude));
+                var targetLocation = new Location(Double.Parse(step.Latitude, CultureInfo.InvariantCulture), Double.Parse(step.Longitude, CultureInfo.InvariantCulture));
 
                 var locationPin = new Pin()
                 {

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -65,12 +66,12 @@ public partial class AssignTagViewModel : ObservableObject, IExecutionAction
         Pins.Add(new Pin
         {
             Label = "Current Location",
-            Location = new Location(double.Parse(Latitude), double.Parse(Longitude))
+            Location = new Location(double.Parse(Latitude, CultureInfo.InvariantCulture), double.Parse(Longitude, CultureInfo.InvariantCulture))
         });
 
         // The map is centred on the pin with a 0.1 km radius, so about 100 m around the scanned
         // spot is visible.
-        MapRegion = MapSpan.FromCenterAndRadius(new Location(double.Parse(Latitude!), double.Parse(Longitude!)),
+        MapRegion = MapSpan.FromCenterAndRadius(new Location(double.Parse(Latitude!, CultureInfo.InvariantCulture), double.Parse(Longitude!, CultureInfo.InvariantCulture)),
             Distance.FromKilometers(0.1));
         // Raised after MapRegion is set so listeners read the new region.
         MapRegionChanged?.Invoke(this, EventArgs.Empty);
@@ -90,9 +91,10 @@ public partial class AssignTagViewModel : ObservableObject, IExecutionAction
         var location = await _mediator.Send(new Request());
         if (location == null) return;
 
-        Longitude = location.Longitude.ToString();
-        Latitude = location.Latitude.ToString();
+        Longitude = location.Longitude.ToString(CultureInfo.InvariantCulture);
+        Latitude = location.Latitude.ToString(CultureInfo.InvariantCulture);
         LoadMap();
+        IsValid();
     }
 
     public bool CheckCondition(JObject condition)

@@ -6,6 +6,7 @@ using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Maps;
 using Newtonsoft.Json.Linq;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using static Pelrolia.Field.Core.Core.CurrentLocation;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Geolocate;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
@@ -59,9 +60,10 @@ public partial class GeolocateActionViewModel : ObservableObject, IExecutionActi
         {
             // Coordinates are kept as strings so they round-trip through GeolocateActionExecution
             // unchanged. Both are set before LoadMap, which needs both to be non-blank.
-            Longitude = result.Longitude.ToString();
-            Latitude = result.Latitude.ToString();
+            Longitude = result.Longitude.ToString(CultureInfo.InvariantCulture);
+            Latitude = result.Latitude.ToString(CultureInfo.InvariantCulture);
             LoadMap();
+            IsValid();
         }
     }
 
@@ -77,12 +79,12 @@ public partial class GeolocateActionViewModel : ObservableObject, IExecutionActi
         Pins.Add(new Pin
         {
             Label = "Current Location",
-            Location = new Location(double.Parse(Latitude), double.Parse(Longitude))
+            Location = new Location(double.Parse(Latitude, CultureInfo.InvariantCulture), double.Parse(Longitude, CultureInfo.InvariantCulture))
         });
         // Centres the map on the pin with a 0.1 km radius, about 100 metres around the captured
         // point.
         MapRegion = MapSpan.FromCenterAndRadius(new Location(
-            double.Parse(Latitude), double.Parse(Longitude)), Distance.FromKilometers(.1));
+            double.Parse(Latitude, CultureInfo.InvariantCulture), double.Parse(Longitude, CultureInfo.InvariantCulture)), Distance.FromKilometers(.1));
         // Raised after MapRegion changes so a listener can move the visible map to the new region.
         MapRegionChanged?.Invoke(this, EventArgs.Empty);
     }

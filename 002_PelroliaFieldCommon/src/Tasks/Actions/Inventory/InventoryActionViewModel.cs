@@ -173,8 +173,8 @@ public partial class InventoryActionViewModel : ObservableObject, IExecutionActi
 
     public bool IsValid()
     {
-        // All stops at the first invalid entry, so IsCompleted is not refreshed on the entries
-        // after it.
-        return Data.All(x => x.IsValid());
+        // Count checks every entry, so IsCompleted is refreshed also on the entries after an
+        // invalid one.
+        return Data.Count(x => !x.IsValid()) == 0;
     }
 }

@@ -101,10 +101,9 @@ public partial class VerifyActionViewModel : ObservableObject, IExecutionAction
         get => selectedItem;
         set
         {
-            // The flags are cleared only when a previous selection existed, so the initial
-            // null-to-null assignment from the IsUnknown or NotApplicable setters cannot undo the
-            // flag being set.
-            if (selectedItem != null)
+            // The flags are cleared only when a choice is made, so the null assignment from the
+            // IsUnknown or NotApplicable setters cannot undo the flag being set.
+            if (value != null)
             {
                 IsUnknown = false;
                 NotApplicable = false;
@@ -124,7 +123,8 @@ public partial class VerifyActionViewModel : ObservableObject, IExecutionAction
             // current value never verifies.
             IsVerified = !string.IsNullOrEmpty(CurrentValue) && CurrentValue == value;
 
-            if (updatedValue != null)
+            // Cleared only for a value given, as in SelectedItem.
+            if (!string.IsNullOrEmpty(value))
             {
                 IsUnknown = false;
                 NotApplicable = false;
@@ -244,6 +244,8 @@ public partial class VerifyActionViewModel : ObservableObject, IExecutionAction
         AllowNotApplicable = verifyActionExecution.AllowNotApplicable;
         AllowUnknown = verifyActionExecution.AllowUnknown;
         IsVerified = verifyActionExecution.IsVerified ?? !string.IsNullOrEmpty(verifyActionExecution.CurrentValue);
+        // Set before the UpdatedValue setters below, which verify against it.
+        CurrentValue = verifyActionExecution.CurrentValue;
         IsUnknown = verifyActionExecution.IsUnknown;
         RaiseFlagWhenChanged = verifyActionExecution.RaiseFlagWhenChanged;
         RequireDateWhenChanged = verifyActionExecution.RequireDateWhenChanged;
@@ -251,10 +253,9 @@ public partial class VerifyActionViewModel : ObservableObject, IExecutionAction
         NotApplicable = verifyActionExecution.NotApplicable;
         UpdatedValue = verifyActionExecution.UpdatedValue;
         DateValue = UpdatedValue;
-        CurrentValue = verifyActionExecution.CurrentValue;
         IsNotMissing = !string.IsNullOrEmpty(verifyActionExecution.CurrentValue);
-        // Recomputed here because the UpdatedValue setters above ran before CurrentValue and
-        // IsNotMissing were assigned.
+        // Recomputed here because the UpdatedValue setters above ran before IsNotMissing was
+        // assigned.
         ShowChangeDate = RequireDateWhenChanged && !IsVerified && IsNotMissing;
         AvailableChoices = new ObservableCollection<string>(Choices);
 
