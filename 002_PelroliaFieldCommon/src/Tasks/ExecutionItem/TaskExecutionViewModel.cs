@@ -69,6 +69,7 @@ namespace Pelrolia.Field.Common.Tasks.ExecutionItem
                     TaskTemplateId = ExecutionItem.TaskTemplateId,
                     TaskTemplateName = ExecutionItem.TaskTemplateName,
                     TaskTarget = ExecutionItem.TaskTarget,
+                    DateCompleted = readyToCommit ? DateTimeOffset.Now : null,
                     StartDate = StartedOn,
                     DateUpdated = ExecutionItem.DateUpdated,
                     ReadyToCommit = readyToCommit,
