@@ -49,23 +49,45 @@ public class EntryPageTests
     }
 
     [Fact]
+    public async Task A_user_without_roles_gets_NoAccess_with_nothing_to_pick_beneath()
+    {
+        await using var app = await FieldApp.StartAsync();
+        lock (app.Store.Gate) app.Store.UserByKey("technician").Roles.Clear();
+        await app.PressSignIn();
+
+        var noAccess = (NoAccessViewModel)(await app.WaitForPage<NoAccess>()).BindingContext;
+        await FieldApp.Until(() => noAccess.CurrentCompany != null);
+        await Task.Delay(500);
+        var permissions = app.Get<PermissionsPageViewModel>();
+        Assert.False(permissions.ShowDivisions || permissions.ShowAreas);
+        Assert.Equal([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage), typeof(NoAccess)],
+            app.Window.Page!.Navigation.NavigationStack.Select(p => p.GetType()));
+    }
+
+    [Fact]
     public async Task Reopened_without_network_on_the_permissions_page_stays_on_Offline()
     {
         await using var app = await SignedIn();
         await app.WaitForPage<PermissionsPage>();
         await FieldApp.Until(() => app.Get<PermissionsPageViewModel>().ShowAreas);
 
-        await app.RestartAsync(withoutNetwork: true);
+        // Reopened at once, then a day later, when the device's copies of the profile and areas have expired.
+        foreach (var later in new[] { false, true })
+        {
+            if (later) FieldApp.ADayGoesBy();
+            await app.RestartAsync(withoutNetwork: true);
 
-        await app.WaitForPage<Offline>();
-        var permissions = app.Get<PermissionsPageViewModel>();
-        var pushed = 0;
-        await FieldApp.OnMain(() => ((NavigationPage)app.Window.Page!).Pushed += (_, _) => pushed++);
-        await FieldApp.Until(() => permissions.ShowAreas);
-        await Task.Delay(500);
-        Assert.Equal(0, pushed);
-        Assert.Equal([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage), typeof(Offline)],
-            app.Window.Page!.Navigation.NavigationStack.Select(p => p.GetType()));
+            var offline = (OfflineViewModel)(await app.WaitForPage<Offline>()).BindingContext;
+            var pushed = 0;
+            await FieldApp.OnMain(() => ((NavigationPage)app.Window.Page!).Pushed += (_, _) => pushed++);
+            await FieldApp.Until(() => offline is { LoadingMessage: not null, IsLoading: false });
+            await Task.Delay(500);
+            Assert.Equal(0, pushed);
+            // The Permissions page beneath loads nothing offline.
+            Assert.False(app.Get<PermissionsPageViewModel>().ShowAreas);
+            Assert.Equal([typeof(LoginPage), typeof(Initialize), typeof(PermissionsPage), typeof(Offline)],
+                app.Window.Page!.Navigation.NavigationStack.Select(p => p.GetType()));
+        }
     }
 
     [Fact]

@@ -78,6 +78,23 @@ public class MapPageTests
     static List<FieldPin> PinsOf(MapPageViewModel map, Guid id) =>
         PhoneDevice.MainThread.RunAsync(() => map.Map.Pins.OfType<FieldPin>().Where(p => p.FieldId == id).ToList()).Result;
 
+    /// <summary>55 more tasks on the server, each further from the device than the seed's.</summary>
+    static Task FarTasks(FieldApp app)
+    {
+        lock (app.Store.Gate)
+        {
+            var model = app.Store.Data.Tasks[0];
+            for (var i = 1; i <= 55; i++)
+                app.Store.Data.Tasks.Add(new TaskState
+                {
+                    Id = Guid.NewGuid(), ExecutionId = Guid.NewGuid(), Identifier = $"FAR-{i}", Title = $"Far {i}", TemplateId = model.TemplateId,
+                    Template = model.Template, TargetType = model.TargetType, TargetId = model.TargetId, AreaId = model.AreaId, Status = TaskItemStatus.Outstanding,
+                    Latitude = model.Latitude + 0.05 + i * 0.001, Longitude = model.Longitude, Execution = model.Execution,
+                });
+        }
+        return Task.CompletedTask;
+    }
+
     static (double, double) Center(MapPageViewModel map) => (map.Map.VisibleRegion.Center.Latitude, map.Map.VisibleRegion.Center.Longitude);
 
     [Fact]
@@ -97,21 +114,7 @@ public class MapPageTests
     [Fact]
     public async Task The_end_of_the_list_loads_the_next_50_nearest_and_a_search_finds_tasks_by_title()
     {
-        var (app, page, map) = await OnTheMap(app =>
-        {
-            lock (app.Store.Gate)
-            {
-                var model = app.Store.Data.Tasks[0];
-                for (var i = 1; i <= 55; i++)
-                    app.Store.Data.Tasks.Add(new TaskState
-                    {
-                        Id = Guid.NewGuid(), ExecutionId = Guid.NewGuid(), Identifier = $"FAR-{i}", Title = $"Far {i}", TemplateId = model.TemplateId,
-                        Template = model.Template, TargetType = model.TargetType, TargetId = model.TargetId, AreaId = model.AreaId, Status = TaskItemStatus.Outstanding,
-                        Latitude = model.Latitude + 0.05 + i * 0.001, Longitude = model.Longitude, Execution = model.Execution,
-                    });
-            }
-            return Task.CompletedTask;
-        });
+        var (app, page, map) = await OnTheMap(FarTasks);
         await using var _ = app;
         var list = page.FindByName<CollectionView>("TaskList");
         Assert.Equal((50, 50), (map.Tasks.Count, map.Map.Pins.Count));
@@ -130,6 +133,25 @@ public class MapPageTests
         });
         await FieldApp.Until(() => map.Tasks.Count == 3);
         Assert.All(map.Tasks, t => Assert.Contains("NR-100", t.Name));
+    }
+
+    [Fact]
+    public async Task After_the_device_moves_the_list_holds_every_task_once_and_its_end_lists_none_again()
+    {
+        var (app, page, map) = await OnTheMap(FarTasks);
+        await using var _ = app;
+        var list = page.FindByName<CollectionView>("TaskList");
+
+        var location = app.Get<LocationService>();
+        location.StopListening();
+        location.StartListening(1);
+        PhoneDevice.Position = new Location(52.2604, -113.7702); // at LS-2001
+        await FieldApp.Until(() => map.Tasks.Count == 61);
+
+        await FieldApp.OnMain(list.SendRemainingItemsThresholdReached);
+        await FieldApp.Until(() => !map.LoadMoreCommand.IsRunning);
+        Assert.Equal(61, map.Tasks.Count);
+        Assert.Equal(61, map.Tasks.Select(t => t.TaskModel.Id).Distinct().Count());
     }
 
     [Fact]
@@ -215,6 +237,32 @@ public class MapPageTests
         // Offline, the sync still reloads the map, and lets the screen go off when it is done.
         await FieldApp.Until(() => !map.IsSyncing && map.Map != shown && !DeviceDisplay.KeepScreenOn);
         Assert.True(map.IsOffline);
+    }
+
+    [Fact]
+    public async Task A_sync_ending_after_the_map_was_left_lets_the_screen_go_off_and_a_later_tap_syncs_again()
+    {
+        var (app, page, map) = await OnTheMap();
+        await using var _ = app;
+        var sync = page.FindByName<Button>("SyncButton");
+        var back = DateTimeOffset.Now;
+
+        // The server answers only once the user has gone on to change the areas.
+        using (app.HoldServer())
+        {
+            await FieldApp.Press(sync);
+            await FieldApp.Press(page.FindByName<Button>("SettingsButton"));
+            await FieldApp.Press((await app.WaitForPage<SettingsPage>()).FindByName<Button>("PermissionsButton"));
+            await app.WaitForPage<PermissionsPage>();
+        }
+
+        await FieldApp.Until(() => app.SyncedSince(back) && !map.IsSyncing && !DeviceDisplay.KeepScreenOn);
+        await app.SetPermissionsAsync();
+        await app.WaitForPage<MapPage>();
+        await FieldApp.Until(() => map.IsInitialized);
+        back = DateTimeOffset.Now;
+        await FieldApp.Press(sync);
+        await FieldApp.Until(() => app.SyncedSince(back) && !map.IsSyncing && !DeviceDisplay.KeepScreenOn);
     }
 
     [Fact]

@@ -95,6 +95,28 @@ public class SettingsPageTests
     }
 
     [Fact]
+    public async Task Refresh_cache_ending_after_the_areas_were_opened_ends_the_busy_state()
+    {
+        var (app, page, settings) = await OnSettings();
+        await using var _ = app;
+        var back = DateTimeOffset.Now;
+
+        // The server answers only once the user has gone on to change the areas.
+        using (app.HoldServer())
+        {
+            await Press(page, "RefreshCacheButton");
+            await Press(page, "PermissionsButton");
+            await app.WaitForPage<PermissionsPage>();
+        }
+
+        await FieldApp.Until(() => app.SyncedSince(back) && !settings.IsBusy);
+        Assert.Empty(PhoneDevice.MainThread.UnhandledExceptions);
+        await app.SetPermissionsAsync();
+        await app.WaitForPage<MapPage>();
+        await FieldApp.Until(() => app.Get<MapPageViewModel>().IsInitialized);
+    }
+
+    [Fact]
     public async Task Change_environment_stores_it_rebuilds_the_endpoints_and_signs_in_again_through_login()
     {
         var (app, page, settings) = await OnSettings("supervisor");

@@ -6,8 +6,6 @@ using CommunityToolkit.Maui.Views;
 using MediatR;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Storage;
-using Newtonsoft.Json.Linq;
 using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.ViewModels;
 using Pelrolia.Field.Base.Views;
@@ -203,7 +201,7 @@ public class TaskPageTests
         await FieldApp.Until(() => Saved(key)?.CurrentTaskStatus == Field.Core.Tasks.Views.TaskItemStatusEnum.Completed);
         await Task.Delay(300);
         Assert.Equal(TaskItemStatus.StartProgress, Server(app, Visit).Status);
-        ADayGoesBy();
+        FieldApp.ADayGoesBy();
         var back = DateTimeOffset.Now;
 
         await PhoneDevice.GiveNetworkBack();
@@ -330,16 +328,6 @@ public class TaskPageTests
     /// <summary>The task as the device holds it.</summary>
     static async Task<TaskItemStatus> Cached(FieldApp app, Guid id) =>
         (TaskItemStatus)(int)(await app.Get<IMediator>().Send(new Field.Core.Tasks.FieldTasks.GetTask.Request(id))).Status;
-
-    /// <summary>A day passes on the device: every cached entry that expires (after 24 hours) has expired.</summary>
-    static void ADayGoesBy()
-    {
-        var path = Path.Combine(FileSystem.AppDataDirectory, "Akavache", "LocalMachine.json");
-        var entries = JObject.Parse(File.ReadAllText(path));
-        foreach (var entry in entries.Properties().Select(p => p.Value).Where(e => e["Expires"]!.Type != JTokenType.Null))
-            entry["Expires"] = DateTimeOffset.Now.AddMinutes(-1).ToString("o");
-        File.WriteAllText(path, entries.ToString());
-    }
 
     /// <summary>The work saved on the device for an execution item, if any.</summary>
     static TaskExecutionDirtyItem Saved(string key) => FieldApp.Cached<TaskExecutionDirtyItem>(key);

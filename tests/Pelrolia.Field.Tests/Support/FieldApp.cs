@@ -7,6 +7,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
+using Microsoft.Maui.Storage;
+using Newtonsoft.Json.Linq;
 using Pelrolia.Field.Base;
 using Pelrolia.Field.Base.Services;
 using Pelrolia.Field.Base.ViewModels;
@@ -114,11 +116,31 @@ public sealed class FieldApp : IAsyncDisposable
     /// stamped the time, and the connectivity service has ended it.</summary>
     public bool SyncedSince(DateTimeOffset since) => Cached<DateTimeOffset?>("Last_Cache") > since && !Get<IConnectivityService>().IsSyncing;
 
+    /// <summary>The server is slow to answer: it holds every request until the returned handle is disposed.</summary>
+    public IDisposable HoldServer()
+    {
+        var answer = new ManualResetEventSlim();
+        var holding = new ManualResetEventSlim();
+        var server = Task.Run(() => { lock (Store.Gate) { holding.Set(); answer.Wait(); } });
+        holding.Wait();
+        return System.Reactive.Disposables.Disposable.Create(() => { answer.Set(); server.Wait(); });
+    }
+
     /// <summary>What the device's cache holds under the key, or the default when it holds nothing live there.</summary>
     public static T Cached<T>(string key, IBlobCache cache = null)
     {
         try { return (cache ?? BlobCache.LocalMachine).GetObject<T>(key).Wait(); }
         catch (KeyNotFoundException) { return default; }
+    }
+
+    /// <summary>A day passes on the device: every cached entry that expires (after 24 hours) has expired.</summary>
+    public static void ADayGoesBy()
+    {
+        var path = Path.Combine(FileSystem.AppDataDirectory, "Akavache", "LocalMachine.json");
+        var entries = JObject.Parse(File.ReadAllText(path));
+        foreach (var entry in entries.Properties().Select(p => p.Value).Where(e => e["Expires"]!.Type != JTokenType.Null))
+            entry["Expires"] = DateTimeOffset.Now.AddMinutes(-1).ToString("o");
+        File.WriteAllText(path, entries.ToString());
     }
 
     public Page CurrentPage => ((NavigationPage)Window.Page).CurrentPage;

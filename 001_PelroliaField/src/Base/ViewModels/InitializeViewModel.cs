@@ -91,6 +91,7 @@ public partial class InitializeViewModel : ObservableObject
             // shown before the camera status is checked.
             ShowLocationPermission = false;
             ShowLocationOptions = false;
+            ShowLocationDenied = false;
             ShowCameraPermission = true;
             await CheckCameraPermissions();
         }

@@ -112,8 +112,9 @@ public partial class LoginViewModel : ObservableObject
             !await _mediator.Send(new HasAccess.Request(), CancellationToken.None)
         )
         {
-            // Loading is left on here while navigating to the no-access screen.
+            // Loading is cleared here too, as for a stored session without access.
             _navigationService.Navigate(PageDirectory.NoAccess);
+            IsLoading = false;
             return;
         }
         _navigationService.Navigate(PageDirectory.Initialization);

@@ -326,6 +326,9 @@ public partial class MapPageViewModel : ObservableObject
                 taskViewModel.Initialize(task);
                 Tasks.Add(taskViewModel);
             }
+
+            // Every task is listed now, so LoadMore goes on past them rather than listing a page again.
+            _page = (orderedItems.Count + _take - 1) / _take;
         });
     }
 
@@ -480,12 +483,20 @@ public partial class MapPageViewModel : ObservableObject
             // The sync runs off the UI thread, so the command returns right away.
             Task.Run(async () =>
             {
-                _connectivityService.ResetSpottyServiceMode();
-                _connectivityService.ResetOfflineMode();
-                await _mediator.Send(new SyncAndResetData.Command());
-                // The reset replaced the cached tasks, so the map is loaded again from them.
-                await MainThread.InvokeOnMainThreadAsync(InitializeAsync);
-                NeedsSync = false;
+                try
+                {
+                    _connectivityService.ResetSpottyServiceMode();
+                    _connectivityService.ResetOfflineMode();
+                    await _mediator.Send(new SyncAndResetData.Command());
+                    // The reset replaced the cached tasks, so the map is loaded again from them.
+                    await MainThread.InvokeOnMainThreadAsync(InitializeAsync);
+                    NeedsSync = false;
+                }
+                catch (Exception e)
+                {
+                    // A failed sync ends too, so a later tap syncs again and the screen can go off.
+                    _logger.LogError(e, "MAP | SYNC_EXCEPTION | Exception occurred during sync.");
+                }
                 IsSyncing = false;
                 IsOffline = !_connectivityService.IsConnected();
                 MainThread.BeginInvokeOnMainThread(() => { DeviceDisplay.KeepScreenOn = false; });

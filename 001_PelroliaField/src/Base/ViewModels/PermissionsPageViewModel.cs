@@ -62,6 +62,7 @@ namespace Pelrolia.Field.Base.ViewModels
                     _logger.LogInformation(
                         "Trying to view launch page but offline, go to offline page");
                     _navigationService.Navigate(PageDirectory.Offline);
+                    return;
                 }
                 //Reset offline mode status
                 _connectivityService.ResetOfflineMode();
@@ -74,6 +75,7 @@ namespace Pelrolia.Field.Base.ViewModels
                 if (!profile.Roles.Any())
                 {
                     _navigationService.Navigate(PageDirectory.NoAccess);
+                    return;
                 }
                 //else see what kind of model we need to show
                 //If mobile or technician, then show area list, otherwise show divisions list
@@ -83,6 +85,7 @@ namespace Pelrolia.Field.Base.ViewModels
                     if (areas.Count == 0)
                     {
                         _navigationService.Navigate(PageDirectory.NoAccess);
+                        return;
                     }
 
                     // Replacing the control object raises a property change, so the view binds to
@@ -128,6 +131,7 @@ namespace Pelrolia.Field.Base.ViewModels
                 if (areas.Count == 0)
                 {
                     _navigationService.Navigate(PageDirectory.NoAccess);
+                    return;
                 }
 
                 AreaControl = new AreaFilterViewModel(_mediator, areas);

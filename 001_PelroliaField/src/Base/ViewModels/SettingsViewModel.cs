@@ -98,8 +98,9 @@ public partial class SettingsViewModel : ObservableObject
             ShowInstances = Companies.Count > 1;
             ShowInternal = profile.IsInternal;
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            _logger.LogError(e, "SETTINGS | INITIALIZE_EXCEPTION | Exception occurred during initialization.");
         }
     }
     
@@ -128,18 +129,26 @@ public partial class SettingsViewModel : ObservableObject
         BusyMessage = "Fetching Cache Data";
         _connectivityService.ResetSpottyServiceMode();
         _connectivityService.ResetOfflineMode();
-        await _connectivityService.Sync();
-        var lastTasksCache = BlobCache.LocalMachine;
         try
         {
-            // A missing "Last_Task" entry throws KeyNotFoundException; it is swallowed so the map
-            // still reloads.
-            await lastTasksCache.Invalidate("Last_Task");
+            await _connectivityService.Sync();
+            var lastTasksCache = BlobCache.LocalMachine;
+            try
+            {
+                // A missing "Last_Task" entry throws KeyNotFoundException; it is swallowed so the map
+                // still reloads.
+                await lastTasksCache.Invalidate("Last_Task");
+            }
+            catch (KeyNotFoundException)
+            {
+            }
+            await ReloadMap();
         }
-        catch (KeyNotFoundException)
+        catch (Exception e)
         {
+            // A failed sync or map reload (the map left for Permissions meanwhile) also ends the busy state.
+            _logger.LogError(e, "SETTINGS | REFRESH_CACHE_EXCEPTION | Exception occurred during cache refresh.");
         }
-        await ReloadMap();
         InOnlineMode = !_connectivityService.InForcedOfflineMode;
         IsBusy = false;
     }
