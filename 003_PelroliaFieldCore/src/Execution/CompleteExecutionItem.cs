@@ -124,8 +124,8 @@ public static class CompleteExecutionItem
                         await cache.InvalidateObject<TaskExecutionDirtyItem>(cacheKey);
 
                         // The sent item takes the place of the one fetched before any work, so the
-                        // completed task opens with its answers. It follows the removal: a failure
-                        // here (the cached list expired) leaves nothing queued.
+                        // completed task opens with its answers. It follows the removal, so a
+                        // failure here leaves nothing queued.
                         await _mediator.Send(new UpdateExecutionItemCache.Command(dirtyItem), cancellationToken);
                     }
 
