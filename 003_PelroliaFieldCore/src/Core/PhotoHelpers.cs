@@ -10,9 +10,9 @@ namespace Pelrolia.Field.Core.Core
         /// </summary>
         public static async Task ExtractPhoto(this FileResult photo)
         {
-            await using var stream = await photo.OpenReadAsync();
             using var memoryStream = new MemoryStream();
-            await stream.CopyToAsync(memoryStream);
+            await using (var stream = await photo.OpenReadAsync())
+                await stream.CopyToAsync(memoryStream);
 
             // Compress the image
             var compressedImage = CompressImage(memoryStream.ToArray(), 2 * 1024 * 1024);

@@ -111,9 +111,9 @@ public partial class PhotoActionViewModel : ObservableObject, IExecutionAction
         //compress
         try
         {
-            await using var photoStream = await photo.OpenReadAsync();
             using var memoryStream = new MemoryStream();
-            await photoStream.CopyToAsync(memoryStream);
+            await using (var photoStream = await photo.OpenReadAsync())
+                await photoStream.CopyToAsync(memoryStream);
             var data = memoryStream.ToArray();
             // 2097152 bytes is 2 × 1024 × 1024, which is 2 MiB.
             var compressed = CompressImage(data, 2097152);
