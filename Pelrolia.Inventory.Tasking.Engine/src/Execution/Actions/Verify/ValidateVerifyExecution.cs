@@ -82,7 +82,7 @@ namespace Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Verify
             public async Task<List<ValidationFailure>> Handle(Request request, CancellationToken cancellationToken)
             {
                 //  Get the validator
-                var veriyValidator = new Validator(_mediator, request.Section, request.Step);
+                var validator = new Validator(_mediator, request.Section, request.Step);
 
                 //  Convert the JObject to the right action execution
                 VerifyActionExecution execution;
@@ -101,7 +101,7 @@ namespace Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Verify
                     return failures;
                 }
 
-                var result = await veriyValidator.ValidateAsync(execution, cancellationToken);
+                var result = await validator.ValidateAsync(execution, cancellationToken);
 
                 //  Return the errors
                 return result.Errors;
