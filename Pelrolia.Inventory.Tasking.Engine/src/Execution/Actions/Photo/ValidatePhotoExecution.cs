@@ -63,7 +63,7 @@ namespace Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Photo
             public async Task<List<ValidationFailure>> Handle(Request request, CancellationToken cancellationToken)
             {
                 //  Get the validator
-                var fileValidator = new Validator(request.Section, request.Step);
+                var validator = new Validator(request.Section, request.Step);
 
                 //  Convert the JObject to the right action execution
                 PhotoActionExecution execution;
@@ -82,7 +82,7 @@ namespace Pelrolia.Inventory.Tasking.Engine.Execution.Actions.Photo
                     return failures;
                 }
 
-                var result = await fileValidator.ValidateAsync(execution, cancellationToken);
+                var result = await validator.ValidateAsync(execution, cancellationToken);
 
                 //  Return the errors
                 return result.Errors;
