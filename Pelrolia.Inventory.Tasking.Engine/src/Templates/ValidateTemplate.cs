@@ -81,9 +81,9 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates
                 errors.AddRange(result.Errors);
 
 
-                foreach (var st in section.Steps)
+                foreach (var step in section.Steps)
                 {
-                    var stepErrors = await ValidateStep(section, st, cancellationToken);
+                    var stepErrors = await ValidateStep(section, step, cancellationToken);
                     errors.AddRange(stepErrors);
                 }
                 return errors;
@@ -126,9 +126,9 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates
 
                 // Exceptions, ConditionalSteps and ConditionalSections must be non-null; an empty
                 // collection just adds nothing.
-                foreach (var exc in step.Exceptions)
+                foreach (var exception in step.Exceptions)
                 {
-                    errors.AddRange(await _mediator.Send(new ValidateException.Request(section, step, exc), cancellationToken));
+                    errors.AddRange(await _mediator.Send(new ValidateException.Request(section, step, exception), cancellationToken));
                 }
 
                 foreach (var conditionalStep in step.ConditionalSteps)
