@@ -48,24 +48,24 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates
             /// </summary>
             public async Task Handle(Request request, CancellationToken cancellationToken)
             {
-                var triggeredExceptions = new List<ValidationFailure>();
+                var errors = new List<ValidationFailure>();
                 // Template-level rules run first, so their failures come before any section or
                 // step failure in the thrown list.
                 var result = await _validator.ValidateAsync(request.TaskTemplate, cancellationToken);
-                triggeredExceptions.AddRange(result.Errors);
+                errors.AddRange(result.Errors);
                 
                 // A null Sections collection throws here rather than being reported as a
                 // validation failure.
                 foreach(var section in request.TaskTemplate.Sections)
                 {
-                    triggeredExceptions.AddRange(await ValidateSection(section, cancellationToken));
+                    errors.AddRange(await ValidateSection(section, cancellationToken));
                 }
                 
                 // Nothing is thrown while walking the tree, so one bad step does not hide the
                 // failures of later steps.
-                if(triggeredExceptions.Any())
+                if(errors.Any())
                 {
-                    throw new ValidationException("There are errors with the execution item",triggeredExceptions);
+                    throw new ValidationException("There are errors with the execution item",errors);
                 }
             }
 
