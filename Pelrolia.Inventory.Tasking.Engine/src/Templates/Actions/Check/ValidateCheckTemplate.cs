@@ -63,7 +63,7 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates.Actions.Check
                 {
                     // The definition must be a JToken matching CheckDefinition; anything else is
                     // caught below.
-                    definition = ((JToken)request.Step.ActionDefinition).ToObject<CheckDefinition>();
+                    definition = request.Step.ActionDefinition.ToObject<CheckDefinition>();
                 }
                 catch (Exception)
                 {

@@ -52,8 +52,8 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates.Actions.Comment
                 CommentDefinition definition;
                 try
                 {
-                    // Both a failed cast and a failed conversion land in the catch below.
-                    definition = ((JToken)request.Step.ActionDefinition).ToObject<CommentDefinition>();
+                    // A null definition and a failed conversion both land in the catch below.
+                    definition = request.Step.ActionDefinition.ToObject<CommentDefinition>();
                 }
                 catch (Exception)
                 {

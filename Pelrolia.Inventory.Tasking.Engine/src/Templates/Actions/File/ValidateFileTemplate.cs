@@ -56,9 +56,9 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates.Actions.File
                 FileDefinition definition;
                 try
                 {
-                    // A non-JToken ActionDefinition or JSON that does not match FileDefinition
+                    // A null ActionDefinition or JSON that does not match FileDefinition
                     // throws and is caught below.
-                    definition = ((JToken)request.Step.ActionDefinition).ToObject<FileDefinition>();
+                    definition = request.Step.ActionDefinition.ToObject<FileDefinition>();
                 }
                 catch (Exception)
                 {

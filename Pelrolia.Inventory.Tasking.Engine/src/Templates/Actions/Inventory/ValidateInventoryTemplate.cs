@@ -52,9 +52,9 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates.Actions.Inventory
                 InventoryDefinition definition;
                 try
                 {
-                    // The cast throws when ActionDefinition is not a JToken, and the catch turns
-                    // that into a failure as well.
-                    definition = ((JToken)request.Step.ActionDefinition).ToObject<InventoryDefinition>();
+                    // A null ActionDefinition throws here, and the catch turns that into a
+                    // failure as well.
+                    definition = request.Step.ActionDefinition.ToObject<InventoryDefinition>();
                 }
                 catch (Exception)
                 {

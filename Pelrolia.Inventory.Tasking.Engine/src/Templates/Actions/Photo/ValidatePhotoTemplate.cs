@@ -51,9 +51,9 @@ namespace Pelrolia.Inventory.Tasking.Engine.Templates.Actions.Photo
                 PhotoDefinition definition;
                 try
                 {
-                    // ActionDefinition is expected to hold a JToken. A non-JToken value or JSON
+                    // ActionDefinition is expected to hold a JObject. A null value or JSON
                     // that does not map onto PhotoDefinition lands in the catch below.
-                    definition = ((JToken)request.Step.ActionDefinition).ToObject<PhotoDefinition>();
+                    definition = request.Step.ActionDefinition.ToObject<PhotoDefinition>();
                 }
                 catch (Exception)
                 {
