@@ -193,7 +193,7 @@ public static class CompleteExecutionItem
             if (step.ActionType is ActionTypeEnum.Photo or ActionTypeEnum.Signature or ActionTypeEnum.File)
             {
                 // Steps with no file path are skipped without error.
-                var fileItem = ((JToken)step.ExecutionItem).ToObject<ContentItem>();
+                var fileItem = step.ExecutionItem.ToObject<ContentItem>();
 
                 if (!string.IsNullOrWhiteSpace(fileItem?.FilePath))
                 {

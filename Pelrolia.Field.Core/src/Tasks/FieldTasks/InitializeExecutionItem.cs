@@ -73,7 +73,7 @@ public static class InitializeExecutionItem
         {
             // ExecutionItem is held as JSON. It is read into a typed object here and written back
             // with JObject.FromObject, so the step always ends up holding a new JObject.
-            var executionItem = ((JToken)step.ExecutionItem).ToObject<VerifyActionExecution>();
+            var executionItem = step.ExecutionItem.ToObject<VerifyActionExecution>();
 
             // Without an AnchorId, only the JSON round trip happens to the verify item.
             if (executionItem.AnchorId != null)
@@ -101,7 +101,7 @@ public static class InitializeExecutionItem
 
         private async Task<JObject> InitializeInventoryAction(TaskExecutionStep step, TaskExecutionTarget taskTarget)
         {
-            var executionItem = ((JToken)step.ExecutionItem).ToObject<InitiatedInventoryActionExecution>();
+            var executionItem = step.ExecutionItem.ToObject<InitiatedInventoryActionExecution>();
             // All anchors are fetched once per step and then matched by Id below. This avoids one
             // request per anchor.
             var anchors = await _mediator.Send(new Anchors.GetAnchors.Request());

@@ -49,7 +49,7 @@ public static class PopulateRejectedTasks
         {
             if (step.ActionType == ActionTypeEnum.File)
             {
-                var executionItem = ((Newtonsoft.Json.Linq.JToken)step.ExecutionItem).ToObject<InitiatedFileActionExecution>();
+                var executionItem = step.ExecutionItem.ToObject<InitiatedFileActionExecution>();
                 // File.Exists also returns false for a null or empty path, so content that was
                 // never stored locally is downloaded as well.
                 if (!File.Exists(executionItem.FilePath))
@@ -60,7 +60,7 @@ public static class PopulateRejectedTasks
             }
             if (step.ActionType == ActionTypeEnum.Photo)
             {
-                var executionItem = ((Newtonsoft.Json.Linq.JToken)step.ExecutionItem).ToObject<InitiatedPhotoActionExecution>();
+                var executionItem = step.ExecutionItem.ToObject<InitiatedPhotoActionExecution>();
                 if (!File.Exists(executionItem.FilePath))
                 {
                     executionItem.FilePath = await _mediator.Send(new DownloadTaskContent.Request(executionItem.FileId), cancellationToken);
