@@ -34,13 +34,11 @@ namespace Pelrolia.Field.Core.Behaviors
 
                 var response = await next();
 
-                TResponse? data = response;
-
                 await blobCache.Invalidate(requestName);
                 await blobCache.InsertObject(requestName,
-                    data, request.Window ?? DateTimeOffset.Now.AddHours(24));
+                    response, request.Window ?? DateTimeOffset.Now.AddHours(24));
 
-                return data!;
+                return response!;
             }
 
             try
@@ -66,13 +64,11 @@ namespace Pelrolia.Field.Core.Behaviors
 
                 var response = await next();
 
-                TResponse? data = response;
-
                 // Entries expire after the request's Window, or after 24 hours when it is null.
                 await blobCache.InsertObject(requestName,
-                    data, request.Window ?? DateTimeOffset.Now.AddHours(24));
+                    response, request.Window ?? DateTimeOffset.Now.AddHours(24));
 
-                return data;
+                return response;
             }
         }
     }
