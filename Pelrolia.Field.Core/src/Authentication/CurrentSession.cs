@@ -29,8 +29,7 @@ public class CurrentSession : ICurrentSession
     {
         try
         {
-            var result = await BlobCache.Secure.GetObject<Session>(Key);
-            return result;
+            return await BlobCache.Secure.GetObject<Session>(Key);
         }
         catch (KeyNotFoundException)
         {

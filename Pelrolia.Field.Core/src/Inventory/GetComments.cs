@@ -53,11 +53,9 @@ public static class GetComments
             // The session must be fetched first, because its access token is needed to build the
             // API client.
             var session = await _currentSession.Get(cancellationToken);
-            var comments = await _apiFactory
+            return await _apiFactory
                 .Create<IInventoryApi>(_apiDirectory.InventoryApiUrl, session.AccessToken, Fusillade.Priority.UserInitiated)
                 .GetComments(request.Id);
-
-            return comments;
         }
     }
 }

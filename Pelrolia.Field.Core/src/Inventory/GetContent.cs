@@ -45,11 +45,9 @@ public static class GetContent
             // The access token comes from the current session, so the session has to be loaded
             // before the API client is built.
             var session = await _currentSession.Get(cancellationToken);
-            var content = await _apiFactory
+            return await _apiFactory
                 .Create<IInventoryApi>(_apiDirectory.InventoryApiUrl, session.AccessToken, Fusillade.Priority.UserInitiated)
                 .GetContent(request.Id);
-
-            return content;
         }
     }
 }

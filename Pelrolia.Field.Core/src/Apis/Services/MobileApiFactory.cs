@@ -46,9 +46,7 @@ public class MobileApiFactory : IMobileApiFactory
                 })
         };
 
-        var api = RestService.For<T>(httpClient, refitSettings);
-
-        return api;
+        return RestService.For<T>(httpClient, refitSettings);
     }
 
     /// <summary>
@@ -62,8 +60,6 @@ public class MobileApiFactory : IMobileApiFactory
         var rateLimitedHandler = new RateLimitedHttpMessageHandler(nativeHandler, priority);
 
         // Create an HttpClient using the Fusillade handler.
-        var client = new HttpClient(rateLimitedHandler);
-
-        return client;
+        return new HttpClient(rateLimitedHandler);
     }
 }

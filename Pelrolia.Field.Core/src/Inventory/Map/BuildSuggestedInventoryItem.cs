@@ -12,7 +12,7 @@ public static class BuildSuggestedInventoryItem
     /// </summary>
     public static SuggestedMapItem<InventoryMapItem> ToSuggestedMapItem(this InventoryMapItem inventoryItem, double latitude, double longitude)
     {
-        var row = new SuggestedMapItem<InventoryMapItem>
+        return new SuggestedMapItem<InventoryMapItem>
         {
             Longitude = inventoryItem.Longitude,
             Latitude = inventoryItem.Latitude,
@@ -23,7 +23,5 @@ public static class BuildSuggestedInventoryItem
             ItemType = ItemTypeEnum.InventoryItem,
             Item = inventoryItem
         };
-
-        return row;
     }
 }

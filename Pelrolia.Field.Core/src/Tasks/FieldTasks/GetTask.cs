@@ -30,9 +30,7 @@ public static class GetTask
             var tasks = await mediator.Send(new GetTasks.Request(), cancellationToken);
 
             // Returns null when no outstanding or ad-hoc task has this id.
-            var task = tasks.FirstOrDefault(x => x.Id == request.Id);
-
-            return task;
+            return tasks.FirstOrDefault(x => x.Id == request.Id);
         }
     }
 }

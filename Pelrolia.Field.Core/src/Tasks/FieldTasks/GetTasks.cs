@@ -51,12 +51,10 @@ public static class GetTasks
 
                 var permissions = await mediator.Send(new Permissions.GetPermissions.Request(), cancellationToken);
 
-                var tasks = await api.GetTasks(new GetOutstandingTasksRequest
+                return await api.GetTasks(new GetOutstandingTasksRequest
                 {
                     AccessGroups = permissions.AccessGroups
                 });
-
-                return tasks;
             }
 
             async Task<List<TaskMapItem>> GetAdhocTasks()
