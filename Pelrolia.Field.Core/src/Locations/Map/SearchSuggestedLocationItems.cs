@@ -36,7 +36,7 @@ public static class SearchSuggestedLocationItems
             // within that hour filters the same list and only rebuilds it after expiry.
             var items = await BlobCache
                 .LocalMachine
-                .GetOrFetchObject("location-suggestions",
+                .GetOrFetchObject(BuildSuggestedLocationItems.Key,
                     async () =>
                     {
                         // Distances are measured from the device's position.
