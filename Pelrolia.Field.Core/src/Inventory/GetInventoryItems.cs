@@ -59,7 +59,7 @@ public static class GetInventoryItems
         
         public async Task<List<InventoryMapItem>> Handle(Request request, CancellationToken cancellationToken)
         {
-            var sink = BlobCache.LocalMachine;
+            var cache = BlobCache.LocalMachine;
 
             // Fetch runs before Invalidate, so a failed download throws and leaves the old cached
             // list in place.
@@ -69,16 +69,16 @@ public static class GetInventoryItems
                 
                 List<InventoryMapItem> data = await Fetch(cancellationToken);
 
-                await sink.Invalidate(CacheKey);
+                await cache.Invalidate(CacheKey);
 
-                await sink.InsertObject(CacheKey, data, request.Window ?? DateTimeOffset.Now.AddHours(24));
+                await cache.InsertObject(CacheKey, data, request.Window ?? DateTimeOffset.Now.AddHours(24));
 
                 return data;
             }
 
             // GetOrFetchObject calls Fetch only when the key is missing or expired;
             // FirstOrDefaultAsync turns its observable result into a single awaited value.
-            return await sink.GetOrFetchObject(CacheKey,
+            return await cache.GetOrFetchObject(CacheKey,
                 () => Fetch(cancellationToken),
                 request.Window ?? DateTimeOffset.Now.AddHours(24))
                 .FirstOrDefaultAsync();

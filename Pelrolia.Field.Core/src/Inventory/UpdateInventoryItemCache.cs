@@ -30,11 +30,11 @@ public static class UpdateInventoryItemCache
 
         public async Task Handle(Request request, CancellationToken cancellationToken)
         {
-            var sink = BlobCache.LocalMachine;
+            var cache = BlobCache.LocalMachine;
 
             // Only an existing cached list is updated; with nothing cached (a missing or expired
             // key answers null), the item is not stored and suggestions are not rebuilt.
-            var items = await sink.GetObject<List<InventoryMapItem>>(GetInventoryItems.CacheKey).Catch((KeyNotFoundException _) => Observable.Return<List<InventoryMapItem>>(null));
+            var items = await cache.GetObject<List<InventoryMapItem>>(GetInventoryItems.CacheKey).Catch((KeyNotFoundException _) => Observable.Return<List<InventoryMapItem>>(null));
 
             if (items != null)
             {
@@ -53,7 +53,7 @@ public static class UpdateInventoryItemCache
                 }
 
                 // The expiry resets to 24 hours even if the list was loaded with a custom Window.
-                await sink.InsertObject(GetInventoryItems.CacheKey, items, DateTimeOffset.Now.AddHours(24));
+                await cache.InsertObject(GetInventoryItems.CacheKey, items, DateTimeOffset.Now.AddHours(24));
 
                 // refresh mapped suggestions cache items even if just an update, measured from the device's position
                 var here = await _mediator.Send(new CurrentLocation.Request(), cancellationToken);
