@@ -53,15 +53,15 @@ namespace Pelrolia.Field.Core.Inventory.Map
                     x.Anchors = (x.Anchors ?? new List<InventoryAnchorView>()).Where(e => e.DisplayCardItem).ToList();
                 });
 
-                var paginatedItems = items
+                var suggestedItems = items
                     .Select(x => BuildSuggestedInventoryItem.ToSuggestedMapItem(x, request.Latitude, request.Longitude))
                     .ToList();
 
                 // Each cache write overwrites the earlier list, so distances always reflect the
                 // most recent request's coordinates.
-                await BlobCache.LocalMachine.InsertObject(Key, paginatedItems, DateTimeOffset.Now.AddHours(1));
+                await BlobCache.LocalMachine.InsertObject(Key, suggestedItems, DateTimeOffset.Now.AddHours(1));
 
-                return paginatedItems;
+                return suggestedItems;
             }
         }
     }
