@@ -23,8 +23,8 @@ public static class GetLocationItems
         /// </summary>
         public async Task<List<InventoryMapItem>> Handle(Request request, CancellationToken cancellationToken)
         {
-            var inventoryById = await mediator.Send(new Inventory.GetInventoryItems.Request(), cancellationToken);
-            return inventoryById.Where(x => x.LocationId == request.LocationId).ToList();
+            var inventoryItems = await mediator.Send(new Inventory.GetInventoryItems.Request(), cancellationToken);
+            return inventoryItems.Where(x => x.LocationId == request.LocationId).ToList();
         }
     }
 }
