@@ -47,11 +47,11 @@ public static class GetAdhocTemplates
             // token rather than one held by the handler.
             var session = await _currentSession.Get(cancellationToken);
 
-            var directory = _apiFactory.Create<ITemplateApi>(_apiDirectory.TemplateUrl, session.AccessToken);
+            var templateApi = _apiFactory.Create<ITemplateApi>(_apiDirectory.TemplateUrl, session.AccessToken);
                 
             // The catalogue comes straight from the template API with no filtering or ordering
             // applied here.
-            return await directory.GetAdhocTemplates();
+            return await templateApi.GetAdhocTemplates();
         }
     }
 }
