@@ -52,10 +52,10 @@ public static class DownloadTaskContent
             if (File.Exists(filepath))
                 return filepath;
 
-            var stream = await SavePhoto(request, cancellationToken);
+            var data = await SavePhoto(request, cancellationToken);
             
             // An empty file (a Content-Length of zero) is written empty.
-            await File.WriteAllBytesAsync(filepath, stream ?? [], cancellationToken);
+            await File.WriteAllBytesAsync(filepath, data ?? [], cancellationToken);
             
             return filepath;
         }
@@ -70,10 +70,10 @@ public static class DownloadTaskContent
             using var response = await api.DownloadTaskContent(request.FileId);
             // Null when the response carries no Content-Length header (sent chunked or compressed);
             // its body is read all the same.
-            var content = response.Content.Headers.ContentLength;
+            var contentLength = response.Content.Headers.ContentLength;
 
             // With a zero length the result stays null, and the caller then writes an empty file.
-            if (content != 0)
+            if (contentLength != 0)
             {
                 image = await response.Content.ReadAsByteArrayAsync();
             }
