@@ -43,7 +43,7 @@ public static class PopulateTaskLocations
 
             var executionItems = await _mediator.Send(new Execution.GetExecutionItems.Request(), cancellationToken);
             var locationInventory = await _mediator.Send(new Inventory.GetInventoryItems.Request(), cancellationToken);
-            var @locations = await _mediator.Send(new Locations.GetLocations.Request(), cancellationToken);
+            var locations = await _mediator.Send(new Locations.GetLocations.Request(), cancellationToken);
             foreach (var task in tasks)
             {
                 var executionItem = executionItems.FirstOrDefault(x => x.TaskId == task.Id);
@@ -58,7 +58,7 @@ public static class PopulateTaskLocations
                     // For non-location targets the name comes from the inventory item's location;
                     // if either lookup misses, LocationName becomes null.
                     var item = locationInventory.FirstOrDefault(x => x.Id == executionItem.TaskTarget.Id);
-                    var location = @locations.FirstOrDefault(x => x.Id == item?.LocationId);
+                    var location = locations.FirstOrDefault(x => x.Id == item?.LocationId);
                     task.LocationName = location?.Identifier;
                 }
             }
