@@ -105,10 +105,10 @@ public static class InitializeExecutionItem
             // All anchors are fetched once per step and then matched by Id below. This avoids one
             // request per anchor.
             var anchors = await _mediator.Send(new Anchors.GetAnchors.Request());
-            var divsions = await _mediator.Send(new GetDivisions.Request());
+            var divisions = await _mediator.Send(new GetDivisions.Request());
             // Divisions and areas are offered only as names, in the order the requests return
             // them.
-            executionItem.Divisions = divsions.Select(x => x.Name).ToList();
+            executionItem.Divisions = divisions.Select(x => x.Name).ToList();
             var areas = await _mediator.Send(new GetAreas.Request());
             executionItem.Areas = areas.Select(x => x.Name).ToList();
 
