@@ -34,9 +34,9 @@ public static class HasOutstandingTasks
             var items = await BlobCache.LocalMachine.GetAllObjects<TaskExecutionDirtyItem>();
             // Only items marked ReadyToCommit count; a null result gives zero, so the answer is
             // false.
-            count.ExeuctionItems = items?.Where(x => x.ReadyToCommit).ToList().Count ?? 0;
+            count.ExecutionItems = items?.Where(x => x.ReadyToCommit).ToList().Count ?? 0;
 
-            return count.ExeuctionItems > 0;
+            return count.ExecutionItems > 0;
         }
     }
 }

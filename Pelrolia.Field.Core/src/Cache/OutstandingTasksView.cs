@@ -6,6 +6,6 @@ namespace Pelrolia.Field.Core.Cache
     public class OutstandingTasksView
     {
         public bool HasOutstandingTasks { get; set; }
-        public int ExeuctionItems { get; set; }
+        public int ExecutionItems { get; set; }
     }
 }
