@@ -29,10 +29,10 @@ public static class UpdateLocationCache
         public async Task Handle(Request request, CancellationToken cancellationToken)
         {
             // Get existing cached locations
-            var cache = await BlobCache.LocalMachine.GetOrCreateObject("user-locations",
+            var cachedLocations = await BlobCache.LocalMachine.GetOrCreateObject("user-locations",
                 () => new List<LocationMapItem>(), DateTimeOffset.Now.AddHours(24));
             
-            var location = cache.FirstOrDefault(x => x.Id == request.Location.Id);
+            var location = cachedLocations.FirstOrDefault(x => x.Id == request.Location.Id);
 
             var inventory = await _mediator.Send(new Inventory.GetInventoryItems.Request(), cancellationToken);
 
@@ -45,22 +45,22 @@ public static class UpdateLocationCache
             request.Location.TaskCount = tasks.Count(v => v.LocationId == request.Location.Id.ToString());
             
             // Update the field location in the cache
-            var index = cache.IndexOf(location);
+            var index = cachedLocations.IndexOf(location);
 
             // A site not found in the cache is appended rather than replaced, so the cache only
             // grows.
             if (index != -1)
             {
-                cache[index] = request.Location;
+                cachedLocations[index] = request.Location;
             }
             else
             {
-                cache.Add(request.Location);
+                cachedLocations.Add(request.Location);
             }
 
             // This write sets no expiry, so the 24-hour expiry given when the entry is created
             // does not carry over.
-            await BlobCache.LocalMachine.InsertObject("user-locations", cache);
+            await BlobCache.LocalMachine.InsertObject("user-locations", cachedLocations);
         }
     }
 }
