@@ -110,7 +110,7 @@ namespace Pelrolia.Field.Common.Tasks.Static
 
         private View BuildSection(TaskExecutionSection section)
         {
-            var _sectionStack = new VerticalStackLayout()
+            var sectionStack = new VerticalStackLayout()
             {
                 Margin = new Thickness(0, 10, 0, 0)
             };
@@ -210,10 +210,10 @@ namespace Pelrolia.Field.Common.Tasks.Static
             
             sectionHeader.GestureRecognizers.Add(tapGestureRecognizer);
 
-            _sectionStack.Children.Add(sectionHeader);
-            _sectionStack.Children.Add(expandedContent);
+            sectionStack.Children.Add(sectionHeader);
+            sectionStack.Children.Add(expandedContent);
 
-            return _sectionStack;
+            return sectionStack;
         }
 
         private View BuildStep(TaskExecutionStep step)
@@ -223,7 +223,7 @@ namespace Pelrolia.Field.Common.Tasks.Static
                 return null;
             }
 
-            var _actionStack = new VerticalStackLayout()
+            var actionStack = new VerticalStackLayout()
             {
                 Margin = new Thickness(0, 5, 0, 0)
             };
@@ -245,7 +245,7 @@ namespace Pelrolia.Field.Common.Tasks.Static
 
             if(stepView is not null)
             {
-                _actionStack.Children.Add(stepView);
+                actionStack.Children.Add(stepView);
             }
 
             // Only triggered exceptions are passed on, and they are drawn after the step's own
@@ -256,7 +256,7 @@ namespace Pelrolia.Field.Common.Tasks.Static
 
                 if(exceptionView is not null)
                 {
-                    _actionStack.Children.Add(exceptionView);
+                    actionStack.Children.Add(exceptionView);
                 }
             }
 
@@ -269,7 +269,7 @@ namespace Pelrolia.Field.Common.Tasks.Static
 
                 if(conditionalStepView is not null)
                 {
-                    _actionStack.Children.Add(conditionalStepView);
+                    actionStack.Children.Add(conditionalStepView);
                 }
             }
 
@@ -281,11 +281,11 @@ namespace Pelrolia.Field.Common.Tasks.Static
 
                 if(conditionalSectionView is not null)
                 {
-                    _actionStack.Children.Add(conditionalSectionView);
+                    actionStack.Children.Add(conditionalSectionView);
                 }
             }
 
-            return _actionStack;
+            return actionStack;
         }
 
         private View BuildException(TaskExecutionException exception)
