@@ -488,9 +488,7 @@ namespace Pelrolia.Field.Common.Tasks.Static
             badgeStack.Children.Add(BuildUnknownBadge(verifyStep));
             badgeStack.Children.Add(BuildNotApplicableBadge(verifyStep));
 
-            var headerRow = badgeStack;
-
-            stack.Children.Add(headerRow);
+            stack.Children.Add(badgeStack);
 
             // The date row appears only when the step requires a date and a date was captured.
             // With neither an exact nor an approximate date, no empty "Effective Date" row is
