@@ -8,10 +8,10 @@ public partial class AssignTagView : ContentView
     public AssignTagView()
     {
         InitializeComponent();
-        this.BindingContextChanged += GeolocateActionView_BindingContextChanged;
+        this.BindingContextChanged += AssignTagView_BindingContextChanged;
     }
 
-    private void GeolocateActionView_BindingContextChanged(object sender, EventArgs e)
+    private void AssignTagView_BindingContextChanged(object sender, EventArgs e)
     {
         var viewModel = this.BindingContext as AssignTagViewModel;
         if (viewModel == null)
