@@ -145,35 +145,35 @@ public partial class TaskExecutionStepView
                 // Triggered is true.
                 if (viewModel.ConditionalSteps.Any())
                 {
-                    var exceptionLayout = new StackLayout();
-                    foreach (var condition in viewModel.ConditionalSteps)
+                    var conditionalStepsLayout = new StackLayout();
+                    foreach (var conditionalStep in viewModel.ConditionalSteps)
                     {
-                        var section = new ConditionalStepView
+                        var stepView = new ConditionalStepView
                         {
-                            BindingContext = condition
+                            BindingContext = conditionalStep
                         };
-                        exceptionLayout.Children.Add(section);
+                        conditionalStepsLayout.Children.Add(stepView);
                     }
 
-                    layout.Children.Add(exceptionLayout);
-                    Grid.SetRow(exceptionLayout, 3);
+                    layout.Children.Add(conditionalStepsLayout);
+                    Grid.SetRow(conditionalStepsLayout, 3);
                 }
 
                 // Execution section path
                 if (viewModel.ConditionalSections.Any())
                 {
-                    var exceptionLayout = new StackLayout();
+                    var conditionalSectionsLayout = new StackLayout();
                     foreach (var section in viewModel.ConditionalSections)
                     {
                         var sectionView = new ConditionalSectionView
                         {
                             BindingContext = section
                         };
-                        exceptionLayout.Children.Add(sectionView);
+                        conditionalSectionsLayout.Children.Add(sectionView);
                     }
 
-                    layout.Children.Add(exceptionLayout);
-                    Grid.SetRow(exceptionLayout, 4);
+                    layout.Children.Add(conditionalSectionsLayout);
+                    Grid.SetRow(conditionalSectionsLayout, 4);
                 }
 
                 // The layout is assigned only after every row is built, so a failure partway
