@@ -115,9 +115,9 @@ public partial class TaskExecutionStepViewModel : ObservableObject
 
         ConditionalSteps = [];
 
-        foreach (var step2 in step.ConditionalSteps)
+        foreach (var conditionalStep in step.ConditionalSteps)
         {
-            var conditionalStepViewModel = new ConditionalStepViewModel(step2, mediator, logger, popupService);
+            var conditionalStepViewModel = new ConditionalStepViewModel(conditionalStep, mediator, logger, popupService);
             conditionalStepViewModel.ConditionalStepUpdated += ActionUpdated;
             ConditionalSteps.Add(conditionalStepViewModel);
         }
