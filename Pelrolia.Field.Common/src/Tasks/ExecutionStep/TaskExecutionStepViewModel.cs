@@ -100,8 +100,7 @@ public partial class TaskExecutionStepViewModel : ObservableObject
 
         foreach (var exception in step.Exceptions)
         {
-            var responseViewModel = new TaskExecutionExceptionViewModel(exception);
-            Exceptions.Add(responseViewModel);
+            Exceptions.Add(new TaskExecutionExceptionViewModel(exception));
         }
 
         ConditionalSections = [];
