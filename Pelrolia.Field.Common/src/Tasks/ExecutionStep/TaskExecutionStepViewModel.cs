@@ -142,8 +142,8 @@ public partial class TaskExecutionStepViewModel : ObservableObject
     /// </summary>
     private void CheckConditions()
     {
-        foreach (TaskExecutionExceptionViewModel response in Exceptions)
-            response.Triggered = this.Item.CheckCondition(response.Condition);
+        foreach (TaskExecutionExceptionViewModel exception in Exceptions)
+            exception.Triggered = this.Item.CheckCondition(exception.Condition);
 
         foreach (ConditionalSectionViewModel section in ConditionalSections)
             section.Triggered = this.Item.CheckCondition(section.Condition);
