@@ -101,9 +101,7 @@ public partial class CommentActionViewModel : ObservableObject, IExecutionAction
     private void Load(TaskExecutionStep item)
     {
         if (item.ExecutionItem == null) return;
-        // ExecutionItem must hold a JToken, as Save writes; any other type throws
-        // InvalidCastException here.
-        var commentAction = ((JToken)item.ExecutionItem).ToObject<CommentExecution>();
+        var commentAction = item.ExecutionItem.ToObject<CommentExecution>();
 
         Statement = commentAction?.Statement ?? null!;
         Comment = commentAction?.Comment ?? null!;
@@ -126,7 +124,7 @@ public partial class CommentActionViewModel : ObservableObject, IExecutionAction
             Comment = Comment
         };
 
-        // Stored as a JObject so Load can cast it back to JToken.
+        // Stored as a JObject, which Load reads back.
         step.ExecutionItem = JObject.FromObject(commentAction);
 
         return step;

@@ -45,7 +45,7 @@ public partial class InventoryActionViewModel : ObservableObject, IExecutionActi
 
         // The saved step holds its payload as JSON, so it is converted back into the typed
         // execution object here.
-        var content = ((JToken)item.ExecutionItem).ToObject<InitiatedInventoryActionExecution>();
+        var content = item.ExecutionItem.ToObject<InitiatedInventoryActionExecution>();
 
         // The three fixed entries always come first, ahead of custom anchors. Save identifies them
         // by these exact names.
@@ -159,7 +159,7 @@ public partial class InventoryActionViewModel : ObservableObject, IExecutionActi
             }
         }
 
-        // This is stored as a JObject, matching the JToken cast that Load expects.
+        // This is stored as a JObject, which Load reads back.
         result.ExecutionItem = JObject.FromObject(content);
 
         return result;
