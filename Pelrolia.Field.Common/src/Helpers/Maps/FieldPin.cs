@@ -26,7 +26,7 @@ public class FieldPin : Pin
     public FieldPin(TaskItemStatusEnum itemStatus)
     {
         ItemStatus = itemStatus;
-        SetStatus();
+        SetImageSource();
     }
 
     /// <summary>
@@ -35,10 +35,10 @@ public class FieldPin : Pin
     public void UpdateStatus(TaskItemStatusEnum itemStatus)
     {
         ItemStatus = itemStatus;
-        SetStatus();
+        SetImageSource();
     }
 
-    private void SetStatus()
+    private void SetImageSource()
     {
         // Both error states share one marker, and any other status, including ones added later,
         // falls back to the plain pin.
