@@ -100,8 +100,7 @@ public partial class TaskExecutionStepViewModel : ObservableObject
 
         foreach (var exception in step.Exceptions)
         {
-            var responseViewModel = new TaskExecutionExceptionViewModel(exception);
-            Exceptions.Add(responseViewModel);
+            Exceptions.Add(new TaskExecutionExceptionViewModel(exception));
         }
 
         ConditionalSections = [];
@@ -115,9 +114,9 @@ public partial class TaskExecutionStepViewModel : ObservableObject
 
         ConditionalSteps = [];
 
-        foreach (var step2 in step.ConditionalSteps)
+        foreach (var conditionalStep in step.ConditionalSteps)
         {
-            var conditionalStepViewModel = new ConditionalStepViewModel(step2, mediator, logger, popupService);
+            var conditionalStepViewModel = new ConditionalStepViewModel(conditionalStep, mediator, logger, popupService);
             conditionalStepViewModel.ConditionalStepUpdated += ActionUpdated;
             ConditionalSteps.Add(conditionalStepViewModel);
         }
@@ -143,8 +142,8 @@ public partial class TaskExecutionStepViewModel : ObservableObject
     /// </summary>
     private void CheckConditions()
     {
-        foreach (TaskExecutionExceptionViewModel response in Exceptions)
-            response.Triggered = this.Item.CheckCondition(response.Condition);
+        foreach (TaskExecutionExceptionViewModel exception in Exceptions)
+            exception.Triggered = this.Item.CheckCondition(exception.Condition);
 
         foreach (ConditionalSectionViewModel section in ConditionalSections)
             section.Triggered = this.Item.CheckCondition(section.Condition);
