@@ -171,8 +171,7 @@ public partial class MapPageViewModel : ObservableObject
         }
         else
         {
-            bool hasItems = await _mediator.Send(new Core.Cache.HasOutstandingTasks.Request());
-            NeedsSync = hasItems;
+            NeedsSync = await _mediator.Send(new Core.Cache.HasOutstandingTasks.Request());
         }
     }
 
@@ -202,8 +201,7 @@ public partial class MapPageViewModel : ObservableObject
                 IsShowingUser = true
             };
             IsOffline = !_connectivityService.IsConnected();
-            bool hasItems = await _mediator.Send(new Core.Cache.HasOutstandingTasks.Request());
-            NeedsSync = hasItems;
+            NeedsSync = await _mediator.Send(new Core.Cache.HasOutstandingTasks.Request());
 
             Map.Pins.Clear();
             CurrentLocation = await _locationService.GetLocation();
@@ -300,8 +298,7 @@ public partial class MapPageViewModel : ObservableObject
 
     public async Task RefreshTaskDistances()
     {
-        var response = await _mediator.Send(new Core.Tasks.FieldTasks.GetTasks.Request());
-        var tasks = response;
+        var tasks = await _mediator.Send(new Core.Tasks.FieldTasks.GetTasks.Request());
 
         foreach (var item in Tasks)
         {
