@@ -165,8 +165,7 @@ public partial class SettingsViewModel : ObservableObject
     {
         // Only "prod" or "dev" is stored; the constructor treats a missing key as "prod".
         Preferences.Set("Environment", IsProduction ? "prod" : "dev");
-        var authenticationSettings = _serviceProvider.GetRequiredService<IAuthenticationSettings>();
-        Core.Bootstrapping.UpdateSettings(authenticationSettings);
+        Core.Bootstrapping.UpdateSettings(_serviceProvider.GetRequiredService<IAuthenticationSettings>());
         Core.Bootstrapping.UpdateApiDirectory(_serviceProvider.GetRequiredService<IApiDirectory>());
         // Ends the session, empties the whole local cache and vacuums it before a new session
         // starts, so no data cached for the previous environment carries over.
