@@ -8,7 +8,6 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Storage;
 using Newtonsoft.Json;
-using MediatR;
 
 namespace Pelrolia.Field.Core.Cache;
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Akavache;
 using Pelrolia.Field.Core.Apis.Execution.Views;
 using MediatR;
-using MediatR;
 
 namespace Pelrolia.Field.Core.Cache;
 

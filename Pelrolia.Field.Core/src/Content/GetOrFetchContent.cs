@@ -5,7 +5,6 @@ using Pelrolia.Field.Core.Execution;
 using Pelrolia.Field.Core.Logs;
 using MediatR;
 using Microsoft.Maui.Storage;
-using MediatR;
 
 namespace Pelrolia.Field.Core.Content
 {

@@ -2,7 +2,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
 using Microsoft.Maui.Devices.Sensors;
-using MediatR;
 
 namespace Pelrolia.Field.Core.Core;
 

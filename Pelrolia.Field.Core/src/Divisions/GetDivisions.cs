@@ -11,7 +11,6 @@ using Pelrolia.Field.Core.Behaviors;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Refit;
-using MediatR;
 
 namespace Pelrolia.Field.Core.Divisions;
 

@@ -12,7 +12,6 @@ using MediatR;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Refit;
-using MediatR;
 
 namespace Pelrolia.Field.Core.Divisions;
 

@@ -8,7 +8,6 @@ using Pelrolia.Field.Core.Connectivity;
 using Pelrolia.Field.Core.Tasks.Views;
 using MediatR;
 using Microsoft.Extensions.Logging;
-using MediatR;
 
 namespace Pelrolia.Field.Core.Execution;
 /// <summary>

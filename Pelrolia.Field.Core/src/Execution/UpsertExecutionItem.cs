@@ -9,7 +9,6 @@ using Pelrolia.Field.Core.Behaviors;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using MediatR;
 using Pelrolia.Inventory.Tasking.Engine.Execution.Views;
 
 namespace Pelrolia.Field.Core.Execution;

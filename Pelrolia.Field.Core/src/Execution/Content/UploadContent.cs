@@ -10,7 +10,6 @@ using MediatR;
 using Refit;
 using System.Text.Json.Serialization;
 using Pelrolia.Field.Core.Logs;
-using MediatR;
 
 namespace Pelrolia.Field.Core.Execution.Content
 {
