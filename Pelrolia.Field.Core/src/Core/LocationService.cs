@@ -139,7 +139,7 @@ namespace Pelrolia.Field.Core.Core
 
 
                 // Update cache with new locations
-                await _cache.InsertObject($"user-tasks", tasks, DateTimeOffset.Now.AddHours(24));
+                await _cache.InsertObject("user-tasks", tasks, DateTimeOffset.Now.AddHours(24));
 
                 _logger.LogDebug($"LOCATION SERVICE | UPDATED {tasks.Count} TASKS");
 

@@ -79,7 +79,7 @@ public static class CompleteExecutionItem
                     await _mediator.Send(new UpdateTaskStatus.Request(taskItem.Id, TaskItemStatusEnum.Completed), cancellationToken);
                     await UpdateTargetItem(dirtyItem, cancellationToken);
 
-                    await cache.Invalidate($"Last_Task");
+                    await cache.Invalidate("Last_Task");
 
                     // Offline, no route point is added and no content is uploaded, and the cached
                     // item stays for the next sync to send.

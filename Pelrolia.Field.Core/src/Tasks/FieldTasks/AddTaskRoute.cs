@@ -69,7 +69,7 @@ public static class AddTaskRoute
                     var cache = BlobCache.LocalMachine;
                     // All tasks share this one key, so the list holds pending points for every
                     // task, told apart by Id.
-                    var key   = $"offline-task-routes";
+                    var key   = "offline-task-routes";
 
                     // Creates an empty list on first use so the offline path never sees null.
                     var routes = await cache.GetOrCreateObject(key, () => new List<AddRouteCommand>());
