@@ -41,6 +41,6 @@ namespace CommunityToolkit.Maui.Alerts
 
 namespace CommunityToolkit.Maui.Core.Extensions
 {
-    // The project imports this namespace (001 TaskPage.xaml.cs) but calls nothing in it.
+    // The project imports this namespace (the app's TaskPage.xaml.cs) but calls nothing in it.
     static class NamespaceMarker { }
 }

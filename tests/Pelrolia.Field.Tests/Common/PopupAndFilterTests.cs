@@ -46,7 +46,7 @@ public class PopupAndFilterTests
     [Fact]
     public Task Confirmation_popup_answers_true_on_confirm() => RunAsync(async app =>
     {
-        // As 001 asks before starting a task.
+        // As the app asks before starting a task.
         var asked = app.Get<IPopupService>().ShowPopupAsync<ConfirmationPopupViewModel>(viewModel =>
         {
             viewModel.Header = "Start Task";

@@ -32,7 +32,7 @@ using static Pelrolia.Field.Tests.Support.CommonApp;
 
 namespace Pelrolia.Field.Tests.Common;
 
-/// <summary>Steps of a task the engine generated, as 001's task page shows them: a loaded TaskExecutionViewModel in its TaskExecutionView.</summary>
+/// <summary>Steps of a task the engine generated, as the app's task page shows them: a loaded TaskExecutionViewModel in its TaskExecutionView.</summary>
 [Collection(PhoneCollection.Name)]
 public class TaskStepTests
 {
@@ -302,7 +302,7 @@ public class TaskStepTests
             "{order:1,actionType:'Check',isRequired:true,actionDefinition:{question:'Is the door shut?'}}",
             "{order:2,actionType:'Comment',isRequired:false,actionDefinition:{statement:'Notes'}}"));
         var (task, view) = await Open(app, item);
-        // As 001's task page does: each change of the task runs its completeness again.
+        // As the app's task page does: each change of the task runs its completeness again.
         var canComplete = task.IsValid();
         task.PropertyChanged += (_, _) => canComplete = task.IsValid();
         Assert.False(canComplete);

@@ -12,7 +12,7 @@ using Pelrolia.Field.Server;
 namespace Pelrolia.Field.Tests.Support;
 
 /// <summary>
-/// Core's app (server stand-in, fresh device, Core's services as CoreApp registers them) joined with 002's
+/// Core's app (server stand-in, fresh device, Core's services as CoreApp registers them) joined with Common's
 /// controls (ConfigureFieldControls, which brings the toolkit's popup service), and an Application with
 /// FieldStyles merged whose one window shows a NavigationPage and holds the phone's window handler.
 /// Toasts are read from the app's log.
